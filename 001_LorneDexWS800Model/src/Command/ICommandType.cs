@@ -1,0 +1,10 @@
+namespace LorneDex.WS800.Model.Command
+{
+    public interface ICommandType
+    {
+        /// <summary>
+        /// Returns the byte code that identifies this command type.
+        /// </summary>
+        byte GetValue();
+    }
+}

@@ -1,0 +1,14 @@
+using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Model.Scan;
+using LorneDex.WS800.Repository.Command.Adapter;
+
+namespace LorneDex.WS800.Repository.Command.RenlatoCommand
+{
+    /// <summary>
+    /// All behavior comes from SetOneByteAdapter.
+    /// </summary>
+    internal class GPIOTestDayAdapter : SetOneByteAdapter, ICommandAdapter
+    {
+
+    }
+}

@@ -1,0 +1,13 @@
+using LorneDex.WS800.Model;
+using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Repository.Command.Adapter;
+
+namespace LorneDex.WS800.Repository.Command.RenlatoCommand
+{
+    /// <summary>
+    /// All behavior comes from SetOneByteAdapter.
+    /// </summary>
+    class ScanChannelAdapter : SetOneByteAdapter, ICommandAdapter
+    {
+    }
+}

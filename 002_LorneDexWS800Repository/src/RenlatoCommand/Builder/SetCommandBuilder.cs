@@ -1,0 +1,45 @@
+using System.Collections.Generic;
+using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Repository.Command.Builder;
+
+namespace LorneDex.WS800.Repository.RenlatoCommand.Builder
+{
+    /// <summary>
+    /// Builds a 7-byte set frame: FD, device, slot, id, 01, the value, FE.
+    /// </summary>
+    public class SetCommandBuilder : GenericCommandBuilder, ICommandBuilder
+    {
+        private readonly byte[] _result;
+        public SetCommandBuilder()
+        {
+            SupportCommands = new List<ICommandType>
+            {
+                RenlatoCommandType.SetVolume,
+                RenlatoCommandType.Mute,
+                RenlatoCommandType.FLASHFPGA,
+                RenlatoCommandType.ScanChannel,
+                RenlatoCommandType.LoadPreset,
+                RenlatoCommandType.FactoryReset
+
+            };
+
+            _result = new byte[7];
+            _result[0] = 0xFD;   //header
+            _result[4] = 0x01;
+            _result[6] = 0xFE;
+
+        }
+
+        public byte[] Build(LorneDex.WS800.Model.Command.Command command)
+        {
+            _result[1] = (byte)command.Device;
+            _result[2] = (byte)command.Slot;
+            _result[3] = command.Id.GetValue();
+            // Only the first body byte is sent. An empty Body throws.
+            _result[5] = command.Body[0];
+            // The internal buffer itself is returned, so the next Build overwrites frames returned
+            // earlier.
+            return _result;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Model.Threading;
+
+namespace LorneDex.WS800.Repository.Threading
+{
+  /// <summary>
+  /// Holds a command predicate together with a progress reporter.
+  /// </summary>
+  public class ThreadingFilter
+  {
+    public Predicate<Command> Condition { get; set; }
+
+    public IProgress<ThreadingData> Reporter { get; set; }
+  }
+}

@@ -1,0 +1,13 @@
+namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
+{
+    /// <summary>
+    /// Holds no state or behaviour.
+    /// </summary>
+    class UpdateTransmitter
+    {
+        public UpdateTransmitter()
+        {
+
+        }
+    }
+}
