@@ -7,9 +7,9 @@ namespace LorneDex.WS800.Model.Slot
     /// </summary>
     public enum AesEncryption
     {
-        [Description("AES_ON")]
-        Off,
         [Description("AES_OFF")]
+        Off,
+        [Description("AES_ON")]
         On
     }
 }
