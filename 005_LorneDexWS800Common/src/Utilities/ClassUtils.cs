@@ -6,7 +6,7 @@ namespace LorneDex.WS800.Common.Utilities
     public static class ClassUtils
     {
         // read object from memory and return deep copied object
-        public static T DeepCopy<T>(T obj)
+        public static T DeepCopy<T>(this T obj)
         {
             // save object stream in memory
             using (MemoryStream ms = new MemoryStream())
