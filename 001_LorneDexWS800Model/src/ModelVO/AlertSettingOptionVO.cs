@@ -1,0 +1,15 @@
+namespace LorneDex.WS800.Model.ModelVO
+{
+    /// <summary>
+    /// A mail server security choice: its display name, the value stored (NONE, SSL or TLS) and
+    /// the port that goes with it.
+    /// </summary>
+    public class AlertSettingOptionVO
+    {
+        public string OptionName { get; set; }
+
+        public string OptionValue { get; set; }
+
+        public string PortNumber { get; set; }
+    }
+}

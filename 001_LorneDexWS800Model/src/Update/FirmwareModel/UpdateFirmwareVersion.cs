@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace LorneDex.WS800.Model.Update.FirmwareModel
+{
+    /// <summary>
+    /// One firmware part of a receiver: the version in the update package on disk and the
+    /// version found on each device. The values are filled in while the update window shows
+    /// them, so each change is raised.
+    /// </summary>
+    public class UpdateFirmwareVersion : INotifyPropertyChanged
+    {
+        private string _onHardDrive;
+
+        public UpdateFirmwareVersion()
+        {
+            OnDevice = new List<DeviceFirmware>();
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string OnHardDrive
+        {
+            get { return _onHardDrive; }
+            set
+            {
+                _onHardDrive = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OnHardDrive)));
+            }
+        }
+
+        public List<DeviceFirmware> OnDevice { get; }
+
+        /// <summary>
+        /// The version on one device. NeedToUpdate is null while the versions cannot be compared.
+        /// </summary>
+        public class DeviceFirmware : INotifyPropertyChanged
+        {
+            private string _version;
+            private bool? _needToUpdate;
+
+            public event PropertyChangedEventHandler PropertyChanged;
+
+            public string Version
+            {
+                get { return _version; }
+                set { Set(ref _version, value); }
+            }
+
+            public bool? NeedToUpdate
+            {
+                get { return _needToUpdate; }
+                set { Set(ref _needToUpdate, value); }
+            }
+
+            private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+            {
+                field = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+using System.ComponentModel;
+
+namespace LorneDex.WS800.Model.Update.FirmwareModel
+{
+    /// <summary>
+    /// The release date of the firmware package on disk. It is set while the update window shows
+    /// it, so the change is raised.
+    /// </summary>
+    public class VersionDate : INotifyPropertyChanged
+    {
+        private string _latest;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Latest
+        {
+            get { return _latest; }
+            set
+            {
+                _latest = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Latest)));
+            }
+        }
+    }
+}
