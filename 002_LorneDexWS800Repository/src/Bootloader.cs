@@ -1,6 +1,4 @@
 using LorneDex.WS800.Common;
-using LorneDex.WS800.Common.Extension;
-using LorneDex.WS800.Common.Nomenclature;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Connection;
 using LorneDex.WS800.Repository.Connection;
@@ -152,18 +150,17 @@ namespace LorneDex.WS800.Repository
                     iIntentos++;
                 }
 
-                if (iIntentos >= 3)
+                if (!bEraseOK)
                 {
                     logger.Debug("Error while Erasing");
-                    iEstado = 0xE;
+                    break;
                 }
                 else
                 {
                     reporter.Report(new Object[] { 3, (iEstado / 64000 * 100 / 2) });
                 }
             }
-            // Only the last block's outcome decides the result. An earlier block that failed all 3
-            // tries does not make this return false.
+            // A block that failed all 3 tries ends the erase, so the result is false.
             if (bEraseOK) fnEraseMemoryRet = true;
 
             if (WinUSB.bDebugMode) fnEraseMemoryRet = true;
@@ -412,7 +409,7 @@ namespace LorneDex.WS800.Repository
     {
         public static void Main()
         {
-            IConnection tmp = ConnectionManager.Instance.CreateConnection("COM15", LorneDex.WS800.Model.SystemStatus.ConnectionType.Serial, ReceiverMode.Renlato, false);
+            IConnection tmp = ConnectionManager.Instance.CreateConnection("COM15", LorneDex.WS800.Model.SystemStatus.ConnectionType.Com, ReceiverMode.Renlato, false);
             byte[] input = new byte[1];
             byte[] data = new byte[1];
           

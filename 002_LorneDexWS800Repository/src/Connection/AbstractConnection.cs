@@ -1,5 +1,4 @@
 using System;
-using LorneDex.WS800.Common.Utils;
 using LorneDex.WS800.Model;
 
 using LorneDex.WS800.Model.Command;

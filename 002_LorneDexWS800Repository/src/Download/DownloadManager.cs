@@ -22,6 +22,18 @@ namespace LorneDex.WS800.Repository.Download
             _downloadAgents = new ConcurrentDictionary<string, WebClient>();
         }
 
+        /// <summary>
+        /// Null: every address is fetched as the caller names it. Otherwise (e.g.
+        /// "http://127.0.0.1:8000/") it replaces the scheme, host and port of each address, and the
+        /// path is kept. Downloads stay registered under the caller's address.
+        /// </summary>
+        public static string BaseAddress { get; set; }
+
+        private static string Redirect(string url)
+        {
+            return BaseAddress == null ? url : new Uri(new Uri(BaseAddress), new Uri(url).PathAndQuery).ToString();
+        }
+
         [HandleProcessCorruptedStateExceptions]
         public async Task<string> DownloadString(string url, string proxyHost=null, int proxyPort = 0)
         {
@@ -51,10 +63,10 @@ namespace LorneDex.WS800.Repository.Download
 
             // This synchronous download of the whole body runs before the async download below, so
             // the URL is fetched twice.
-            client.DownloadData(url);
+            client.DownloadData(Redirect(url));
 
 
-            return await client.DownloadStringTaskAsync(url);
+            return await client.DownloadStringTaskAsync(Redirect(url));
         }
 
         /// <summary>
@@ -83,7 +95,7 @@ namespace LorneDex.WS800.Repository.Download
             {
                 _downloadAgents.TryRemove(url, out client);
             };
-            return await client.DownloadStringTaskAsync(url);
+            return await client.DownloadStringTaskAsync(Redirect(url));
         }
 
         public async Task<string> DownloadFile(string url, string fileName, string proxyHost = null, int proxyPort = 0)
@@ -109,7 +121,7 @@ namespace LorneDex.WS800.Repository.Download
                 {
                     _downloadAgents.TryRemove(url, out client);
                 };
-                var bytes = await client.DownloadDataTaskAsync(url);
+                var bytes = await client.DownloadDataTaskAsync(Redirect(url));
                 // The entire file is held in memory, then written at once, replacing any existing
                 // file at fileName.
                 File.WriteAllBytes(fileName, bytes);
@@ -143,7 +155,7 @@ namespace LorneDex.WS800.Repository.Download
                  {
                      _downloadAgents.TryRemove(url, out client);
                  };
-                var bytes = await client.DownloadDataTaskAsync(url);
+                var bytes = await client.DownloadDataTaskAsync(Redirect(url));
                 File.WriteAllBytes(fileName, bytes);
                 return fileName;
 
@@ -181,7 +193,7 @@ namespace LorneDex.WS800.Repository.Download
                 {
                     _downloadAgents.TryRemove(url, out client);
                 };
-                var bytes = await client.DownloadDataTaskAsync(url);
+                var bytes = await client.DownloadDataTaskAsync(Redirect(url));
                 File.WriteAllBytes(fileName, bytes);
                 return fileName;
 
@@ -248,7 +260,7 @@ namespace LorneDex.WS800.Repository.Download
                         }
                     };
                     // The cancellation makes this await throw, and the catch below handles it.
-                    await client.DownloadDataTaskAsync(url.URL);
+                    await client.DownloadDataTaskAsync(Redirect(url.URL));
                 }
                 catch (Exception)
                 {

@@ -12,6 +12,8 @@ using LorneDex.WS800.Repository.Connection;
 
 namespace LorneDex.WS800.Repository.Threading
 {
+  using Command = LorneDex.WS800.Model.Command.Command;
+
   /// <summary>
   /// Singleton that polls the current receiver in the background: a status read every 100 ms and
   /// transmitter-name requests every 2000 ms.

@@ -12,6 +12,8 @@ using LorneDex.WS800.Repository.Connection;
 
 namespace LorneDex.WS800.Repository.Threading
 {
+  using Command = LorneDex.WS800.Model.Command.Command;
+
   /// <summary>
   /// Singleton that queues status and transmitter-name reads for the current receiver, on slots 0
   /// and 4.
@@ -61,7 +63,7 @@ namespace LorneDex.WS800.Repository.Threading
     }
 
     /// <summary>
-    /// Reports CommLink.Active or CommLink.Inactive for the current receiver's connection about
+    /// Reports CommLink.LinkOk or CommLink.LinkError for the current receiver's connection about
     /// every 10 ms. The try sits inside the loop, so an exception ends only that pass and polling
     /// continues.
     /// </summary>
@@ -85,7 +87,7 @@ namespace LorneDex.WS800.Repository.Threading
           {
             ProgressReporter.Report(new ThreadingData
             {
-              Data = CommLink.Inactive,
+              Data = CommLink.LinkError,
               ConAddress = _connAddress
             });
 
@@ -94,7 +96,7 @@ namespace LorneDex.WS800.Repository.Threading
 
           ProgressReporter.Report(new ThreadingData
           {
-            Data = CommLink.Active,
+            Data = CommLink.LinkOk,
             ConAddress = _connAddress
           });
         }

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using LorneDex.WS800.Common.Extension;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.Connection;

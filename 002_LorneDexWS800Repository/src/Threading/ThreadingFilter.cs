@@ -4,6 +4,8 @@ using LorneDex.WS800.Model.Threading;
 
 namespace LorneDex.WS800.Repository.Threading
 {
+  using Command = LorneDex.WS800.Model.Command.Command;
+
   /// <summary>
   /// Holds a command predicate together with a progress reporter.
   /// </summary>

@@ -32,8 +32,8 @@ namespace LorneDex.WS800.Repository.Threading
 			ConnectionType connectionType, TimeSpan timeout, CancellationTokenSource cts,
 			Model.Command.Command matchedCmd = null, int retryTimes = 10)
 		{
-			var conn = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
-				connectionType, ReceiverMode.REF);
+			var conn = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+				connectionType, ReceiverMode.Undefined);
 			var commandDatos =
 				new Model.Command.Command { Id = CommandType.ReadStatus, Device = 0 }.Build();
 			var retryCounter = 0;
@@ -78,7 +78,7 @@ namespace LorneDex.WS800.Repository.Threading
 								// Only a ReadStatus reply is returned; a complete frame with
 								// another id is ignored and reading carries on in the same buffer.
 								if (readBytes[3] == CommandType.ReadStatus.GetValue())
-									return GenericCommandBuilder.Parse(readBytes.ToArray(), ReceiverMode.REF);
+									return GenericCommandBuilder.Parse(readBytes.ToArray(), ReceiverMode.Undefined);
 							}
 						}
 						return null;
@@ -125,10 +125,10 @@ namespace LorneDex.WS800.Repository.Threading
 			Model.Command.Command matchedCmd = null, int retryTimes = 10)
 		{
 			matchedCmd = matchedCmd ?? command;
-			// Renlato command ids select the CART receiver mode, which also decides how the reply
-			// is parsed; every other id uses REF.
-			var mode = command.Id is RenlatoCommandType ? ReceiverMode.CART : ReceiverMode.REF;
-			var connection = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+			// Renlato command ids select the Renlato receiver mode, which also decides how the reply
+			// is parsed; every other id uses Undefined.
+			var mode = command.Id is RenlatoCommandType ? ReceiverMode.Renlato : ReceiverMode.Undefined;
+			var connection = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
 				connectionType, mode);
 			logger.Info(
 				$"Write command {command.Id} to {connectionAddress}: {command.Body.Length + 6} bytes {WriteBytes(command.Body)}");
@@ -162,8 +162,8 @@ namespace LorneDex.WS800.Repository.Threading
 							// After a socket failure the cached connection is dropped and a fresh
 							// one is built for the next attempt, and the attempt counts as a
 							// retry.
-							Repository.Connection.ConnectionManager.Instance.Remove(connectionAddress);
-							connection = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+							Connection.ConnectionManager.Instance.Remove(connectionAddress);
+							connection = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
 								connectionType, mode);
 							return null;
 						}
@@ -231,8 +231,8 @@ namespace LorneDex.WS800.Repository.Threading
 			Model.Command.Command matchedCmd = null, int retryTimes = 10)
 		{
 			matchedCmd = matchedCmd ?? command;
-			var mode = command.Id is RenlatoCommandType ? ReceiverMode.CART : ReceiverMode.REF;
-			var connection = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+			var mode = command.Id is RenlatoCommandType ? ReceiverMode.Renlato : ReceiverMode.Undefined;
+			var connection = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
 				connectionType, mode);
 
 			logger.Info(
@@ -254,8 +254,8 @@ namespace LorneDex.WS800.Repository.Threading
 						catch (SocketException e)
 						{
 							logger.Fatal(e.Message, e);
-							Repository.Connection.ConnectionManager.Instance.Remove(connectionAddress);
-							connection = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+							Connection.ConnectionManager.Instance.Remove(connectionAddress);
+							connection = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
 								connectionType, mode);
 							return null;
 						}
@@ -323,10 +323,10 @@ namespace LorneDex.WS800.Repository.Threading
 			Model.Command.Command matchedCmd = null)
 		{
 			matchedCmd = matchedCmd ?? txCommand;
-			// Only RenlatoTXCommandType ids switch to CART mode here, unlike ExecuteAsync which
+			// Only RenlatoTXCommandType ids switch to Renlato mode here, unlike ExecuteAsync which
 			// checks RenlatoCommandType.
-			var mode = txCommand.Id is RenlatoTXCommandType ? ReceiverMode.CART : ReceiverMode.REF;
-			var connection = Repository.Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
+			var mode = txCommand.Id is RenlatoTXCommandType ? ReceiverMode.Renlato : ReceiverMode.Undefined;
+			var connection = Connection.ConnectionManager.Instance.CreateConnection(connectionAddress,
 				connectionType, mode, true);
 			// The private source carries the single overall timeout, with no retries; its state is
 			// checked below to tell a timeout apart from a caller cancel.
@@ -381,7 +381,7 @@ namespace LorneDex.WS800.Repository.Threading
 		/// </summary>
 		public static async Task<Model.Command.Command> ExecuteAsyncTX(this Model.Command.Command txCommand,
 			string connectionAddress, TimeSpan timeout, CancellationTokenSource cts = null,
-			ConnectionType connectionType = ConnectionType.RS232, Model.Command.Command matchedCmd = null)
+			ConnectionType connectionType = ConnectionType.Com, Model.Command.Command matchedCmd = null)
 		{
 			return await ExecuteAsyncTX(txCommand, connectionAddress, connectionType, timeout, cts, matchedCmd);
 		}
@@ -403,7 +403,7 @@ namespace LorneDex.WS800.Repository.Threading
 				{
 					Device = 100,
 					Slot = 0,
-					Id = mode != ReceiverMode.CART && mode != ReceiverMode.REFERENCE
+					Id = mode != ReceiverMode.Renlato && mode != ReceiverMode.Dialog10
 						? CommandType.GetRcvrName
 						: RenlatoCommandType.GetRcvrName
 				};
@@ -452,8 +452,8 @@ namespace LorneDex.WS800.Repository.Threading
 		/// </summary>
 		public static bool PingDevice(string port, CancellationTokenSource cts)
 		{
-			var conn = ConnectionManager.Instance.CreateConnection(port, ConnectionType.RS232,
-				ReceiverMode.REF, false);
+			var conn = ConnectionManager.Instance.CreateConnection(port, ConnectionType.Com,
+				ReceiverMode.Undefined, false);
 			var commandDatos =
 				new Model.Command.Command { Id = CommandType.ReadStatus, Device = 0 }.Build();
 			logger.Info(string.Format("Write command {0} to {1}: {2} bytes",

@@ -38,8 +38,8 @@ namespace LorneDex.WS800.Repository.Command.Adapter
 
             // Mode values 1 to 4 select Wifi with 8 slots; 0 and 5 to 7 select RF mode with 4
             // slots.
-            model.Mode = (mode > 0 && mode < 5) ? ReceiverMode.Wifi : ReceiverMode.RFMode;
-            var size = (model.Mode == ReceiverMode.Wifi ? 8 : 4);
+            model.Mode = (mode > 0 && mode < 5) ? ReceiverMode.WS880 : ReceiverMode.WS840;
+            var size = (model.Mode == ReceiverMode.WS880 ? 8 : 4);
             model.Slots = new ObservableCollection<Slot>();
             for (var i = size - 1; i >= 0; i--) model.Slots.Add(new Slot());
            
@@ -57,8 +57,8 @@ namespace LorneDex.WS800.Repository.Command.Adapter
                                    body[4] > 48 & body[4] < 57 | body[4] > 64 & body[4] < 73 |
                                    body[4] > 80 & body[4] < 89 | body[4] > 96 & body[4] < 105 | body[4] > 112 &
                                    body[4] < 121)
-                ? ChannelMode.Channel_16
-                : ChannelMode.Channel_32);
+                ? ChannelMode.Stage
+                : ChannelMode.Conference);
             // Bit 7 of byte 4 is the compression flag; GetModelText reads the same bit again to
             // alter the model string.
             var compressionFlag = body[4] >> 7;
@@ -109,20 +109,20 @@ namespace LorneDex.WS800.Repository.Command.Adapter
                 if (body[27]<=0x3C)
                 {
                     oled.DimAfter = body[27];
-                    oled.OledMode = OLEDModeEnum.OFF;
+                    oled.OledMode = OLEDModeEnum.BrightIfAnyTxOnline;
                 }  
 
                 if (body[27] <= 0x7C && body[27] >= 0x41)
                 {
                     oled.DimAfter = body[27] - 0x40;
-                    oled.OledMode = OLEDModeEnum.DIM;
+                    oled.OledMode = OLEDModeEnum.BrightAtSyncing;
                 }
 
                 if (body[27] > 0x7C)
                 {
                     // For 0x7D to 0x7F this subtraction gives a negative delay.
                     oled.DimAfter = body[27]-128;
-                    oled.OledMode = OLEDModeEnum.ALWAYS_ON;
+                    oled.OledMode = OLEDModeEnum.AlwayBright;
                 }
 
                 model.OLEDTimeout = oled;

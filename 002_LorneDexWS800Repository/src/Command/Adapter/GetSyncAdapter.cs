@@ -17,8 +17,8 @@ namespace LorneDex.WS800.Repository.Command.Adapter
             {
                 // Bit i of the first byte is the sync state of transmitter i, and bit i of the
                 // second byte is its tour mode sync; the LSB is slot 0.
-                model.TxSync[i] = (sync1Bits & 0x01) == 0 ? SyncStatus.notSynced : SyncStatus.Synced;
-                model.TxTourModeSync[i] = (sync2Bits & 0x01) == 0 ? SyncStatus.notSynced : SyncStatus.Synced;
+                model.TxSync[i] = (sync1Bits & 0x01) == 0 ? SyncStatus.NeedToSync : SyncStatus.SyncOK;
+                model.TxTourModeSync[i] = (sync2Bits & 0x01) == 0 ? SyncStatus.NeedToSync : SyncStatus.SyncOK;
                 sync1Bits >>= 1;
                 sync2Bits >>= 1;
             }

@@ -49,7 +49,7 @@ public class GenericCommandBuilder : ICommandBuilder
     /// The ID type is chosen by mode and direction; the length byte, not the array length, decides
     /// the body size.
     /// </summary>
-    public static Model.Command.Command Parse(byte[] commandAsByte, ReceiverMode mode = ReceiverMode.Normal,
+    public static Model.Command.Command Parse(byte[] commandAsByte, ReceiverMode mode = ReceiverMode.Undefined,
         bool isTX = false)
     {
         byte device, slot, id, len;
@@ -108,7 +108,7 @@ public class GenericCommandBuilder : ICommandBuilder
     /// True only when the declared length matches exactly: len 3 needs 9 bytes. Mode and isTX are
     /// not used.
     /// </summary>
-    public static bool Validate(List<byte> commandAsByte, ReceiverMode mode = ReceiverMode.Normal,
+    public static bool Validate(List<byte> commandAsByte, ReceiverMode mode = ReceiverMode.Undefined,
         bool isTX = false)
     {
         try

@@ -51,6 +51,14 @@ public static class CommandUtils
     }
 
     /// <summary>
+    /// ToModel with the result cast to T, e.g. ToModel&lt;string&gt;() for a key.
+    /// </summary>
+    public static T ToModel<T>(this Model.Command.Command command)
+    {
+        return (T)command.ToModel();
+    }
+
+    /// <summary>
     /// Fills the body from the model and returns the same instance; an ID that is not one of the
     /// three listed types returns null and leaves the body untouched.
     /// </summary>

@@ -1,5 +1,4 @@
 using LorneDex.WS800.Model.Command;
-using LorneDex.WS800.Model.Scan;
 using LorneDex.WS800.Repository.Command.Adapter;
 
 namespace LorneDex.WS800.Repository.Command.RenlatoCommand

@@ -24,14 +24,14 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
         {
             // The body is read by fixed offsets from RXCommandOffset, so it must be at least 20
             // bytes long or indexing throws.
-            var bytes = (commandData as Command.Command).Body;
+            var bytes = (commandData as Model.Command.Command).Body;
             var receiver = new Receiver();
             logger.Info($"*** {MethodBase.GetCurrentMethod().Name} *** The byte that says what the device is = {bytes[RXCommandOffset.Model]} ***");
             // Model codes 1 and 3 are the two-slot units, matching the "Dialog 20" names in
             // GetModelText; any other code is treated as one slot.
             if (bytes[RXCommandOffset.Model] == 1 || bytes[RXCommandOffset.Model] == 3)
             {
-                receiver.Mode = ReceiverMode.TX2;
+                receiver.Mode = ReceiverMode.Renlato;
                 receiver.Slots = new System.Collections.ObjectModel.ObservableCollection<Model.Slot.Slot> {
                 new Model.Slot.Slot(),
                 new Model.Slot.Slot() };
@@ -44,7 +44,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             }
             else
             {
-                receiver.Mode = ReceiverMode.TX1;
+                receiver.Mode = ReceiverMode.Dialog10;
                 receiver.Slots = new System.Collections.ObjectModel.ObservableCollection<Model.Slot.Slot> {
                 new Model.Slot.Slot() };
                 receiver.Slots[0].MainOutput.Level = bytes[RXCommandOffset.RxSlotAOutputLevel] - 100;
@@ -95,15 +95,15 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             // A mode value of 3 sets no mode, so OledMode keeps its default.
             if (mode == 0)
             {
-                oled.OledMode = OLEDModeEnum.Totem;
+                oled.OledMode = OLEDModeEnum.BrightIfAnyTxOnline;
             }
             else if (mode == 1)
             {
-                oled.OledMode = OLEDModeEnum.UltraPi;
+                oled.OledMode = OLEDModeEnum.BrightAtSyncing;
             }
             else if (mode == 2)
             {
-                oled.OledMode =  OLEDModeEnum.ActiveEcho;
+                oled.OledMode =  OLEDModeEnum.AlwayBright;
             }
             receiver.OLEDTimeout = oled;
 

@@ -16,8 +16,8 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
         public new object ToModel(object commandData)
         {
             List<Preset> presets = new List<Preset>();
-            var name = Encoding.ASCII.GetString((commandData as Command.Command).Body);
-            int slot = (commandData as Command.Command).Slot;
+            var name = Encoding.ASCII.GetString((commandData as Model.Command.Command).Body);
+            int slot = (commandData as Model.Command.Command).Slot;
             // The body holds four fixed 10-character names; a body shorter than 40 characters
             // throws.
             var bytes = new List<string> { name.Substring(0, 10), name.Substring(10, 10), name.Substring(20, 10), name.Substring(30, 10) };

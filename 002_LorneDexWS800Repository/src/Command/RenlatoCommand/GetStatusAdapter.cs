@@ -23,11 +23,11 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
 
         public object ToModel(object commandData)
         {
-            var cmd = (commandData as Command.Command);
+            var cmd = (commandData as Model.Command.Command);
             var bytes = cmd.Body;
             var slot = cmd.Slot;
             // A byte 13 at or above the TX1 value takes the two-slot path.
-            if (bytes[13] >= (int)ReceiverMode.TX1)
+            if (bytes[13] >= (int)ReceiverMode.Dialog10)
             {
                 var slot1 = new Model.Slot.Slot
                 {
@@ -122,20 +122,20 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             switch (txStatus & SlotDataRenlatoOptionBit.OptionTXStatus)
             {
                 case SlotDataARenlatoOptionxStatus.None:
-                    slot.TxStatus = TxStatus.None;
+                    slot.TxStatus = TxStatus.Off;
                     break;
                 case SlotDataARenlatoOptionxStatus.Sync:
-                    slot.TxStatus = TxStatus.Sync;
+                    slot.TxStatus = TxStatus.On;
                     break;
                 case SlotDataARenlatoOptionxStatus.Scanning:
-                    slot.TxStatus = TxStatus.Scanning;
+                    slot.TxStatus = TxStatus.Off;
                     break;
                 case SlotDataARenlatoOptionxStatus.LockOk:
-                    slot.TxStatus = TxStatus.LockOk;
+                    slot.TxStatus = TxStatus.On;
                     break;
             }
             // With no transmitter the battery shows 0 instead of a value derived from stale data.
-            if (slot.TxStatus != TxStatus.None)
+            if (slot.TxStatus != TxStatus.Off)
             {
                 var batteryLevel = slotData[2];
                 double batteryVoltLevel;
@@ -169,13 +169,13 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             switch ((txStatus & SlotDataRenlatoOptionBit.OptionTXPowerSwitchMode) >> 2 & SlotDataRenlatoOptionBit.OptionTXStatus)
             {
                 case SlotDataRenlatoPowerSwitchMode.Battery:
-                    slot.PowerSwitchMode = PowerSwitchMode.Battery;
+                    slot.PowerSwitchMode = PowerSwitchMode.OnOn;
                     break;
                 case SlotDataRenlatoPowerSwitchMode.Normal:
-                    slot.PowerSwitchMode = PowerSwitchMode.Normal;
+                    slot.PowerSwitchMode = PowerSwitchMode.OnOff;
                     break;
                 case SlotDataRenlatoPowerSwitchMode.MS:
-                    slot.PowerSwitchMode = PowerSwitchMode.MS;
+                    slot.PowerSwitchMode = PowerSwitchMode.OnMute;
                     break;
                 case SlotDataRenlatoPowerSwitchMode.NA:
                     break;
@@ -184,16 +184,16 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             switch ((txStatus & SlotDataRenlatoOptionBit.OptionTxRfPower) >> 4 & SlotDataRenlatoOptionBit.OptionTXStatus)
             {
                 case SlotDataRenlatoTxRfPower.Low:
-                    slot.TxRfPower = TxRfPower.Low;
+                    slot.TxRfPower = TxRfPower.mw1;
                     break;
                 case SlotDataRenlatoTxRfPower.Medium:
-                    slot.TxRfPower = TxRfPower.Medium;
+                    slot.TxRfPower = TxRfPower.mw10;
                     break;
                 case SlotDataRenlatoTxRfPower.High:
-                    slot.TxRfPower = TxRfPower.High;
+                    slot.TxRfPower = TxRfPower.mw25;
                     break;
                 case SlotDataRenlatoTxRfPower.Ultra:
-                    slot.TxRfPower = TxRfPower.Ultra;
+                    slot.TxRfPower = TxRfPower.mw50;
                     break;
             }
 
@@ -212,10 +212,10 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             switch (((txStatus & SlotDataRenlatoOptionBit.OptionRFA) >> 7) & SlotDataRenlatoOptionBit.OptionTXStatus)
             {
                 case SlotDataRenlatoRFA.RFA:
-                    slot.RfChannel.Diversity = Diversity.RFB;
+                    slot.RfChannel.Diversity = Diversity.AntenaB;
                     break;
                 case SlotDataRenlatoRFA.RFB:
-                    slot.RfChannel.Diversity = Diversity.RFA;
+                    slot.RfChannel.Diversity = Diversity.AntenaA;
                     break;
             }
 
@@ -240,39 +240,39 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
                 case SlotDataRenlatoAlertTxType.HH:
                 // An unknown type is shown as handheld.
                 case SlotDataRenlatoAlertTxType.Unknown:
-                    slot.TxType = TransmiterType.HH;
+                    slot.TxType = TransmiterType.HandHeld;
                     break;
                 case SlotDataRenlatoAlertTxType.BP:
-                    slot.TxType = TransmiterType.BP;
+                    slot.TxType = TransmiterType.Bodypack;
                     break;
                 case SlotDataRenlatoAlertTxType.Podium:
                     slot.TxType = TransmiterType.Podium;
                     break;
                 case SlotDataRenlatoAlertTxType.Boundery:
-                    slot.TxType = TransmiterType.Boundery;
+                    slot.TxType = TransmiterType.Boundary;
                     break;
             }
 
             switch ((alert >> 4) & SlotDataRenlatoOptionBit.OptionButtonType)
             {
                 case SlotDataRenlatoButtonType.Normal:
-                    slot.ButtonMode = TxButtonMode.Normal;
+                    slot.ButtonMode = TxButtonMode.PushToMute;
                     break;
                 case SlotDataRenlatoButtonType.Momentary:
-                    slot.ButtonMode = TxButtonMode.Momentary;
+                    slot.ButtonMode = TxButtonMode.PushToTalk;
                     break;
                 case SlotDataRenlatoButtonType.Toggle:
-                    slot.ButtonMode = TxButtonMode.Toggle;
+                    slot.ButtonMode = TxButtonMode.ToggleOnOff;
                     break;
             }
 
             switch ((alert >> 6) & SlotDataRenlatoOptionBit.OptionMuteMode)
             {
                 case SlotDataRenlatoOptionMuteMode.Instant:
-                    slot.MuteMode = MuteModeEnum.Instant;
+                    slot.MuteMode = MuteModeEnum.Hard;
                     break;
                 case SlotDataRenlatoOptionMuteMode.FadeOut:
-                    slot.MuteMode = MuteModeEnum.FadeOut;
+                    slot.MuteMode = MuteModeEnum.Logic;
                     break;
             }
 
@@ -289,7 +289,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             slot.TxPreampGain = slotData[8];
             // A preamp gain below 20 means the pad is on; SetTXParamsAdapter uses the same
             // threshold.
-            slot.Pad = slot.TxPreampGain< 20 ? true : false;
+            slot.Pad = slot.TxPreampGain< 20 ? AudioPad.On : AudioPad.Off;
             // The alert is always reset to the no-alert text; this data carries no alert state.
             slot.Alert = ConverterHelper.GetUIString("SLOTALERT_NOALERT");
            

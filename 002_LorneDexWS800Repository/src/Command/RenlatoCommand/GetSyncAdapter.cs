@@ -15,7 +15,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
 
         public object ToModel(object commandData)
         {
-            var command = commandData as Command.Command;
+            var command = commandData as Model.Command.Command;
             var bytes = command.Body;
             var bytesTX0 = bytes[0];
             var bytesTX1 = bytes[1];
@@ -24,8 +24,8 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             // ToSync and a 1 bit means Syncing.
             for (var cnt = 0; cnt < 8; cnt++)
             {
-                txSyncModel.TxSync[cnt] = (bytesTX0 & 1) == 0 ? SyncStatus.ToSync : SyncStatus.Syncing;
-                txSyncModel.TxTourModeSync[cnt] = (bytesTX1 & 1) == 0 ? SyncStatus.ToSync : SyncStatus.Syncing;
+                txSyncModel.TxSync[cnt] = (bytesTX0 & 1) == 0 ? SyncStatus.NeedToSync : SyncStatus.SyncOK;
+                txSyncModel.TxTourModeSync[cnt] = (bytesTX1 & 1) == 0 ? SyncStatus.NeedToSync : SyncStatus.SyncOK;
 
                 bytesTX0 = (byte)(bytesTX0 >> 1);
                 bytesTX1 = (byte)(bytesTX1 >> 1);

@@ -17,7 +17,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
         {
             // The raw byte counts quarter degrees, and integer division drops the fraction before
             // conversion. For example, 100 gives 25 °C, which is 77 °F.
-            return (commandData as Command.Command).Body[0] / 4 * 9.0 / 5.0 + 32.0; // Convert Celsius to Fahrenheit
+            return (commandData as Model.Command.Command).Body[0] / 4 * 9.0 / 5.0 + 32.0; // Convert Celsius to Fahrenheit
         }
         #endregion
     }

@@ -15,7 +15,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
 
         public object ToModel(object commandData)
         {
-            var bytes = (commandData as Command.Command).Body;
+            var bytes = (commandData as Model.Command.Command).Body;
             // Only a byte value of exactly 1 counts as true; the body needs at least four bytes.
             return new[] { bytes[0] == 1, bytes[1] == 1, bytes[2] == 1, bytes[3] == 1 };
         }

@@ -17,7 +17,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
 
         public object ToModel(object commandData)
         {
-            var bytes = (commandData as Command.Command).Body;
+            var bytes = (commandData as Model.Command.Command).Body;
             return new TransmitterVO
             {
                 HubFirmwareVersion = $"{AdapterUtils.ByteToVersion(bytes[16]).ToString("0.0", CultureInfo.InvariantCulture)}.{bytes[17]}",

@@ -1,6 +1,5 @@
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
-using LorneDex.WS800.Model.Scan;
 using LorneDex.WS800.Repository.Command.Adapter;
 using System;
 using System.Text;

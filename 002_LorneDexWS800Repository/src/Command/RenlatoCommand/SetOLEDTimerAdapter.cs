@@ -14,13 +14,13 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             var data = new byte[1];
             // This mirrors the decode in GetInitAdapter: the mode goes in the top two bits, so
             // DimAfter must stay within 0 to 63 or it spills into them.
-            if (oledTimer.OledMode == OLEDModeEnum.Totem)
+            if (oledTimer.OledMode == OLEDModeEnum.BrightIfAnyTxOnline)
                 data[0] = (byte)oledTimer.DimAfter;
 
-            if (oledTimer.OledMode == OLEDModeEnum.UltraPi)
+            if (oledTimer.OledMode == OLEDModeEnum.BrightAtSyncing)
                 data[0] = (byte)(0x40 + oledTimer.DimAfter);
 
-            if (oledTimer.OledMode == OLEDModeEnum.ActiveEcho)
+            if (oledTimer.OledMode == OLEDModeEnum.AlwayBright)
                 data[0] = (byte)(0x80 + oledTimer.DimAfter);
             return data;
         }

@@ -16,7 +16,7 @@ namespace LorneDex.WS800.Repository.Command.TXAdapter
 
         public object ToModel(object commandData)
         {
-            var bytes = (commandData as Command.Command).Body;
+            var bytes = (commandData as Model.Command.Command).Body;
             var txInfo = new Model.TX.TxInfoModel
             {
                 SerialNumber = new SerialModel { MID = bytes[0], LS = bytes[1] },

@@ -10,6 +10,8 @@ using System.Xml.Serialization;
 using log4net;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using Slot = LorneDex.WS800.Model.Slot;
+using SystemStatus = LorneDex.WS800.Model.SystemStatus;
 
 namespace LorneDex.WS800.Repository.Repository.ImportExport
 {
@@ -64,21 +66,21 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
         {
             var receiver = new Receiver
             {
-                ConType = SystemStatus.ConnectionType.NONE,
+                ConType = SystemStatus.ConnectionType.Offline,
                 ReceiverVersion = 3.7,
                 Address = "",
-                ChannelCount = Slot.ChannelMode.NONE,
+                ChannelCount = Slot.ChannelMode.Stage,
                 Ethernet = new EthernetModel
                 {
                     Gateway = "0.0.0.0",
                     IdAddress = "0.0.0.0",
                     SubnetMask = "0.0.0.0",
                 },
-                PhantomMode = PhantomPowerModeEnum.ON_1MOHM,
-                HeadphoneJackMode = HeadphoneModeEnum.MONO,
+                PhantomMode = PhantomPowerModeEnum.On,
+                HeadphoneJackMode = HeadphoneModeEnum.HeadphoneMode,
                 OLEDTimeout = new OLEDModel
                 {
-                    OledMode = OLEDModeEnum.TX_INFO,
+                    OledMode = OLEDModeEnum.BrightIfAnyTxOnline,
                     DimAfter = 1
                 },
                 Name = String.Empty,
@@ -87,21 +89,21 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
                 SystemStatus = new SystemStatus.ReceiverSystemStatus
                 {
                     Alert = ConverterHelper.GetUIString("MAIN_NO_ALERT"),
-                    CommLink = SystemStatus.CommLink.NONE,
-                    Connection = SystemStatus.ConnectionType.NONE
+                    CommLink = SystemStatus.CommLink.Offline,
+                    Connection = SystemStatus.ConnectionType.Offline
                 }
             };
 
-            if (receiverMode == ReceiverMode.WS800)
+            if (receiverMode == ReceiverMode.WS840)
             {
-                receiver.Mode = ReceiverMode.WS800;
+                receiver.Mode = ReceiverMode.WS840;
             }
             else
             {
-                // Any mode other than WS800, IS12 and INFOCASTER is stored as INFOCASTER_MINI.
-                receiver.Mode = receiverMode == ReceiverMode.IS12 ? ReceiverMode.IS12 :
-                    receiverMode == ReceiverMode.INFOCASTER ? ReceiverMode.INFOCASTER :
-                    ReceiverMode.INFOCASTER_MINI;
+                // Any mode other than WS840, WS880 and Renlato is stored as Dialog10.
+                receiver.Mode = receiverMode == ReceiverMode.WS880 ? ReceiverMode.WS880 :
+                    receiverMode == ReceiverMode.Renlato ? ReceiverMode.Renlato :
+                    ReceiverMode.Dialog10;
             }
 
             // The number of slots is the enum's underlying integer value. A cast from an enum to
@@ -129,40 +131,40 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
                     Name = (ConverterHelper.GetUIString("SLOT_TITLE") + (i + 1)),
                     Battery = new Slot.BatteryModel(),
                     Alert = ConverterHelper.GetUIString("SLOTALERT_NOALERT"),
-                    AesEncryption = Slot.AesEncryption.ON,
+                    AesEncryption = Slot.AesEncryption.On,
                     AseKey = "TESTAES",
                     AudioLevel = 0,
                     Ber = 0,
-                    ButtonMode = Slot.TxButtonMode.MUTE,
-                    OldTXButtonMode = Slot.TxButtonMode.MUTE,
+                    ButtonMode = Slot.TxButtonMode.PushToMute,
+                    OldTXButtonMode = Slot.TxButtonMode.PushToMute,
                     Headphone = new Slot.Volumn(),
                     I2SMode = false,
-                    LowCut = Slot.LowCut.OFF,
-                    OldLowCut = Slot.LowCut.OFF,
+                    LowCut = Slot.LowCut.Off,
+                    OldLowCut = Slot.LowCut.Off,
                     MainOutput = new Slot.Volumn(),
-                    MuteMode = Slot.MuteModeEnum.UNMUTE,
-                    Pad = Slot.AudioPad.OFF,
-                    PowerSwitchMode = Slot.PowerSwitchMode.OFF,
-                    OldPowerSwitchMode = Slot.PowerSwitchMode.OFF,
+                    MuteMode = Slot.MuteModeEnum.Hard,
+                    Pad = Slot.AudioPad.Off,
+                    PowerSwitchMode = Slot.PowerSwitchMode.OnOff,
+                    OldPowerSwitchMode = Slot.PowerSwitchMode.OnOff,
                     RfChannel = new Slot.Channel
                     {
                         ChannelNumber = i
                     },
-                    SlotMode = Slot.ChannelMode.NONE,
+                    SlotMode = Slot.ChannelMode.Stage,
                     SlotNumber = (i + 1),
-                    StandbyMode = Slot.RFStandbyMode.OFF,
-                    OldRFStandbyMode = Slot.RFStandbyMode.OFF,
-                    Sync = Slot.SyncStatus.ONLINE,
+                    StandbyMode = Slot.RFStandbyMode.Disabled,
+                    OldRFStandbyMode = Slot.RFStandbyMode.Disabled,
+                    Sync = Slot.SyncStatus.SyncOK,
                     TourMode = false,
                     TxGainLock = false,
-                    TxLock = Slot.TxLock.UNLOCKED,
-                    OldTxLock = Slot.TxLock.UNLOCKED,
+                    TxLock = Slot.TxLock.Off,
+                    OldTxLock = Slot.TxLock.Off,
                     TxPreampGain = 0,
                     OldTxPreampGain = 0,
-                    TxRfPower = Slot.TxRfPower.R50MW,
-                    OldTxRFPower = Slot.TxRfPower.R50MW,
-                    TxStatus = Slot.TxStatus.READY,
-                    TxType = Slot.TransmiterType.RENLATO,
+                    TxRfPower = Slot.TxRfPower.mw50,
+                    OldTxRFPower = Slot.TxRfPower.mw50,
+                    TxStatus = Slot.TxStatus.Off,
+                    TxType = Slot.TransmiterType.Bodypack,
                     IsOnlineMode = false
                 });
             }
@@ -239,9 +241,9 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
                 
                 
             };
-            // INFOCASTER gets 4 GPIO pins and INFOCASTER_MINI gets 2, both with GPIOType defaults.
-            // Every other model gets 25 pins with explicit NONE/UNKNOWN settings.
-            if (receiverMode == ReceiverMode.INFOCASTER)
+            // Renlato gets 4 GPIO pins and Dialog10 gets 2, both with GPIOType defaults.
+            // Every other model gets 25 pins with explicit unused/UNASSERTED settings.
+            if (receiverMode == ReceiverMode.Renlato)
             {
                 receiver.GPIO = new GPIOModel
                 {
@@ -254,7 +256,7 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
                     }
                 };
             }
-            else if(receiverMode == ReceiverMode.INFOCASTER_MINI)
+            else if(receiverMode == ReceiverMode.Dialog10)
             {
                 receiver.GPIO = new GPIOModel
                 {
@@ -272,10 +274,10 @@ namespace LorneDex.WS800.Repository.Repository.ImportExport
                 {
                     gpioTypeList.Add(new GPIOType
                     {
-                        PinConfig = PinConfigEnum.NONE,
-                        GPIOState = GPIOStateEnum.UNKNOWN,
+                        PinConfig = PinConfigEnum.unused,
+                        GPIOState = GPIOStateEnum.UNASSERTED,
                         SlotAssignment = 0,
-                        SignalAssignment = SignalAssignmentEnum.NONE
+                        SignalAssignment = SignalAssignmentEnum.LogicMute
                     });
                 }
                 receiver.GPIO = new GPIOModel

@@ -284,9 +284,9 @@ namespace LorneDex.WS800.Repository.Repository.OfflineMode
 
             XmlSerializer serializer = new XmlSerializer(typeof(ReceiverDocument));
             StreamWriter writer;
-            // The file always goes to the current working directory and overwrites any existing
+            // A relative name goes to the current working directory; the file overwrites any existing
             // file of that name.
-            writer = new StreamWriter(System.IO.Directory.GetCurrentDirectory() + "\\" + xmlFileName, false);
+            writer = new StreamWriter(Path.Combine(System.IO.Directory.GetCurrentDirectory(), xmlFileName), false);
             serializer.Serialize(writer, receiver);
             writer.Flush();
             writer.Close();

@@ -1,0 +1,243 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LorneDex.WS800.Model;
+using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Model.GPIO;
+using LorneDex.WS800.Model.ModelVO;
+using LorneDex.WS800.Model.Slot;
+using LorneDex.WS800.Repository.Command.Builder;
+using LorneDex.WS800.Repository.Command.Extension;
+using Xunit;
+using Command = LorneDex.WS800.Model.Command.Command;
+using SlotModel = LorneDex.WS800.Model.Slot.Slot;
+
+namespace LorneDex.WS800.Tests
+{
+    /// <summary>
+    /// Reply bodies built by hand from the layouts the adapters read, decoded the way the program
+    /// does (Parse on the connection's family, then ToModel), and each Set body read back by its
+    /// Get twin.
+    /// </summary>
+    public class AdapterTests
+    {
+        private static object Decode(ICommandType id, byte[] body, int slot = 0)
+        {
+            var frame = new List<byte> { 0xFD, 0, (byte)slot, id.GetValue(), (byte)body.Length };
+            frame.AddRange(body);
+            frame.Add(0xFE);
+            var mode = id is RenlatoCommandType ? ReceiverMode.Renlato : ReceiverMode.Undefined;
+            return GenericCommandBuilder.Parse(frame.ToArray(), mode).ToModel();
+        }
+
+        private static byte[] SetBody(ICommandType id, object model, int slot = 0) =>
+            new Command { Id = id, Slot = slot }.ToCommand(model).Body;
+
+        // A WS800 status reply for four slots; slot 1 (the second record) carries the values.
+        private static byte[] Ws800Status(byte[] settings = null, byte main = 88, byte hp = 103)
+        {
+            var body = new byte[57];
+            var record = new byte[] { 40, 35, 24, 7, 0xCA, 0xAE, 5, 80, main, hp, 0x62, 0x10, 0x1F, 0x55 };
+            if (settings != null) (record[5], record[10], record[12]) = (settings[0], settings[1], settings[2]);
+            record.CopyTo(body, 14);
+            body[56] = 0b00000101;
+            return body;
+        }
+
+        // A WS800 GetInit reply: 8-slot compressed model 10, version 3.9, 2016-03-14.
+        private static byte[] Ws800Init(byte oled = 0x4A) => new byte[]
+        {
+            0, 1, 2, 3, 0x8A, 39, 0x52, 31, 14, 0, 1, 2, 1, 0, 0, 0, 1, 0, 0, 0,
+            11, 0, 0, 0, 0b11, 0x0F, 6, oled, 1
+        };
+
+        // A Dialog 20 status reply: per-slot bytes interleaved (slot 1 even, slot 2 odd), then options.
+        private static byte[] RenlatoStatus(byte[] slot1 = null)
+        {
+            slot1 ??= new byte[] { 50, 95, 30, 0xE7, 24, 7, 5, 0xD7, 15 };
+            var slot2 = new byte[] { 100, 40, 20, 0x08, 48, 0, 9, 0x28, 30 };
+            var body = new byte[19];
+            for (var k = 0; k < 9; k++) (body[2 * k], body[2 * k + 1]) = (slot1[k], slot2[k]);
+            body[18] = 0xA3;
+            return body;
+        }
+
+        // A Dialog 20 USB-C GetInit reply.
+        private static byte[] RenlatoInit(byte mainA = 90, byte oled = 0x94) => new byte[]
+        {
+            0, 0, 1, 2, 0, 0, 0, 9, 3, 0x19, mainA, 105, 97, oled, 2, 6, 12, 15, 13, 7
+        };
+
+        [Fact]
+        public void Ws800StatusDecodesEachFourteenByteRecordAndTheMuteBitmap()
+        {
+            var slots = (List<SlotModel>)Decode(CommandType.ReadStatus, Ws800Status(), slot: 4);
+
+            Assert.Equal(4, slots.Count);
+            var s = slots[1];
+            Assert.Equal(6, s.SlotNumber);
+            Assert.Equal((7, 40, 35, 1, 0), (s.RfChannel.ChannelNumber, s.RfChannel.RfSignalA, s.RfChannel.RfSignalB, s.RfChannel.RfClipA, s.RfChannel.RfClipB));
+            Assert.Equal((50, Diversity.AntenaB, TxStatus.Mute), (s.AudioLevel, s.RfChannel.Diversity, s.TxStatus));
+            Assert.Equal((AesEncryption.On, PowerSwitchMode.OnOn, TxRfPower.mw50, LowCut.On, AudioPad.On),
+                (s.AesEncryption, s.PowerSwitchMode, s.TxRfPower, s.LowCut, s.Pad));
+            Assert.Equal((5, 80, BatteryType.Alkaline), (s.Battery.RunTimeHour, s.Battery.Level, s.Battery.BatteryType));
+            Assert.Equal((-12, 3), (s.MainOutput.Level, s.Headphone.Level));
+            Assert.Equal((RFStandbyMode.Enabled, 528, true), (s.StandbyMode, s.Ber, s.TxGainLock));
+            Assert.Equal((TxButtonMode.PushToTalk, TransmiterType.Podium, MuteModeEnum.Logic, TxLock.On, 21),
+                (s.ButtonMode, s.TxType, s.MuteMode, s.TxLock, s.TxPreampGain));
+            Assert.Equal(new[] { 1, 0, 1, 0, 0, 0, 0, 0 }, Receiver.HP_MUTE_DATA);
+        }
+
+        [Fact]
+        public void Ws800InitDecodesIdentityVersionsDateAndTheLongReplyFields()
+        {
+            var r = (Receiver)Decode(CommandType.GetInit, Ws800Init());
+
+            Assert.Equal((1, 2, 3), (r.Serial.MSB, r.Serial.MID, r.Serial.LS));
+            Assert.Equal((ReceiverMode.WS880, 8, AudioConnectorType.Euroblock, false, true), (r.Mode, r.Slots.Count, r.AudioConnector, r.IsDante, r.Compressed));
+            Assert.Equal(("DS88-E-D-C-C-M915", ChannelMode.Conference, true), (r.Model, r.ChannelCount, r.Band));
+            Assert.Equal((3.9, 3.1, false), (r.ReceiverVersion, r.MUX, r.VisibleTourMode));
+            Assert.Equal(new DateTime(2016, 3, 14), r.DateCode);
+            Assert.Equal(258, r.TotalHours.TotalHours);
+            Assert.Equal(new[] { false, false, true, true, false, false, true, true }, r.Slots.Select(x => x.I2SMode));
+            Assert.Equal((1.1, PhantomPowerModeEnum.On, HeadphoneModeEnum.BalancedMode), (r.PCBVersion, r.PhantomMode, r.HeadphoneJackMode));
+            Assert.Equal((15, 6, true), ((int)r.CardsPresent, r.PLLMode, r.DanteAvalaible));
+            Assert.Equal((OLEDModeEnum.BrightAtSyncing, 10), (r.OLEDTimeout.OledMode, r.OLEDTimeout.DimAfter));
+        }
+
+        [Fact]
+        public void RenlatoStatusSplitsTheInterleavedSlotsAndReadsOptionAndAlertBits()
+        {
+            var slots = (List<SlotModel>)Decode(RenlatoCommandType.ReadStatus, RenlatoStatus());
+
+            var (a, b) = (slots[0], slots[1]);
+            Assert.Equal((1, 2), (a.SlotNumber, b.SlotNumber));
+            Assert.Equal((50, 162, 95, 0, 100), (a.RfChannel.RfSignalA, a.RfChannel.RfSignalAX, a.RfChannel.RfSignalB, a.RfChannel.RfSignalBX, b.RfChannel.RfSignalA));
+            Assert.Equal((TxStatus.On, 62, PowerSwitchMode.OnMute, TxRfPower.mw25, LowCut.On, Diversity.AntenaB),
+                (a.TxStatus, a.Battery.Level, a.PowerSwitchMode, a.TxRfPower, a.LowCut, a.RfChannel.Diversity));
+            Assert.Equal((50, 7, 5, TxLock.On, TransmiterType.Podium, TxButtonMode.PushToTalk, MuteModeEnum.Logic, 1),
+                (a.AudioLevel, a.Ber, a.RfChannel.ChannelNumber, a.TxLock, a.TxType, a.ButtonMode, a.MuteMode, a.MainOutput.Mute));
+            Assert.Equal((15, AudioPad.On, 30, AudioPad.Off), (a.TxPreampGain, a.Pad, b.TxPreampGain, b.Pad));
+            Assert.Equal((TxStatus.Off, 0, PowerSwitchMode.OnOn, TxRfPower.mw1, LowCut.Off, Diversity.AntenaA),
+                (b.TxStatus, b.Battery.Level, b.PowerSwitchMode, b.TxRfPower, b.LowCut, b.RfChannel.Diversity));
+            Assert.Equal((100, 9, TxLock.Off, TransmiterType.Boundary, TxButtonMode.PushToMute, MuteModeEnum.Hard, 0),
+                (b.AudioLevel, b.RfChannel.ChannelNumber, b.TxLock, b.TxType, b.ButtonMode, b.MuteMode, b.MainOutput.Mute));
+            Assert.Equal((1, 1, 1, 0), (a.Headphone.Mute, b.Headphone.Mute, a.AutoScan, b.AutoScan));
+            Assert.Equal((RFStandbyMode.Disabled, RFStandbyMode.Enabled, RenlatoChannelMode.Narrow), (a.StandbyMode, b.StandbyMode, b.ChannelMode));
+        }
+
+        [Fact]
+        public void RenlatoInitDecodesModelLevelsOledAndCardVersions()
+        {
+            var r = (Receiver)Decode(RenlatoCommandType.GetInit, RenlatoInit());
+
+            Assert.Equal((ReceiverMode.Renlato, 2, "Dialog 20 USBC"), (r.Mode, r.Slots.Count, r.Model));
+            Assert.Equal((-10, 5, -3, -3), (r.Slots[0].MainOutput.Level, r.Slots[1].MainOutput.Level, r.Slots[0].Headphone.Level, r.Slots[1].Headphone.Level));
+            Assert.Equal(("0258-0009-07", 4.1, 1.3), (r.DaySN, r.PCBVersion, r.MUX));
+            Assert.Equal((OLEDModeEnum.AlwayBright, 20), (r.OLEDTimeout.OledMode, r.OLEDTimeout.DimAfter));
+            Assert.Equal(new[] { "1.2.2", "1.5.6" }, r.RXCards.Select(c => c.FrFirmwareVersion));
+        }
+
+        [Fact]
+        public void GpioAndEthernetRepliesDecodeTheirFields()
+        {
+            var gpio = (GPIOModel)Decode(CommandType.ReadGpioConfig, new byte[] { 0xAA, 0x03, 0x00, 0x00 });
+            Assert.True(gpio.IsRS232);
+            Assert.Equal(new[] { PinConfigEnum.output, PinConfigEnum.output, PinConfigEnum.unused }, gpio.Pins.Select(p => p.PinConfig));
+            var pin = gpio.Pins[0];
+            Assert.Equal((2, SignalAssignmentEnum.LowBattery, GPIOStateEnum.ASSERTED), (pin.SlotAssignment, pin.SignalAssignment, pin.GPIOState));
+
+            Assert.Equal(new[] { true, false, true, false }, (bool[])Decode(RenlatoCommandType.ReadGPIOConfig, new byte[] { 1, 0, 1, 2 }));
+
+            var net = (EthernetModel)Decode(CommandType.GetEnet, new byte[] { 10, 0, 0, 20, 255, 255, 255, 0, 10, 0, 0, 1, 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E, 1 });
+            Assert.Equal(("10.0.0.20", "255.255.255.0", "10.0.0.1", "00-1A-2B-3C-4D-5E", true),
+                (net.IdAddress, net.SubnetMask, net.Gateway, net.MacAddress, net.EnableDHCP));
+        }
+
+        private static string Describe(object model) => model switch
+        {
+            List<string> names => string.Join("|", names),
+            List<bool> flags => string.Join("|", flags),
+            EthernetModel e => $"{e.IdAddress} {e.SubnetMask} {e.Gateway} {e.MacAddress} {e.EnableDHCP}",
+            GPIOModel g => $"{g.IsRS232} " + string.Join("|", g.Pins.Select(p => $"{p.PinConfig},{p.SlotAssignment},{p.SignalAssignment},{p.GPIOState}")),
+            Receiver { Mode: ReceiverMode.Renlato } r => $"{r.Slots[0].MainOutput.Level} {r.OLEDTimeout.OledMode} {r.OLEDTimeout.DimAfter}",
+            Receiver r when r.OLEDTimeout != null => $"{r.OLEDTimeout.OledMode} {r.OLEDTimeout.DimAfter}",
+            Receiver r => $"{r.AnttenA}",
+            List<SlotModel> slots => DescribeSlot(slots[0].SlotNumber == 1 && slots.Count == 2 ? slots[0] : slots[1]),
+            List<Preset> presets => presets.Single(p => p.PresetNumber == 2).Name,
+            RedundancySetting redundancy => $"{redundancy.Enabled}",
+            _ => model?.ToString()
+        };
+
+        private static string DescribeSlot(SlotModel s) =>
+            $"{s.MainOutput.Level} {s.Headphone.Level} {s.RfChannel.ChannelNumber} {s.TxPreampGain} {s.AesEncryption} {s.PowerSwitchMode} " +
+            $"{s.TxRfPower} {s.LowCut} {s.Pad} {s.TxGainLock} {s.StandbyMode} {s.ButtonMode} {s.TxType} {s.MuteMode} {s.TxLock}";
+
+        public static IEnumerable<object[]> SetGetTwins()
+        {
+            object[] Row(ICommandType set, object model, ICommandType get, Func<byte[], byte[]> reply, object expected) =>
+                new[] { set, model, get, reply, expected };
+            byte[] Same(byte[] body) => body;
+
+            var slot = new SlotModel
+            {
+                AesEncryption = AesEncryption.On, PowerSwitchMode = PowerSwitchMode.OnOn, TxRfPower = TxRfPower.mw25,
+                LowCut = LowCut.On, Pad = AudioPad.Off, TxGainLock = true, StandbyMode = RFStandbyMode.Enabled,
+                ButtonMode = TxButtonMode.PushToMute, TxType = TransmiterType.HandHeld, MuteMode = MuteModeEnum.Logic, TxLock = TxLock.On,
+                TxPreampGain = 12
+            };
+            slot.RfChannel.ChannelNumber = 6;
+            var gpio = new GPIOModel
+            {
+                IsRS232 = false,
+                Pins = new List<GPIOType>
+                {
+                    new GPIOType { PinConfig = PinConfigEnum.input, SlotAssignment = 5, SignalAssignment = SignalAssignmentEnum.LowBattery, GPIOState = GPIOStateEnum.ASSERTED },
+                    new GPIOType { PinConfig = PinConfigEnum.output, SlotAssignment = 1 }
+                }
+            };
+            var net = new EthernetModel { IdAddress = "10.1.2.3", SubnetMask = "255.255.0.0", Gateway = "10.1.0.1", MacAddress = "00-1A-2B-3C-4D-5E", EnableDHCP = true };
+
+            // The reply is the set body itself where the receiver stores and returns it whole.
+            yield return Row(CommandType.SetName, "MIC 7", CommandType.GetNames, Same, "MIC 7");
+            yield return Row(CommandType.SetRcvrName, "STAGE LEFT", CommandType.GetRcvrName, Same, "STAGE LEFT");
+            yield return Row(CommandType.SetEnet, net, CommandType.GetEnet, Same, Describe(net));
+            yield return Row(CommandType.SetGpioConfig, gpio, CommandType.ReadGpioConfig, Same, Describe(gpio));
+            yield return Row(CommandType.SetTourMode, new List<int> { 1, 0, 1, 1 }, CommandType.GetTourMode, Same, "True|False|True|True");
+            yield return Row(CommandType.SetAeSkey, "K3Y-42", CommandType.GetAesKey, Same, "K3Y-42");
+            yield return Row(RenlatoCommandType.SetTourMode, new List<int> { 0, 1 }, RenlatoCommandType.GetTourMode, Same, "False|True");
+            yield return Row(RenlatoCommandType.SetAESKey, "SECRET", RenlatoCommandType.GetAESKey, Same, "SECRET");
+            yield return Row(RenlatoCommandType.SetTXName, "mic 1", RenlatoCommandType.GetTXNames, Same, "MIC 1");
+            yield return Row(RenlatoCommandType.SetTXName, "mic 1", RenlatoCommandType.GetNames, Same, "MIC 1");
+            yield return Row(RenlatoCommandType.SetRcvrName, "HALL", RenlatoCommandType.GetRcvrName, Same, "HALL".PadRight(26));
+            // Values the receiver reports inside a larger reply, at the place the Get adapter reads.
+            yield return Row(CommandType.SavePreset, new Preset { PresetNumber = 2, Name = "LIVE" }, CommandType.GetPresetNames,
+                b => new byte[20].Select(_ => (byte)' ').Concat(b.Skip(1)).Concat(new byte[10]).ToArray(), "LIVE      ");
+            yield return Row(CommandType.SetOledTimer, new OLEDModel { OledMode = OLEDModeEnum.BrightAtSyncing, DimAfter = 25 }, CommandType.GetInit,
+                b => Ws800Init(oled: b[0]), "BrightAtSyncing 25");
+            yield return Row(CommandType.SetAtten, new List<int> { 0, -5 }, CommandType.GetAtten, b => new[] { b[1] }, "-5");
+            yield return Row(CommandType.SetAtten, new List<int> { 1, 0 }, CommandType.GetAtten, b => new[] { b[1] }, "1");
+            yield return Row(CommandType.SetMainVolume, -20, CommandType.ReadStatus, b => Ws800Status(main: b[0]), "-20 3 7 21 On OnOn mw50 On On True Enabled PushToTalk Podium Logic On");
+            yield return Row(CommandType.SetTelem, slot, CommandType.ReadStatus, b => Ws800Status(settings: b),
+                "-12 3 7 21 On OnOn mw25 On Off True Enabled PushToMute HandHeld Logic On");
+            yield return Row(RenlatoCommandType.SetVolume, -7, RenlatoCommandType.GetInit, b => RenlatoInit(mainA: b[0]), "-7 AlwayBright 20");
+            yield return Row(RenlatoCommandType.SetOLEDTimer, new OLEDModel { OledMode = OLEDModeEnum.BrightAtSyncing, DimAfter = 9 }, RenlatoCommandType.GetInit,
+                b => RenlatoInit(oled: b[0]), "-10 BrightAtSyncing 9");
+            // SetTXParams [0] channel, [1] gain, [2] RF power, [4] power switch, [5] button, [6] mute mode,
+            // [7] lock, [10] low cut, placed in the status bits of slot 1 (TX locked, RF A).
+            yield return Row(RenlatoCommandType.SetTXParams, slot, RenlatoCommandType.ReadStatus,
+                b => RenlatoStatus(new byte[] { 50, 95, 30, (byte)(3 | b[4] << 2 | b[2] << 4 | b[10] << 6), 24, 7, b[0], (byte)(b[7] | 1 << 1 | b[5] << 4 | b[6] << 6), b[1] }),
+                "0 0 6 12 Off OnOn mw25 On On False Disabled PushToMute Bodypack Logic On");
+            yield return Row(RenlatoCommandType.SetRedundancy, true, RenlatoCommandType.GetRedundancy, b => new[] { b[0], (byte)0, (byte)0 }, "True");
+        }
+
+        [Theory]
+        [MemberData(nameof(SetGetTwins))]
+        public void EachSetBodyIsReadBackByItsGetTwin(ICommandType set, object model, ICommandType get, Func<byte[], byte[]> reply, string expected)
+        {
+            var body = SetBody(set, model);
+
+            Assert.Equal(expected, Describe(Decode(get, reply(body))));
+        }
+    }
+}
