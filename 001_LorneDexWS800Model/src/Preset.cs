@@ -10,6 +10,6 @@ namespace LorneDex.WS800.Model
 
         public bool IsLoad { get; set; }
 
-        public bool Visible { get; set; }
+        public bool Visible { get; set; } = true;
     }
 }
