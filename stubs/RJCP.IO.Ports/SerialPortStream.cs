@@ -57,7 +57,14 @@ namespace RJCP.IO.Ports
         public bool DtrEnable
         {
             get { return _port.DtrEnable; }
-            set { _port.DtrEnable = value; }
+            set
+            {
+                // A pseudo-terminal (the port of a device stand-in) has no modem lines: there DTR is
+                // not signalled, where System.IO.Ports would fail with "Inappropriate ioctl".
+                if (_port.IsOpen && _port.PortName.StartsWith("/dev/pts/"))
+                    return;
+                _port.DtrEnable = value;
+            }
         }
 
         public int ReadTimeout

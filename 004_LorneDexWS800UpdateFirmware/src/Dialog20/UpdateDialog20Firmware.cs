@@ -6,7 +6,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using LorneDex.WS800.Model.Connection;
 using LorneDex.WS800.Model.Update;
-using LorneDex.WS800.Repository.PlatFormInfo;
 
 namespace LorneDex.WS800.UpdateFirmware.Dialog20
 {
@@ -295,9 +294,9 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20
 
 		/// <summary>
 		/// The int.MaxValue split keeps each Skip within an int count; with an int from, parte is
-		/// always 0 except when from equals int.MaxValue.
+		/// always 0 except when from equals int.MaxValue. Without len it takes a 128-byte Mondo chunk.
 		/// </summary>
-		protected byte[] GetDataToSend(List<byte> fileBytes, int from, int len)
+		protected byte[] GetDataToSend(List<byte> fileBytes, int from, int len = 128)
 		{
 			var result = new List<byte>();
 

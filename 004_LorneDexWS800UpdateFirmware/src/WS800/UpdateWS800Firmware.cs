@@ -1,4 +1,3 @@
-using LorneDex.WS800.Repository.PlatFormInfo;
 
 namespace LorneDex.WS800.UpdateFirmware.WS800
 {

@@ -18,7 +18,7 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
 
 		private readonly bool _NewD20;
 
-		public UpdateBootloader(string masterPort, string updatePort, bool newD20)
+		public UpdateBootloader(string masterPort, string updatePort, bool newD20 = false)
 		{
 			_masterPort = masterPort;
 			_updatePort = updatePort;
@@ -65,14 +65,14 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
 					         EventHandler(UpdateEventType.LoadFirmwareDone, firmware.FileSize);
 
 					         EventHandler(UpdateEventType.SendInitCommand);
-					         var conn = ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.RENLATO, Model.ReceiverMode.Processor);
+					         var conn = ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.Com, Model.ReceiverMode.Renlato);
 					         conn.Write(GetInitCommand());
 
 					         // Gives the device a second after the flash command before the update
 					         // port is opened.
 					         System.Threading.Thread.Sleep(1000);
 
-					         var connection = (RSConnection)ConnectionManager.Instance.CreateNew(_updatePort, ConnectionType.RENLATO, Model.ReceiverMode.Processor);
+					         var connection = (RSConnection)ConnectionManager.Instance.CreateNew(_updatePort, ConnectionType.Com, Model.ReceiverMode.Renlato);
 					         connection.ComPort.ReadTimeout = -1;
 					         connection.ComPort.WriteTimeout = -1;
 					         connection.ComPort.DtrEnable = false;

@@ -32,6 +32,11 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
             throw new NotImplementedException();
         }
 
+        protected override System.Collections.Generic.List<byte> CreateStartPacket(Model.Update.FirmwareInfo firmware)
+        {
+            throw new NotImplementedException();
+        }
+
         public override void Update()
         {
             throw new NotImplementedException();

@@ -53,6 +53,15 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The Mondo image is not sent as DFU packets: its start is the SendMondoStart command that
+        /// Update builds.
+        /// </summary>
+        protected override List<byte> CreateStartPacket(FirmwareInfo firmware)
+        {
+            throw new NotImplementedException();
+        }
+
         public override string GetUpdateFile()
         {
             return this.MondoFile;
@@ -90,7 +99,7 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
                     EventHandler(UpdateEventType.LoadFirmwareDone, info.FileSize);
                     //Start
                     ConnectionManager.Instance.Remove(_master);
-                    comm = new SystemRSConnection(_master, ReceiverMode.LoddiVortex, false);
+                    comm = new SystemRSConnection(_master, ReceiverMode.Renlato, false);
                     ConnectionManager.Instance.Add(comm);
                     comm.ComPort.DataReceived += ComPort_DataReceived;
 
@@ -269,8 +278,8 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
                         comm.ComPort.DataReceived -= ComPort_DataReceived;
                     }
                     RenlatoSynchronizeThread.Instance.Stop();
-                    ConnectionManager.Instance.CreateNew(_master, type: ConnectionType.COM,
-                        mode: ReceiverMode.LoddiVortex, starting: false);
+                    ConnectionManager.Instance.CreateNew(_master, type: ConnectionType.Com,
+                        mode: ReceiverMode.Renlato, starting: false);
                     EventHandler(UpdateEventType.Done);
                 }
             });

@@ -68,7 +68,7 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 				// connection is the only one registered for it.
 				ConnectionManager.Instance.Remove(_port);
 
-				var connection = new SystemRSConnection(_port, Model.ReceiverMode.Decoder);
+				var connection = new SystemRSConnection(_port, Model.ReceiverMode.Undefined);
 				ConnectionManager.Instance.Add((IConnection)connection);
 
 				connection.Write(GetInitCommand());
