@@ -47,9 +47,141 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string ABOUT_CHANNELS {
+            get {
+                return ResourceManager.GetString("ABOUT_CHANNELS", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_DATE_CODE {
+            get {
+                return ResourceManager.GetString("ABOUT_DATE_CODE", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_EE_VERSION {
+            get {
+                return ResourceManager.GetString("ABOUT_EE_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_FIRMWARE_VERSION {
+            get {
+                return ResourceManager.GetString("ABOUT_FIRMWARE_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_INSTALL_COMPANY {
+            get {
+                return ResourceManager.GetString("ABOUT_INSTALL_COMPANY", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_JOB_NAME {
+            get {
+                return ResourceManager.GetString("ABOUT_JOB_NAME", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_MODEL {
+            get {
+                return ResourceManager.GetString("ABOUT_MODEL", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_MUX_VERSION {
+            get {
+                return ResourceManager.GetString("ABOUT_MUX_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_NOTES {
+            get {
+                return ResourceManager.GetString("ABOUT_NOTES", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_PCB_VERSION {
+            get {
+                return ResourceManager.GetString("ABOUT_PCB_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_RECEIVER_CARDS {
+            get {
+                return ResourceManager.GetString("ABOUT_RECEIVER_CARDS", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_SERIAL {
+            get {
+                return ResourceManager.GetString("ABOUT_SERIAL", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_SOFTWARE_VERSION {
+            get {
+                return ResourceManager.GetString("ABOUT_SOFTWARE_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_TECHNICIAN {
+            get {
+                return ResourceManager.GetString("ABOUT_TECHNICIAN", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_TEMPERATURE {
+            get {
+                return ResourceManager.GetString("ABOUT_TEMPERATURE", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_TOTAL_HOURS {
+            get {
+                return ResourceManager.GetString("ABOUT_TOTAL_HOURS", resourceCulture);
+            }
+        }
+        
+        public static string ABOUT_TRANSMITTERS {
+            get {
+                return ResourceManager.GetString("ABOUT_TRANSMITTERS", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_BATTERY_RUNTIME_HOURS {
+            get {
+                return ResourceManager.GetString("ALERT_BATTERY_RUNTIME_HOURS", resourceCulture);
+            }
+        }
+        
         public static string ALERT_BATTERY_RUNTIME_ON_SLOT {
             get {
                 return ResourceManager.GetString("ALERT_BATTERY_RUNTIME_ON_SLOT", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_EMAIL_1 {
+            get {
+                return ResourceManager.GetString("ALERT_EMAIL_1", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_EMAIL_2 {
+            get {
+                return ResourceManager.GetString("ALERT_EMAIL_2", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_EMAIL_3 {
+            get {
+                return ResourceManager.GetString("ALERT_EMAIL_3", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_EMAIL_SETUP {
+            get {
+                return ResourceManager.GetString("ALERT_EMAIL_SETUP", resourceCulture);
             }
         }
         
@@ -74,6 +206,18 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string ALERT_ON_CHANNEL {
             get {
                 return ResourceManager.GetString("ALERT_ON_CHANNEL", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_ON_SCREEN {
+            get {
+                return ResourceManager.GetString("ALERT_ON_SCREEN", resourceCulture);
+            }
+        }
+        
+        public static string ALERT_TITLE {
+            get {
+                return ResourceManager.GetString("ALERT_TITLE", resourceCulture);
             }
         }
         
@@ -125,6 +269,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string CHANNEL_FREQ_BAND {
+            get {
+                return ResourceManager.GetString("CHANNEL_FREQ_BAND", resourceCulture);
+            }
+        }
+        
         public static string CHANNEL_FREQ_COLOR {
             get {
                 return ResourceManager.GetString("CHANNEL_FREQ_COLOR", resourceCulture);
@@ -158,6 +308,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string CHANNEL_FREQ_MHZ_4 {
             get {
                 return ResourceManager.GetString("CHANNEL_FREQ_MHZ_4", resourceCulture);
+            }
+        }
+        
+        public static string CHANNEL_FREQ_TITLE {
+            get {
+                return ResourceManager.GetString("CHANNEL_FREQ_TITLE", resourceCulture);
             }
         }
         
@@ -197,6 +353,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string CLOSE {
+            get {
+                return ResourceManager.GetString("CLOSE", resourceCulture);
+            }
+        }
+        
         public static string CMDFORMAT_EXCEPTION_BYTEARRAY {
             get {
                 return ResourceManager.GetString("CMDFORMAT_EXCEPTION_BYTEARRAY", resourceCulture);
@@ -209,9 +371,51 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string COMMON_BTN_APPLY {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_APPLY", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_CANCEL {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_CANCEL", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_HELP {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_HELP", resourceCulture);
+            }
+        }
+        
         public static string COMMON_BTN_NO {
             get {
                 return ResourceManager.GetString("COMMON_BTN_NO", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_OK {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_OK", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_PRINT {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_PRINT", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_REFRESH {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_REFRESH", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_BTN_YES {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_YES", resourceCulture);
             }
         }
         
@@ -353,6 +557,18 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string DIVERSITY_ANTENNAA {
+            get {
+                return ResourceManager.GetString("DIVERSITY_ANTENNAA", resourceCulture);
+            }
+        }
+        
+        public static string DIVERSITY_ANTENNAB {
+            get {
+                return ResourceManager.GetString("DIVERSITY_ANTENNAB", resourceCulture);
+            }
+        }
+        
         public static string DOWNLOAD {
             get {
                 return ResourceManager.GetString("DOWNLOAD", resourceCulture);
@@ -395,6 +611,54 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string EMAIL_SETUP_PASSWORD {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_PASSWORD", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_PORT {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_PORT", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_SECURITY {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_SECURITY", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_SEND_TEST {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_SEND_TEST", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_SENDER {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_SENDER", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_SERVER {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_SERVER", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_TITLE {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string EMAIL_SETUP_USERNAME {
+            get {
+                return ResourceManager.GetString("EMAIL_SETUP_USERNAME", resourceCulture);
+            }
+        }
+        
         public static string ERROR_WHEN_LOADING_DATA {
             get {
                 return ResourceManager.GetString("ERROR_WHEN_LOADING_DATA", resourceCulture);
@@ -428,6 +692,36 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string GET_BETA_FW_DONE {
             get {
                 return ResourceManager.GetString("GET_BETA_FW_DONE", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_DIRECTION {
+            get {
+                return ResourceManager.GetString("GPIO_DIRECTION", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_LOAD_INPUT_PRESET {
+            get {
+                return ResourceManager.GetString("GPIO_LOAD_INPUT_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_LOAD_OUTPUT_PRESET {
+            get {
+                return ResourceManager.GetString("GPIO_LOAD_OUTPUT_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_LOAD_USER_PRESET {
+            get {
+                return ResourceManager.GetString("GPIO_LOAD_USER_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_PIN {
+            get {
+                return ResourceManager.GetString("GPIO_PIN", resourceCulture);
             }
         }
         
@@ -503,9 +797,39 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string GPIO_SAVE_USER_PRESET {
+            get {
+                return ResourceManager.GetString("GPIO_SAVE_USER_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_SIGNAL {
+            get {
+                return ResourceManager.GetString("GPIO_SIGNAL", resourceCulture);
+            }
+        }
+        
         public static string GPIO_SLOT_STATUS {
             get {
                 return ResourceManager.GetString("GPIO_SLOT_STATUS", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_TITLE {
+            get {
+                return ResourceManager.GetString("GPIO_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_USE_GPIO {
+            get {
+                return ResourceManager.GetString("GPIO_USE_GPIO", resourceCulture);
+            }
+        }
+        
+        public static string GPIO_USE_RS232 {
+            get {
+                return ResourceManager.GetString("GPIO_USE_RS232", resourceCulture);
             }
         }
         
@@ -524,6 +848,84 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string HELP_ABOUT_SLOT2_FIRMWARE_VERSION {
             get {
                 return ResourceManager.GetString("HELP_ABOUT_SLOT2_FIRMWARE_VERSION", resourceCulture);
+            }
+        }
+        
+        public static string HELP_ABOUT_WINDOW_TITLE {
+            get {
+                return ResourceManager.GetString("HELP_ABOUT_WINDOW_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_ANTENNA_PLACEMENT_GUIDE {
+            get {
+                return ResourceManager.GetString("HELP_ANTENNA_PLACEMENT_GUIDE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_GROUP_DIALOG10 {
+            get {
+                return ResourceManager.GetString("HELP_GROUP_DIALOG10", resourceCulture);
+            }
+        }
+        
+        public static string HELP_GROUP_DIALOG20 {
+            get {
+                return ResourceManager.GetString("HELP_GROUP_DIALOG20", resourceCulture);
+            }
+        }
+        
+        public static string HELP_GROUP_WS800 {
+            get {
+                return ResourceManager.GetString("HELP_GROUP_WS800", resourceCulture);
+            }
+        }
+        
+        public static string HELP_LIBRARIES_TITLE {
+            get {
+                return ResourceManager.GetString("HELP_LIBRARIES_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_QUICK_START_GUIDE {
+            get {
+                return ResourceManager.GetString("HELP_QUICK_START_GUIDE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_SERIAL_CONTROL_PROTOCOL {
+            get {
+                return ResourceManager.GetString("HELP_SERIAL_CONTROL_PROTOCOL", resourceCulture);
+            }
+        }
+        
+        public static string HELP_SETTING_CHANNEL_PARAMETERS {
+            get {
+                return ResourceManager.GetString("HELP_SETTING_CHANNEL_PARAMETERS", resourceCulture);
+            }
+        }
+        
+        public static string HELP_STANDBY_MODE {
+            get {
+                return ResourceManager.GetString("HELP_STANDBY_MODE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_STANDBY_MODE_CONTENT {
+            get {
+                return ResourceManager.GetString("HELP_STANDBY_MODE_CONTENT", resourceCulture);
+            }
+        }
+        
+        public static string HELP_VISIT_WEBSITE {
+            get {
+                return ResourceManager.GetString("HELP_VISIT_WEBSITE", resourceCulture);
+            }
+        }
+        
+        public static string HELP_WITH_PRESET_UPPER {
+            get {
+                return ResourceManager.GetString("HELP_WITH_PRESET_UPPER", resourceCulture);
             }
         }
         
@@ -884,6 +1286,84 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string RF_SCAN_UP_SHIFT {
             get {
                 return ResourceManager.GetString("RF_SCAN_UP_SHIFT", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_CLEAR {
+            get {
+                return ResourceManager.GetString("RFSCAN_CLEAR", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_FROM {
+            get {
+                return ResourceManager.GetString("RFSCAN_FROM", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_LEVEL {
+            get {
+                return ResourceManager.GetString("RFSCAN_LEVEL", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_OFFLINE {
+            get {
+                return ResourceManager.GetString("RFSCAN_OFFLINE", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_OVERLOAD {
+            get {
+                return ResourceManager.GetString("RFSCAN_OVERLOAD", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_RECALL_BUTTON {
+            get {
+                return ResourceManager.GetString("RFSCAN_RECALL_BUTTON", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_SAVE {
+            get {
+                return ResourceManager.GetString("RFSCAN_SAVE", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_SELECTED {
+            get {
+                return ResourceManager.GetString("RFSCAN_SELECTED", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_SLOT {
+            get {
+                return ResourceManager.GetString("RFSCAN_SLOT", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_START {
+            get {
+                return ResourceManager.GetString("RFSCAN_START", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_STOP {
+            get {
+                return ResourceManager.GetString("RFSCAN_STOP", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_TITLE {
+            get {
+                return ResourceManager.GetString("RFSCAN_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string RFSCAN_TO {
+            get {
+                return ResourceManager.GetString("RFSCAN_TO", resourceCulture);
             }
         }
         

@@ -22,8 +22,8 @@ namespace LorneDex.WS800.GUI.ViewModel
 	using LorneDex.WS800.GUI.ViewModel.Alerts;
 	using LorneDex.WS800.GUI.ViewModel.EditChannel;
 	using LorneDex.WS800.GUI.ViewModel.Factory;
-	using LorneDex.WS800.GUI.ViewModel.File;
-	using LorneDex.WS800.GUI.ViewModel.Help;
+	using LorneDex.WS800.GUI.ViewModel.FileMenu;
+	using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 	using LorneDex.WS800.GUI.ViewModel.RFScan;
 	using LorneDex.WS800.GUI.ViewModel.Settings.AutoScan;
 	using LorneDex.WS800.GUI.ViewModel.Settings.ChannelMode;

@@ -17,8 +17,8 @@ using LorneDex.WS800.GUI.View.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.GUI.ViewModel.Alerts;
 using LorneDex.WS800.GUI.ViewModel.EditChannel;
 using LorneDex.WS800.GUI.ViewModel.Factory;
-using LorneDex.WS800.GUI.ViewModel.File;
-using LorneDex.WS800.GUI.ViewModel.Help;
+using LorneDex.WS800.GUI.ViewModel.FileMenu;
+using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 using LorneDex.WS800.GUI.ViewModel.Presets;
 using LorneDex.WS800.GUI.ViewModel.RFScan;
 using LorneDex.WS800.GUI.ViewModel.Settings;
@@ -65,6 +65,10 @@ using MessageBox = System.Windows.MessageBox;
 
 namespace LorneDex.WS800.GUI.ViewModel
 {
+    using GPIOModel = LorneDex.WS800.Model.GPIO.GPIOModel;
+    using GPIOType = LorneDex.WS800.Model.GPIO.GPIOType;
+    using Module = LorneDex.WS800.GUI.Utilities.Module;
+
     /// <summary>
     /// View model for the main receiver window. It holds the receivers shown as tabs and opens the
     /// settings, file, help and firmware dialogs. On load it runs the connect sequence, and
@@ -590,13 +594,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                     // Only the first receiver on the address is checked. If it is not linked, this
                     // error is ignored, so repeated errors from one drop start only one reconnect.
                     // First() throws when no receiver has this address; the catch below logs it.
-                    if (receiversNeedToReconnect.First().SystemStatus.CommLink != CommLink.Link) {
+                    if (receiversNeedToReconnect.First().SystemStatus.CommLink != CommLink.LinkOk) {
                         return;
                     }
 
                     foreach (var receiver1 in receiversNeedToReconnect)
                     {
-                        receiver1.SystemStatus.CommLink = CommLink.Disconnected;
+                        receiver1.SystemStatus.CommLink = CommLink.LinkError;
                     }
                     if (_currentWindow != null && state.ConAddress != null) {
                         View.Help.MessageDialog.ShowError("CONNECTION_ERROR", Utilities.Help.GetUIString("CONNECTION_ERROR_INFO", state.ConAddress), _currentWindow);
@@ -605,13 +609,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                     // here.
                     _cts = new CancellationTokenSource();
                     foreach (var receiver3 in receiversNeedToReconnect) {
-                        receiver3.SystemStatus.CommLink = CommLink.Reconnecting;
+                        receiver3.SystemStatus.CommLink = CommLink.LinkReconnect;
                     }
                     // Reconnecting stays raised while the old connection is removed and a new one
                     // is made. It is lowered just before the read thread starts again.
                     BackgroundReadThread.Instance.Reconnecting = true;
                     ConnectionManager.Instance.Remove(state.ConAddress);
-                    var con = await ThreadingUtils.Reconnect(state.ConAddress, this.Context.ConnectionType, ReceiverMode.Combo, _cts);
+                    var con = await ThreadingUtils.Reconnect(state.ConAddress, this.Context.ConnectionType, ReceiverMode.Renlato, _cts);
                     // Same wiring as in Window_Loaded. A drop of the new connection posts
                     // "ConError" again and comes back into this path.
                     con.OnDisconnect += (s, e) =>
@@ -636,7 +640,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     
                     RenlatoSynchronizeThread.Instance.Start();
                     foreach (var receiver3 in receiversNeedToReconnect) {
-                        receiver3.SystemStatus.CommLink = CommLink.Link;
+                        receiver3.SystemStatus.CommLink = CommLink.LinkOk;
                     }
                     
                     Thread.Sleep(1000);
@@ -660,11 +664,11 @@ namespace LorneDex.WS800.GUI.ViewModel
                         // and 5 both equal 234. Body must hold at least 6 bytes.
                         if (CheckIfSlaveDevice(cmd) && IsDeviceDisconected(cmd)) {
                             _slaveStatus = 234;
-                            ChangeSytemStatusTo(resultReceiver, CommLink.Disconnected);
+                            ChangeSytemStatusTo(resultReceiver, CommLink.LinkError);
                             return;
                         }
                         else {
-                            ChangeSytemStatusTo(resultReceiver, CommLink.Link);
+                            ChangeSytemStatusTo(resultReceiver, CommLink.LinkOk);
                             // The first linked status after a disconnected one requeues GetInit
                             // and both slot names, so the state is read again after reconnecting.
                             if (_slaveStatus == 234) {
@@ -713,7 +717,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                             // This reads the copy's previous TxStatus, because TxStatus is only
                             // updated below, so IsBadKey follows a change one poll later.
-                            slot.IsBadKey = slot.TxStatus == TxStatus.BadKey;
+                            slot.IsBadKey = slot.TxStatus == TxStatus.KeyMismatch;
 
                             // Notifications fire only when the status changes, so a transmitter
                             // that stays off is reported once.
@@ -865,7 +869,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             slot.Ber = s.Ber;
                             // The audio meter reads 0 while the transmitter reports low audio or
                             // is off.
-                            slot.AudioLevel = (s.TxStatus == TxStatus.Low_Audio || s.TxStatus == TxStatus.Off) ? 0 : s.AudioLevel;
+                            slot.AudioLevel = (s.TxStatus == TxStatus.Mute || s.TxStatus == TxStatus.Off) ? 0 : s.AudioLevel;
                             // Output levels are merged only while no volume drag holds the lock
                             // for this slot. SlotNumber must be 1 to 8 to index the lock list.
                             if (!_updateVolumnLocked[s.SlotNumber - 1])
@@ -1035,7 +1039,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     var timeout = TimeSpan.FromSeconds(10);
                     // The connection must be registered before ExecuteAsync is called with this
                     // address.
-                    ConnectionManager.Instance.CreateNew(address, Context.ConnectionType, ReceiverMode.Combo);
+                    ConnectionManager.Instance.CreateNew(address, Context.ConnectionType, ReceiverMode.Renlato);
 
                     var result = await ThreadingUtils.ExecuteAsync(new Command { Id = RenlatoCommandType.GetInit }, address,
                         Context.ConnectionType, timeout, _cts);
@@ -1049,8 +1053,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                     // that already includes it, so the first receiver gets "1".
                     _dispatcher.Invoke(() => Receivers.Add(receiver));
                     receiver.ReceiverIndex = RECEIVER_PREFIX + Receivers.Count;
-                    // Combo mode has two slots. The else branch reads and writes slot 0 only.
-                    if (receiver.Mode == ReceiverMode.Combo)
+                    // Renlato mode has two slots. The else branch reads and writes slot 0 only.
+                    if (receiver.Mode == ReceiverMode.Renlato)
                     {
                         var receiver1 = receiver;
                         //Get name
@@ -1270,8 +1274,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 // gets its status after the branch.
                                 receiver2.SystemStatus = new ReceiverSystemStatus {
                                     Alert = Utilities.Help.GetUIString("SLOTALERT_NOALERT"),
-                                    CommLink = CommLink.Link,
-                                    Connection = ConnectionType.TCP
+                                    CommLink = CommLink.LinkOk,
+                                    Connection = ConnectionType.Com
                                 };
 
                                 // The bootloader read for the second receiver requires the first
@@ -1381,8 +1385,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                     RenlatoSynchronizeThread.Instance.CurrentReceiverDeviceID = CurrentIndexTab;
                     receiver.SystemStatus = new ReceiverSystemStatus {
                         Alert = Utilities.Help.GetUIString("SLOTALERT_NOALERT"),
-                        CommLink = CommLink.Link,
-                        Connection = ConnectionType.TCP
+                        CommLink = CommLink.LinkOk,
+                        Connection = ConnectionType.Com
                     };
                     // On a drop, the threads are stopped and a "ConError" is posted, so UpdateUI
                     // runs the reconnect.
@@ -1392,7 +1396,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             ConAddress = e,
                             Data = "ConError"
                         };
-                        SynchronizeThread.Instance.Stop();
+                        RenlatoSynchronizeThread.Instance.Stop();
                         BackgroundWriteThread.Instance.Stop();
                         BackgroundReadThread.Instance.Stop();
                         BackgroundReadThread.Instance.ProgressReporter?.Report(t);
@@ -1566,7 +1570,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
         /// <summary>
         /// Waits one second on the calling thread, then reads GetInit to copy the I2S modes into
-        /// the selected receiver. The timeout is 2 s for TCP and 10 s otherwise. The read thread
+        /// the selected receiver. The timeout is 2 s for Com and 10 s otherwise. The read thread
         /// filter is always cleared at the end.
         /// </summary>
         private async void UpdateGUIAfterLoadPreset(LorneDex.WS800.Model.Preset preset)
@@ -1577,7 +1581,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 var cts = new CancellationTokenSource();
                 var address = Receivers[_currentIndexTab].Address;
                 var conType = Receivers[_currentIndexTab].ConType;
-                var timeout = conType == ConnectionType.TCP
+                var timeout = conType == ConnectionType.Com
                         ? TimeSpan.FromSeconds(2)
                         : TimeSpan.FromSeconds(10);
                 var result = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.GetInit }, address,
@@ -1659,7 +1663,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     window.Top = _currentWindow.Top + 110;
                     window.Left = _currentWindow.Left + _currentWindow.Width - window.Width - 100;
 
-                    bool checkEdit = (Context.ConnectionType == ConnectionType.Offline || Context.ConnectionType == ConnectionType.TCP);
+                    bool checkEdit = (Context.ConnectionType == ConnectionType.Offline || Context.ConnectionType == ConnectionType.Com);
                     // The dialog edits a deep copy, so cancelling leaves the model untouched.
                     var vm = new EditChannelForRenlatoVM(slotById.DeepCopy(), checkEdit,
                             otherRfChannelNumber, (int)receiver.Mode, CheckLedMode(Receivers[_currentIndexTab]));
@@ -1703,9 +1707,9 @@ namespace LorneDex.WS800.GUI.ViewModel
                                     BackgroundWriteThread.Instance.Queue(receiver.Address, new Command { Device = receiver.Id, Id = RenlatoCommandType.GetRedundancy }); // to update LED of slot1 on GUI
                                 }
 
-                                // The local copy is updated only for offline and TCP; in other
+                                // The local copy is updated only for offline and Com; in other
                                 // modes the next status poll brings the values.
-                                if (Context.ConnectionType == ConnectionType.Offline || Context.ConnectionType == ConnectionType.TCP) //Edit channel indepedent
+                                if (Context.ConnectionType == ConnectionType.Offline || Context.ConnectionType == ConnectionType.Com) //Edit channel indepedent
                                 {
                                     tempSlot.RfChannel.ChannelNumber = vm.Slot.RfChannel.ChannelNumber;
                                     tempSlot.TxRfPower = vm.Slot.TxRfPower;
@@ -1729,8 +1733,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                             }
 
                             vm.Slot.RfChannel.ChannelNumber = tempChannelNumber;
-                            // Dirty as soon as any slot reports Unsync; never cleared here.
-                            if (!_dirty) _dirty = receiver.Slots[i].Sync == SyncStatus.Unsync;
+                            // Dirty as soon as any slot reports NeedToSync; never cleared here.
+                            if (!_dirty) _dirty = receiver.Slots[i].Sync == SyncStatus.NeedToSync;
                         }
                     };
 
@@ -1858,7 +1862,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             var cts = new CancellationTokenSource();
             var address = Receivers[_currentIndexTab].Address;
             var conType = Receivers[_currentIndexTab].ConType;
-            var timeout = conType == ConnectionType.TCP
+            var timeout = conType == ConnectionType.Com
                 ? TimeSpan.FromSeconds(2)
                 : TimeSpan.FromSeconds(10);
             var result = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.GetSync, Device = Receivers[_currentIndexTab].Id}, address,
@@ -2136,9 +2140,9 @@ namespace LorneDex.WS800.GUI.ViewModel
 
         protected virtual void SaveFileInToDisk(Receiver receiver, SaveFileDialog dlg)
         {
-            // The file format follows the selected receiver's mode: Combo uses the named-value
+            // The file format follows the selected receiver's mode: Renlato uses the named-value
             // format with RenlatoFileHeader, any other mode uses the numeric format.
-            if (Receivers[_currentIndexTab].Mode == ReceiverMode.Combo)
+            if (Receivers[_currentIndexTab].Mode == ReceiverMode.Renlato)
                 SavePresetForRenlato(dlg.FileName);
             else
                 SavePresetForWS800(dlg.FileName);
@@ -2324,13 +2328,13 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                 stream.WriteLine(Receivers[_currentIndexTab].GPIO.IsRS232 ? 1 : 0);                
 
-                // The OLED mode is folded into one number: DimAfter plus 0 for Always_ON, 64 for
-                // Dim_In and 128 otherwise. DimAfter 10 with Dim_In writes 74.
-                if (Receivers[_currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.Always_ON)
+                // The OLED mode is folded into one number: DimAfter plus 0 for BrightIfAnyTxOnline,
+                // 64 for BrightAtSyncing and 128 otherwise. DimAfter 10 with BrightAtSyncing writes 74.
+                if (Receivers[_currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.BrightIfAnyTxOnline)
                 {
                     stream.WriteLine(Receivers[_currentIndexTab].OLEDTimeout.DimAfter);
                 }
-                else if (Receivers[_currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.Dim_In)
+                else if (Receivers[_currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.BrightAtSyncing)
                 {
                     stream.WriteLine(Receivers[_currentIndexTab].OLEDTimeout.DimAfter + 64);
                 }

@@ -13,10 +13,6 @@ namespace LorneDex.WS800.GUI.ViewModel
         public ViewModelLocator()
             : base()
         {
-            // The provider must be set before the Main getter runs, because ServiceLocator.Current
-            // has nothing to resolve from until then.
-            CommonServiceLocator.ServiceLocator.SetLocatorProvider(() => GalaSoft.MvvmLight.Ioc.SimpleIoc.Default);
-
            
             #region Initialize ViewModel
 
@@ -38,7 +34,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             {
                 // SimpleIoc hands back one shared MainViewModel for the default key, so every read
                 // of Main returns the same instance.
-                return CommonServiceLocator.ServiceLocator.Current
+                return GalaSoft.MvvmLight.Ioc.SimpleIoc.Default
                     .GetInstance<MainViewModel>();
             }
         }

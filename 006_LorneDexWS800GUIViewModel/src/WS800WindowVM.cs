@@ -20,9 +20,9 @@ using LorneDex.WS800.GUI.View.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.GUI.ViewModel.Alerts;
 using LorneDex.WS800.GUI.ViewModel.EditChannel;
 using LorneDex.WS800.GUI.ViewModel.Factory;
-using LorneDex.WS800.GUI.ViewModel.File;
+using LorneDex.WS800.GUI.ViewModel.FileMenu;
 using LorneDex.WS800.GUI.ViewModel.GPIO;
-using LorneDex.WS800.GUI.ViewModel.Help;
+using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 using LorneDex.WS800.GUI.ViewModel.Presets;
 using LorneDex.WS800.GUI.ViewModel.RFScan;
 using LorneDex.WS800.GUI.ViewModel.Settings;
@@ -321,7 +321,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         {
             // At most one instance of each dialog: if it is already open, the click does nothing.
             if (Utilities.Help.CheckWindowExistence<View.Help.About>()) return;
-            var vm = new GUI.ViewModel.Help.AboutVM(Receivers[CurrentIndexTab]);
+            var vm = new GUI.ViewModel.HelpMenu.AboutVM(Receivers[CurrentIndexTab]);
             var view = new View.Help.About();
             vm.ClosingRequest += (sender, e) => view.Close();
             view.DataContext = vm;

@@ -4,7 +4,7 @@ using LorneDex.WS800.GUI.ViewModel.UpdateWizard;
 using LorneDex.WS800.GUI.View.UpdateWizard;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.GUI.ViewModel.Connection;
-using LorneDex.WS800.GUI.ViewModel.Help;
+using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Diagnostics;
@@ -192,7 +192,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     if (Utilities.Help.CheckWindowExistence<HelpLibraries>()) return;
 
                     var helpLibrariesView = new HelpLibraries();
-                    var context = new ViewModel.Help.HelpLibrariesVM();
+                    var context = new ViewModel.HelpMenu.HelpLibrariesVM();
                     context.ClosingRequest += delegate { helpLibrariesView.Close(); };
                     helpLibrariesView.DataContext = context;
                     helpLibrariesView.Owner = _currentWindow;

@@ -14,7 +14,7 @@ namespace LorneDex.WS800.Common.Converter
 
 			// With the pad off the level is shown as-is, with a plus sign when non-zero, so 6
 			// gives "+6 dB".
-			if (pad != AudioPad.PadOn)
+			if (pad != AudioPad.On)
 			{
 				if (level != 0)
 				{
@@ -37,15 +37,15 @@ namespace LorneDex.WS800.Common.Converter
 			string val = value.ToString().Replace(" dB", "");
 			if (val.Equals("-20"))
 			{
-				return new object[] { 0, AudioPad.PadOn };
+				return new object[] { 0, AudioPad.On };
 			}
 			if (val.Equals("-10"))
 			{
-				return new object[] { 10, AudioPad.PadOn };
+				return new object[] { 10, AudioPad.On };
 			}
 			// Anything other than -20 or -10 must parse as an int or this throws. The "+" prefix
 			// parses fine.
-			return new object[] { int.Parse(val), AudioPad.PadOff };
+			return new object[] { int.Parse(val), AudioPad.Off };
 		}
 	}
 }

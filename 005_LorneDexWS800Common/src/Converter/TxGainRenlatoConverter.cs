@@ -30,15 +30,15 @@ namespace LorneDex.WS800.Common.Converter
 			string val = value.ToString().Replace(" dB", "");
 			if (val.Equals("-20"))
 			{
-				return new object[] { 0, AudioPad.PadOn };
+				return new object[] { 0, AudioPad.On };
 			}
 			if (val.Equals("-10"))
 			{
-				return new object[] { 10, AudioPad.PadOn };
+				return new object[] { 10, AudioPad.On };
 			}
 			// This reverses the +20 offset, so "+6 dB" gives 26 with the pad off. -20 and -10 map
 			// back to the pad-on levels 0 and 10.
-			return new object[] { int.Parse(val) + 20, AudioPad.PadOff };
+			return new object[] { int.Parse(val) + 20, AudioPad.Off };
 		}
 	}
 }

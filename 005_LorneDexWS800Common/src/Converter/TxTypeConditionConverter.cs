@@ -17,15 +17,15 @@ namespace LorneDex.WS800.Common.Converter
 			var visible = Visibility.Visible;
 			switch (txType)
 			{
-				case TransmiterType.TypeNone:
-				case TransmiterType.TypeLavalier:
+				case TransmiterType.Boundary:
+				case TransmiterType.Podium:
 					// Hidden keeps the layout space, unlike the Collapsed variant. Transmitter
 					// types not listed stay Visible.
 					visible = param ? Visibility.Hidden : Visibility.Visible;
 					break;
 
-				case TransmiterType.TypePlugNPlay:
-				case TransmiterType.TypeBeltPack:
+				case TransmiterType.HandHeld:
+				case TransmiterType.Bodypack:
 					visible = param ? Visibility.Visible : Visibility.Hidden;
 					break;
 			}

@@ -23,12 +23,12 @@ namespace LorneDex.WS800.Common.Converter
 			{
 				switch (txType.Value)
 				{
-					case TransmiterType.TypeNone:
-					case TransmiterType.TypeLavalier:
+					case TransmiterType.Boundary:
+					case TransmiterType.Podium:
 						 return true.Equals(p);
 
-					case TransmiterType.TypePlugNPlay:
-					case TransmiterType.TypeBeltPack:
+					case TransmiterType.HandHeld:
+					case TransmiterType.Bodypack:
 						return !true.Equals(p);
 				}
 			}

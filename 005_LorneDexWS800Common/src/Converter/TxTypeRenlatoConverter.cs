@@ -17,13 +17,13 @@ namespace LorneDex.WS800.Common.Converter
 			var visible = Visibility.Visible;
 			switch (txType)
 			{
-				case TransmiterType.TypeNone:
-				case TransmiterType.TypeLavalier:
+				case TransmiterType.Boundary:
+				case TransmiterType.Podium:
 					visible = param ? Visibility.Collapsed : Visibility.Visible;
 					break;
 
-				case TransmiterType.TypePlugNPlay:
-				case TransmiterType.TypeBeltPack:
+				case TransmiterType.HandHeld:
+				case TransmiterType.Bodypack:
 					// Transmitter types not listed keep the default Visible.
 					visible = param ? Visibility.Visible : Visibility.Collapsed;
 					break;

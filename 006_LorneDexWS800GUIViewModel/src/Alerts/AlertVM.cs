@@ -12,14 +12,11 @@ using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.ModelVO;
 using System.IO;
-using LorneDex.WS800.GUI.Utilities.SettingProcess;
-using LorneDex.WS800.CommandVersioning;
 using Application = System.Windows.Application;
 
 
 
 
-using LorneDex.WS800.GUI.View.Application.License;
 
 
 
@@ -180,7 +177,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Alerts
                 data.Add(_alertInfor[2]);
                 data.Add(_alertInfor[3]);
                 data.Add(_alertInfor[4]);
-                data.Add(ToBase64(_alertInfor[5].Trim(), Encoding.ASCII));
+                data.Add(_alertInfor[5]);
                 data.Add(_alertInfor[6]);
                 data.Add(_alertInfor[7]);
 

@@ -5,7 +5,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Alerts
 {
     public class Dialog10AlertVM : AlertVM
     {
-        public Dialog10AlertVM(Receiver receiver, bool isWS800 = true) : base(receiver, true)
+        public Dialog10AlertVM(Receiver receiver, bool isWS800 = true) : base(receiver, isWS800)
         {
         }
 

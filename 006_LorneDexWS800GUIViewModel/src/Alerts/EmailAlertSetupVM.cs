@@ -13,7 +13,6 @@ using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.ModelVO;
 using Application = System.Windows.Application;
 using System.IO;
-using LorneDex.WS800.CommandVersioning;
 
 
 

@@ -215,7 +215,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                                     // Two retries with a 0.5 s timeout. A null result means no
                                     // reply, and Length is the reply size the branches below match
                                     // on.
-                                    var result = await ThreadingUtils.ExecuteSync(rxPingCmd, port, ConnectionType.SerialCable, cts, TimeSpan.FromSeconds(0.5), retryNumber: 2);
+                                    var result = await ThreadingUtils.ExecuteSync(rxPingCmd, port, ConnectionType.Com, cts, TimeSpan.FromSeconds(0.5), retryTimes: 2);
                                     if (result != null)
                                     {
                                         if (_findMode is null)
@@ -228,7 +228,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
 
                                                 // Uses the _cts field. It is the same source as cts
                                                 // when called from WindowLoaded.
-                                                var resultRenlatoInit = await ThreadingUtils.ExecuteAsync(renlatoCommand, port, ConnectionType.SerialCable, TimeSpan.FromSeconds(0.5), _cts);
+                                                var resultRenlatoInit = await ThreadingUtils.ExecuteAsync(renlatoCommand, port, ConnectionType.Com, TimeSpan.FromSeconds(0.5), _cts);
                                                 resultRenlatoInit.ToModel();
 
                                                 logger.Info($"*** {MethodBase.GetCurrentMethod().Name} *** The byte that says what the device is = {resultRenlatoInit.Body[8]} ***");
@@ -269,12 +269,12 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                                                 {
                                                     var renlatoCommand = new Command { Id = RenlatoCommandType.GetInit };
 
-                                                    var getInit = await ThreadingUtils.ExecuteAsync(renlatoCommand, port, ConnectionType.SerialCable, TimeSpan.FromSeconds(0.5), _cts);
+                                                    var getInit = await ThreadingUtils.ExecuteAsync(renlatoCommand, port, ConnectionType.Com, TimeSpan.FromSeconds(0.5), _cts);
                                                     // If ToModel does not return a Receiver, Mode
                                                     // throws. The empty catch then moves on to the next
                                                     // port.
                                                     var init = (getInit.ToModel() as Receiver).Mode;
-                                                    if (init == LorneDex.WS800.Model.ReceiverMode.TX)
+                                                    if (init == LorneDex.WS800.Model.ReceiverMode.Renlato)
                                                     {
                                                         return "Renlato";
                                                     }

@@ -214,7 +214,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                                 privateCancel.Token.ThrowIfCancellationRequested();
                                 try
                                 {
-                                    await ThreadingUtils.ExecuteAsyncTX(txPingCmd, port, ConnectionType.SerialCable, TimeSpan.FromSeconds(0.5), cts, txPingBackCmd);
+                                    await ThreadingUtils.ExecuteAsyncTX(txPingCmd, port, ConnectionType.Com, TimeSpan.FromSeconds(0.5), cts, txPingBackCmd);
 
                                     // Reaching this point means the ping call completed without
                                     // throwing.

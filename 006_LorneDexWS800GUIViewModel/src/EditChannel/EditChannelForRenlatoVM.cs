@@ -3,7 +3,6 @@ using LorneDex.WS800.GUI.View.EditChannel;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Common.Utilities;
 using LorneDex.WS800.GUI.Utilities;
-using LorneDex.WS800.Model.ConnectionStatus;
 using LorneDex.WS800.Model.ModelVO;
 using LorneDex.WS800.Model.Slot;
 using LorneDex.WS800.GUI.View.Help;
@@ -11,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Input;
-using LorneDex.WS800.GUI.ViewModel.Help;
+using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 
 namespace LorneDex.WS800.GUI.ViewModel.EditChannel
 {
@@ -89,12 +88,12 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
             EditSlot.Pad = Slot.Pad;
             EditSlot.TxRfPower = Slot.TxRfPower;
             EditSlot.PowerButtonMode = Slot.PowerSwitchMode;
-            EditSlot.RfStandby = Slot.StandbyMode == RFStandbyMode.On;
-            EditSlot.MuteMode = Slot.MuteMode == MuteModeEnum.On;
+            EditSlot.RfStandby = Slot.StandbyMode == RFStandbyMode.Enabled;
+            EditSlot.MuteMode = Slot.MuteMode == MuteModeEnum.Logic;
             EditSlot.TxLock = Slot.TxLock == TxLock.On;
             EditSlot.TxButtonMode = Slot.ButtonMode;
             EditSlot.LowCut = (Slot.LowCut == LowCut.On);
-            EditSlot.LEDMode = Slot.LEDMode == LEDMode.On;
+            EditSlot.LEDMode = Slot.LEDMode == LEDMode.GPIO;
             EditSlot.TxType = Slot.TxType;
             // SlotNumber is one-based and AppliedSlots is zero-based, so slot 3 sets index 2. A
             // SlotNumber of 0 would index -1.
@@ -123,7 +122,7 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
             Channels = new List<int>();
 
             // 8-channel mode offers channels 1–8, and every other mode offers 1–16.
-            for (int c = 1; c <= (Slot.ChannelMode == RenlatoChannelMode.DayMode8Channel ? 8 : 16); ++c)
+            for (int c = 1; c <= (Slot.ChannelMode == RenlatoChannelMode.Wide ? 8 : 16); ++c)
                 Channels.Add(c);
 
             TxRfPowers = EnumUtils.GetEnumDescriptions(typeof(TxRfPower));
@@ -187,12 +186,12 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
                     Slot.Pad = EditSlot.Pad;
                     Slot.TxGainLock = EditSlot.DisableTxGain;
                     Slot.LowCut = EditSlot.LowCut ? LowCut.On : LowCut.Off;
-                    Slot.StandbyMode = EditSlot.RfStandby ? RFStandbyMode.On : RFStandbyMode.Off;
-                    Slot.MuteMode = EditSlot.MuteMode ? MuteModeEnum.On : MuteModeEnum.Off;
+                    Slot.StandbyMode = EditSlot.RfStandby ? RFStandbyMode.Enabled : RFStandbyMode.Disabled;
+                    Slot.MuteMode = EditSlot.MuteMode ? MuteModeEnum.Logic : MuteModeEnum.Hard;
                     Slot.TxLock = EditSlot.TxLock ? TxLock.On : TxLock.Off;
                     Slot.ButtonMode = EditSlot.TxButtonMode;
                     Slot.TxType = EditSlot.TxType;
-                    Slot.LEDMode = EditSlot.LEDMode ? LEDMode.On : LEDMode.Off;
+                    Slot.LEDMode = EditSlot.LEDMode ? LEDMode.GPIO : LEDMode.Normal;
                     // Only Apply marks the dialog as not canceled. It then reuses CancelCommand
                     // just to close the window.
                     IsCanceled = false;

@@ -7,7 +7,7 @@ using LorneDex.WS800.Common.Utilities;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.EditChannel;
 using LorneDex.WS800.GUI.View.Help;
-using LorneDex.WS800.GUI.ViewModel.Help;
+using LorneDex.WS800.GUI.ViewModel.HelpMenu;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.RF;
 using LorneDex.WS800.Model.Slot;
@@ -90,6 +90,7 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
             // RfChannel.ChannelNumber is used as an index into ActiveChannel and must be within
             // its range.
             EditSlot.ChannelString = ChannelFrequencyTable.ActiveChannel[Slot.RfChannel.ChannelNumber];
+            EditSlot.Channel = Slot.RfChannel.ChannelNumber;
             // Each setting below is reset to its Old counterpart before being copied, so the
             // dialog opens on those values. Slot is changed even if the dialog is then canceled.
             if (Slot.TxPreampGain != Slot.OldTxPreampGain)
@@ -122,14 +123,14 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
                 Slot.StandbyMode = Slot.OldRFStandbyMode;
             }
 
-            EditSlot.RfStandby = Slot.StandbyMode == RFStandbyMode.Enable;
-            EditSlot.MuteMode = Slot.MuteMode == MuteModeEnum.Enable;
+            EditSlot.RfStandby = Slot.StandbyMode == RFStandbyMode.Enabled;
+            EditSlot.MuteMode = Slot.MuteMode == MuteModeEnum.Logic;
             if (Slot.TxLock != Slot.OldTxLock)
             {
                 Slot.TxLock = Slot.OldTxLock;
             }
 
-            EditSlot.TxLock = Slot.TxLock == TxLock.Enable;
+            EditSlot.TxLock = Slot.TxLock == TxLock.On;
             if (Slot.ButtonMode != Slot.OldTXButtonMode)
             {
                 Slot.ButtonMode = Slot.OldTXButtonMode;
@@ -140,7 +141,7 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
             {
                 Slot.LowCut = Slot.OldLowCut;
             }
-            EditSlot.LowCut = Slot.LowCut == LowCut.Engaged;
+            EditSlot.LowCut = Slot.LowCut == LowCut.On;
             EditSlot.TxType = Slot.TxType;
             EditSlot.AppliedSlots[Slot.SlotNumber - 1] = true;
 
@@ -264,10 +265,10 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
                         Slot.TxPreampGain = EditSlot.TxGain;
                         Slot.Pad = EditSlot.Pad;
                         Slot.TxGainLock = EditSlot.DisableTxGain;
-                        Slot.LowCut = EditSlot.LowCut ? LowCut.Engaged : LowCut.Disengaged;
-                        Slot.StandbyMode = EditSlot.RfStandby ? RFStandbyMode.Enable : RFStandbyMode.Disable;
-                        Slot.MuteMode = EditSlot.MuteMode ? MuteModeEnum.Enable : MuteModeEnum.Disable;
-                        Slot.TxLock = EditSlot.TxLock ? TxLock.Enable : TxLock.Disable;
+                        Slot.LowCut = EditSlot.LowCut ? LowCut.On : LowCut.Off;
+                        Slot.StandbyMode = EditSlot.RfStandby ? RFStandbyMode.Enabled : RFStandbyMode.Disabled;
+                        Slot.MuteMode = EditSlot.MuteMode ? MuteModeEnum.Logic : MuteModeEnum.Hard;
+                        Slot.TxLock = EditSlot.TxLock ? TxLock.On : TxLock.Off;
                         Slot.ButtonMode = EditSlot.TxButtonMode;
                         Slot.TxType = EditSlot.TxType;
                         // Must be set before closing, so the caller sees the edit as applied.

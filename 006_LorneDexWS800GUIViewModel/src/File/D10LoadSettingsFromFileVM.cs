@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace LorneDex.WS800.GUI.ViewModel.File
+namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 {
     public class D10LoadSettingsFromFileVM : LoadSettingsFromFileVM
     {

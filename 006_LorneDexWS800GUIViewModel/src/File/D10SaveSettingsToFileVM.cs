@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 
-namespace LorneDex.WS800.GUI.ViewModel.File
+namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 {
     public class D10SaveSettingsToFileVM : SaveSettingsToFileVM
     {
@@ -35,7 +35,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
 
                 // For a slot whose transmitter is not offline, these six settings are written from
                 // their Old values. The slot itself is reset to them, so saving changes the model.
-                if (item.TxStatus != TxStatus.Offline)
+                if (item.TxStatus != TxStatus.Off)
                 {
                     if (item.LowCut != item.OldLowCut)
                     {

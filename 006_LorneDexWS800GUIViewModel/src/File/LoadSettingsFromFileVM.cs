@@ -15,8 +15,9 @@ using LorneDex.WS800.Model.Slot;
 using LorneDex.WS800.Model.Threading;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Threading;
+using SystemStatus = LorneDex.WS800.Model.SystemStatus;
 
-namespace LorneDex.WS800.GUI.ViewModel.File
+namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 {
     /// <summary>
     /// Loads an .ssf file into the active receiver's slots and global settings, queuing matching
@@ -119,9 +120,9 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                                     return;
                                 }
 
-                                // Tablet files are loaded with the Renlato layout and without a
+                                // Dialog10 files are loaded with the Renlato layout and without a
                                 // header check.
-                                if (_activeReceiver.Mode == ReceiverMode.Tablet)
+                                if (_activeReceiver.Mode == ReceiverMode.Dialog10)
                                 {
                                     sr.Close();
                                     LoadPreset(dialog.FileName);
@@ -447,17 +448,17 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                                     if (int.Parse(line) <= 60)
                                     {
                                         oledTimeout.DimAfter = int.Parse(line);
-                                        oledTimeout.OledMode = OLEDModeEnum.Disabled;
+                                        oledTimeout.OledMode = OLEDModeEnum.BrightIfAnyTxOnline;
                                     }
                                     else if (int.Parse(line) <= 124)
                                     {
                                         oledTimeout.DimAfter = int.Parse(line) - 64;
-                                        oledTimeout.OledMode = OLEDModeEnum.Dim;
+                                        oledTimeout.OledMode = OLEDModeEnum.BrightAtSyncing;
                                     }
                                     else
                                     {
                                         oledTimeout.DimAfter = int.Parse(line) - 128;
-                                        oledTimeout.OledMode = OLEDModeEnum.Timeout;
+                                        oledTimeout.OledMode = OLEDModeEnum.AlwayBright;
                                     }
 
                                     // The receiver setting is replaced and the command sent only

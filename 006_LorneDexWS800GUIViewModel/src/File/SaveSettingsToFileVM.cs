@@ -1,7 +1,5 @@
 using LorneDex.WS800.Common.MVVM;
-using LorneDex.WS800.GUI.Enum;
 using LorneDex.WS800.GUI.Utilities;
-using LorneDex.WS800.GUI.Utilities.Converter;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.GPIO;
@@ -16,8 +14,9 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 using WPFLocalizeExtension.Engine;
+using Module = LorneDex.WS800.GUI.Utilities.Module;
 
-namespace LorneDex.WS800.GUI.ViewModel.File
+namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 {
     /// <summary>
     /// Class SaveSettingsToFileVM.
@@ -121,7 +120,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
         {
             // This reads _activeReceiver, not the parameter. First() throws if no main window of
             // the matching type is open.
-            if (_activeReceiver.Mode == ReceiverMode.RENLATO)
+            if (_activeReceiver.Mode == ReceiverMode.Renlato)
             {
                 Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
             }
@@ -141,11 +140,11 @@ namespace LorneDex.WS800.GUI.ViewModel.File
             SaveFileDialog dlg = new SaveFileDialog();
             dlg.FileName = "ws800";
 
-            if (_activeReceiver.Mode == ReceiverMode.RENLATO)
+            if (_activeReceiver.Mode == ReceiverMode.Renlato)
             {
                 dlg.FileName = "dialog20";
             }
-            else if (_activeReceiver.Mode == ReceiverMode.D10)
+            else if (_activeReceiver.Mode == ReceiverMode.Dialog10)
             {
                 dlg.FileName = "dialog10";
             }
@@ -162,12 +161,12 @@ namespace LorneDex.WS800.GUI.ViewModel.File
             {
                 // RENLATO and D10 both use the line-per-value format in SavePreset and return. The
                 // legacy format below is only for other modes.
-                if (_activeReceiver.Mode == ReceiverMode.RENLATO)
+                if (_activeReceiver.Mode == ReceiverMode.Renlato)
                 {
                     SavePreset(dlg.FileName);
                     return;
                 }
-                else if (_activeReceiver.Mode == ReceiverMode.D10)
+                else if (_activeReceiver.Mode == ReceiverMode.Dialog10)
                 {
                     SavePreset(dlg.FileName);
                     return;
@@ -203,7 +202,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                             rxSlot.Pad = rxSlot.OldPad;
                         }
 
-                        if (rxSlot.Pad == AudioPad.PAD_20DB)
+                        if (rxSlot.Pad == AudioPad.On)
                         {
                             // With the 20 dB pad the gain is stored negated, and zero becomes -20.
                             // For example, gain 6 is saved as -6 and gain 0 as -20.
@@ -216,7 +215,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                         // Transmitter settings are reverted to their stored values only while a
                         // transmitter is present. For a missing transmitter the current values are
                         // written unchanged.
-                        if (rxSlot.TxStatus != TxStatus.Missing)
+                        if (rxSlot.TxStatus != TxStatus.Off)
                         {
                             // Restore the stored values.
                             if (rxSlot.LowCut != rxSlot.OldLowCut)
@@ -285,7 +284,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                     switch (_activeReceiver.OLEDTimeout.OledMode)
                     {
                         // 00 - 60seconds
-                        case OLEDModeEnum.SIXTY:
+                        case OLEDModeEnum.BrightIfAnyTxOnline:
                             // The OLED mode is folded into the same number as DimAfter: SIXTY adds
                             // 0, WAKING adds 64, and any other mode adds 128. For example,
                             // DimAfter 10 in WAKING mode is written as 74. The mode is recoverable
@@ -293,7 +292,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                             sw.WriteLine(_activeReceiver.OLEDTimeout.DimAfter);
                             break;
                         // 01 - Waking up each day
-                        case OLEDModeEnum.WAKING:
+                        case OLEDModeEnum.BrightAtSyncing:
                             sw.WriteLine(_activeReceiver.OLEDTimeout.DimAfter + 64);
                             break;
                         // 02 - Always On
@@ -328,7 +327,7 @@ namespace LorneDex.WS800.GUI.ViewModel.File
                 // Save data.
                 lines.Add(rxSlot.Name);
                 lines.Add(rxSlot.RfChannel.ChannelNumber.ToString());
-                if (rxSlot.TxStatus != TxStatus.Missing)
+                if (rxSlot.TxStatus != TxStatus.Off)
                 {
                     // Restore the stored values.
                     if (rxSlot.LowCut != rxSlot.OldLowCut)

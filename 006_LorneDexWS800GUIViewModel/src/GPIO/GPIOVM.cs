@@ -220,16 +220,16 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                 _slotsVO.Add(new SlotVO() { SlotName = Help.GetUIString("GPIO_PIN_SLOT") + slot.SlotNumber, SlotNumber = slot.SlotNumber });
             }
 
-            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.UNASSIGNED, ValueDisplay = Help.GetUIString("GPIO_PIN_UNASSIGNED") });
-            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.INPUT, ValueDisplay = Help.GetUIString("GPIO_PIN_INPUT") });
-            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.OUTPUT, ValueDisplay = Help.GetUIString("GPIO_PIN_OUTPUT") });
+            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.unused, ValueDisplay = Help.GetUIString("GPIO_PIN_UNASSIGNED") });
+            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.input, ValueDisplay = Help.GetUIString("GPIO_PIN_INPUT") });
+            _directionSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.output, ValueDisplay = Help.GetUIString("GPIO_PIN_OUTPUT") });
 
             // Choices for pins that may not be inputs: pins 2 and 3 in GPIO mode, and pin 9.
-            _directionSpecialSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.UNASSIGNED, ValueDisplay = Help.GetUIString("GPIO_PIN_UNASSIGNED") });
-            _directionSpecialSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.OUTPUT, ValueDisplay = Help.GetUIString("GPIO_PIN_OUTPUT") });
+            _directionSpecialSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.unused, ValueDisplay = Help.GetUIString("GPIO_PIN_UNASSIGNED") });
+            _directionSpecialSources.Add(new GPIODirectionVO() { Value = PinConfigEnum.output, ValueDisplay = Help.GetUIString("GPIO_PIN_OUTPUT") });
 
-            _signalSources.Add(new GPIOSignalVO() { Value = SignalAssignmentEnum.MUTE_LOGIC, DisplayValue = Help.GetUIString("GPIO_PIN_LOGICMUTE") });
-            _signalSources.Add(new GPIOSignalVO() { Value = SignalAssignmentEnum.LOW_BATTERY, DisplayValue = Help.GetUIString("GPIO_PIN_LOWBAT") });
+            _signalSources.Add(new GPIOSignalVO() { Value = SignalAssignmentEnum.LogicMute, DisplayValue = Help.GetUIString("GPIO_PIN_LOGICMUTE") });
+            _signalSources.Add(new GPIOSignalVO() { Value = SignalAssignmentEnum.LowBattery, DisplayValue = Help.GetUIString("GPIO_PIN_LOWBAT") });
         }
 
         private void SwitchViewGPIOClickFunction()
@@ -358,10 +358,10 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
         private async void Window_Loaded(Window current)
         {
             _currentWindow = current;
-            if (_currentReceiver.SystemStatus.CommLink != CommLink.NotConnected)
+            if (_currentReceiver.SystemStatus.CommLink != CommLink.Offline)
             {
                 _cts = new CancellationTokenSource();
-                var timeout = _currentReceiver.ConType == ConnectionType.Serial ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
+                var timeout = _currentReceiver.ConType == ConnectionType.Com ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
 
                 var gpio = (GPIOModel)(await ThreadingUtils.ExecuteAsync(new Model.Command.Command
                 {
@@ -395,7 +395,7 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
         {
             IsInitiating = true;
             _cts = new CancellationTokenSource();
-            var timeout = _currentReceiver.ConType == ConnectionType.Serial ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
+            var timeout = _currentReceiver.ConType == ConnectionType.Com ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
 
             var cmd = (new Model.Command.Command
             {
@@ -418,7 +418,7 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                     Id = CommandType.LoadGpioConfig,
                     Slot = 0,
                     Device = _currentReceiver.Id,
-                }).ToCommand(num), _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts, maxReties: 2);
+                }).ToCommand(num), _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts, retryTimes: 2);
             }
             catch (Exception ex)
             {
@@ -479,10 +479,10 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                             Index = index,
                             SlotSources = _gpios.IsRS232 == true ? _slotsVO : new List<SlotVO>(),
                             SlotNumber = gpio.SlotAssignment + 1,
-                            Direction = _gpios.IsRS232 == true ? gpio.PinConfig : PinConfigEnum.RS232_TX,
+                            Direction = _gpios.IsRS232 == true ? gpio.PinConfig : PinConfigEnum.RS232TX,
                             IsRS232 = _gpios.IsRS232,
                             Signal = gpio.SignalAssignment,
-                            DirectionSources = _gpios.IsRS232 == false ? new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232_TX, ValueDisplay = "RS232 TX" } } : _directionSpecialSources,
+                            DirectionSources = _gpios.IsRS232 == false ? new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232TX, ValueDisplay = "RS232 TX" } } : _directionSpecialSources,
                             SignalSources = _gpios.IsRS232 == true ? _signalSources : new List<GPIOSignalVO>(),
                             GpioState = gpio.GPIOState
                         };
@@ -498,10 +498,10 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                             Index = index,
                             SlotSources = _gpios.IsRS232 == true ? _slotsVO : new List<SlotVO>(),
                             SlotNumber = gpio.SlotAssignment + 1,
-                            Direction = _gpios.IsRS232 == true ? gpio.PinConfig : PinConfigEnum.RS232_RX,
+                            Direction = _gpios.IsRS232 == true ? gpio.PinConfig : PinConfigEnum.RS232RX,
                             IsRS232 = _gpios.IsRS232,
                             Signal = gpio.SignalAssignment,
-                            DirectionSources = _gpios.IsRS232 == false ? new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232_RX, ValueDisplay = "RS232 RX" } } : _directionSpecialSources,
+                            DirectionSources = _gpios.IsRS232 == false ? new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232RX, ValueDisplay = "RS232 RX" } } : _directionSpecialSources,
                             SignalSources = _gpios.IsRS232 == true ? _signalSources : new List<GPIOSignalVO>(),
                             GpioState = gpio.GPIOState
                         };
@@ -601,18 +601,18 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                     _gPIOSetups[1].IsRS232 = !_isRS232;
                     _gPIOSetups[2].IsRS232 = !_isRS232;
 
-                    _gPIOSetups[1].DirectionSources = new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232_TX, ValueDisplay = "RS232 TX" } };
+                    _gPIOSetups[1].DirectionSources = new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232TX, ValueDisplay = "RS232 TX" } };
                     _gPIOSetups[1].SignalSources = new List<GPIOSignalVO>();
                     _gPIOSetups[1].SlotSources = new List<SlotVO>();
                     _gPIOSetups[1].SlotNumber = _pin2.SlotNumber;
-                    _gPIOSetups[1].Direction = PinConfigEnum.RS232_TX;
+                    _gPIOSetups[1].Direction = PinConfigEnum.RS232TX;
                     _gPIOSetups[1].Signal = _pin2.Signal;
 
                     _gPIOSetups[2].SlotSources = new List<SlotVO>();
                     _gPIOSetups[2].SlotNumber = _pin3.SlotNumber;
-                    _gPIOSetups[2].DirectionSources = new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232_RX, ValueDisplay = "RS232 RX" } };
+                    _gPIOSetups[2].DirectionSources = new List<GPIODirectionVO>() { new GPIODirectionVO() { Value = PinConfigEnum.RS232RX, ValueDisplay = "RS232 RX" } };
                     _gPIOSetups[2].SignalSources = new List<GPIOSignalVO>();
-                    _gPIOSetups[2].Direction = PinConfigEnum.RS232_RX;
+                    _gPIOSetups[2].Direction = PinConfigEnum.RS232RX;
                     _gPIOSetups[2].Signal = _pin3.Signal;
 
                 }

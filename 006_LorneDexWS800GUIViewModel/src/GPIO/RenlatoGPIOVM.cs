@@ -101,11 +101,11 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                     {
                         InProgress = true;
                         // A 1 s timeout on serial cable and 5 s otherwise, with up to 10 retries.
-                        var timeout = _currentReceiver.ConType == ConnectionType.SerialCable ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
+                        var timeout = _currentReceiver.ConType == ConnectionType.Com ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
 
                         _cts = new CancellationTokenSource();
 
-                        var result = await ThreadingUtils.ExecuteAsync(_getGpioCommand, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts, retryNumber: 10);
+                        var result = await ThreadingUtils.ExecuteAsync(_getGpioCommand, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts, retryTimes: 10);
                         // Any model type other than bool[] throws InvalidCastException. It is
                         // logged below, and the slots keep their current values.
                         var finished = (bool[])(object)result.ToModel();

@@ -13,7 +13,7 @@ using LorneDex.WS800.Repository.Command.Extension;
 using System.Threading;
 using System;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     /// <summary>
     /// Device info window. It reads temperature and transmitter info from an online receiver, and
@@ -272,11 +272,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                         // Every request here uses a 4-second timeout and 10 retries.
                         Command TempCmd = await ThreadingUtils.ExecuteAsync(
                            new Command { Id = RenlatoCommandType.GetTemp },
-                           _cts: _cts, 
-                           commandTimeOut: TimeSpan.FromSeconds(4), 
-                           address: CurrentReceiver.Address, 
-                           conType: CurrentReceiver.ConType,
-                           commandRetryCount: 10
+                           cts: _cts, 
+                           timeout: TimeSpan.FromSeconds(4), 
+                           connectionAddress: CurrentReceiver.Address, 
+                           connectionType: CurrentReceiver.ConType,
+                           retryTimes: 10
                            );
 
                         this.Temp = TempCmd.ToModel().ToString();
@@ -289,11 +289,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                             Id = RenlatoCommandType.GetTXInfo,
                             Slot = 0
                         },
-                            _cts: _cts,
-                            commandTimeOut: TimeSpan.FromSeconds(4),
-                            address: CurrentReceiver.Address,
-                            conType: CurrentReceiver.ConType,
-                            commandRetryCount: 10
+                            cts: _cts,
+                            timeout: TimeSpan.FromSeconds(4),
+                            connectionAddress: CurrentReceiver.Address,
+                            connectionType: CurrentReceiver.ConType,
+                            retryTimes: 10
                             );
 
 
@@ -307,11 +307,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                                 Id = RenlatoCommandType.GetTXInfo,
                                 Slot =1
                             },
-                            _cts: _cts,
-                            commandTimeOut:TimeSpan.FromSeconds(4),
-                            address: CurrentReceiver.Address,
-                            conType: CurrentReceiver.ConType,
-                            commandRetryCount: 10
+                            cts: _cts,
+                            timeout:TimeSpan.FromSeconds(4),
+                            connectionAddress: CurrentReceiver.Address,
+                            connectionType: CurrentReceiver.ConType,
+                            retryTimes: 10
                             )).ToModel());
 
                                 // Called only after all three requests succeed.

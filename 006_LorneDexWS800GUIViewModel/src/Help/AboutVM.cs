@@ -13,11 +13,10 @@ using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Threading;
 using System.Threading;
 using LorneDex.WS800.GUI.View.Help;
-using LorneDex.WS800.GUI.View.MainWindow;
 using System.Globalization;
 using LorneDex.WS800.GUI.Utilities;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     /// <summary>
     /// View model for the about screen. Version fields are formatted once in the constructor. Card
@@ -222,7 +221,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
         /// </summary>
         private void ClickCancelFunction()
         {
-            if (CurrentReceiver.Mode == ReceiverMode.FoodService)
+            if (CurrentReceiver.Mode == ReceiverMode.Renlato)
             {
                 System.Windows.Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
                 ClosingRequest?.Invoke(this, EventArgs.Empty);
@@ -249,7 +248,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
         {
             _currentWindow = current;
 
-            if (CurrentReceiver.SystemStatus.CommLink != SystemStatus.CommLink.NoComm)
+            if (CurrentReceiver.SystemStatus.CommLink != SystemStatus.CommLink.Offline)
             {
                 // Each load creates its own token source, which is shared by every query below and
                 // is what Window_Closed cancels.
@@ -257,7 +256,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
 
                 // Each try waits 1 s on serial and 5 s on other connections. With numTry 10, one
                 // query can take up to about 10 s or 50 s.
-                var duration = CurrentReceiver.ConType == SystemStatus.ConnectionType.Serial
+                var duration = CurrentReceiver.ConType == SystemStatus.ConnectionType.Com
                     ? TimeSpan.FromSeconds(1)
                     : TimeSpan.FromSeconds(5);
 
@@ -268,7 +267,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                     Id = CommandType.SendRxInfo,
                     Slot = 0,
                     Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, numTry: 10);
+                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
                 if (rsp != null)
                 {
@@ -286,7 +285,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                         Id = CommandType.SendRxInfo,
                         Slot = 4,
                         Device = CurrentReceiver.Id
-                    }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, numTry: 10);
+                    }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
                     if (nextSlot != null)
                     {
@@ -305,7 +304,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                     Id = CommandType.SendTxInfo,
                     Slot = 0,
                     Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, numTry: 10);
+                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
                 if (tx != null)
                 {
@@ -332,7 +331,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                     Id = CommandType.SendTxInfo,
                     Slot = 4,
                     Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, numTry: 10);
+                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
                 if (next != null)
                 {
@@ -357,7 +356,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                     Id = CommandType.GetTemp,
                     Slot = 0,
                     Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, numTry: 10);
+                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
                 if (temperature != null)
                 {

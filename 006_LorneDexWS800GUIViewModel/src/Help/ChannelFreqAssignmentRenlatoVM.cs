@@ -12,7 +12,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     public class ChannelFreqAssignmentRenlatoVM
     {
@@ -26,7 +26,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
             ChannelFrequencyTable.Init(0, 0, true);
 
             // 8 channels in CH8 mode, otherwise 16. They are numbered from 1.
-            for(int i = 1; i <= (mode == RenlatoChannelMode.CH8 ? 8 : 16); i++)
+            for(int i = 1; i <= (mode == RenlatoChannelMode.Wide ? 8 : 16); i++)
                 this.Channels.Add(new ChannelRef(i));
 
             foreach(var pair in RenlatoRFReferences.GetTable())
@@ -56,7 +56,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Help
                 this.Channel = i;
                 // ChannelColors is indexed by the 1-based channel number, so it needs an entry for
                 // every channel up to 16.
-                this.Color = RenlatoRFReferences.ChannelColors[i];
+                this.Color = (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[i]);
                 this.Freq = new List<int>();
             }
 

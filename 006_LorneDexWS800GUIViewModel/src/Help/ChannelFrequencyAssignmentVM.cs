@@ -5,7 +5,7 @@ using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.RF;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     /// <summary>
     /// Lets the user pick one of eight frequency bands. The selection is written back to the

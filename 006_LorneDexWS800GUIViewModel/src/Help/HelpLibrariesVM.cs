@@ -6,10 +6,9 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using LorneDex.WS800.Common.MVVM;
-using LorneDex.WS800.GUI.View.Welcome;
 using LorneDex.WS800.GUI.Utilities;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     /// <summary>
     /// Help library menu. It opens PDF guides shipped in the Resources folder, built-in help texts

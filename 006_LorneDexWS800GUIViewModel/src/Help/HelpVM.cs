@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Input;
 using LorneDex.WS800.Common.MVVM;
 
-namespace LorneDex.WS800.GUI.ViewModel.Help
+namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {
     /// <summary>
     /// Holds the title and text for a help popup.

@@ -201,7 +201,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Presets
             // Brings the main window for the current receiver mode to the front, then asks the
             // view to close. First() throws InvalidOperationException if no window of that type is
             // open.
-            if (_receiver.Mode == ReceiverMode.Monitor)
+            if (_receiver.Mode == ReceiverMode.Renlato)
             {
                 Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
                 ClosingRequest?.Invoke(this, EventArgs.Empty);

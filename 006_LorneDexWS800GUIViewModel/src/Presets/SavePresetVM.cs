@@ -205,7 +205,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Presets
         {
             // Only Monitor mode goes back to RenlatoWindow. Every other mode goes to the
             // WS800Window. First() throws if that window is not open.
-            if (_receiver.Mode == ReceiverMode.Monitor)
+            if (_receiver.Mode == ReceiverMode.Renlato)
             {
                 Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
                 ClosingRequest?.Invoke(this, EventArgs.Empty);

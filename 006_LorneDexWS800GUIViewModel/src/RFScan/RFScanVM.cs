@@ -17,7 +17,6 @@ using System.Xml.Serialization;
 using LorneDex.WS800.Common;
 using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.Common.Printer;
-using LorneDex.WS800.Common.Resources.String;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Model;
@@ -117,7 +116,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     _num = value;
                     OnPropertyChanged();
 
-                    BColor = RenlatoRFReferences.ChannelColors[_num];
+                    BColor = (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[_num]);
                     // Table keys are channel offsets, so adding 2400 gives the frequency in MHz.
                     Freqs = RenlatoRFReferences.GetTable().Where(v => v.Value == Number).Select(v => v.Key + 2400)
                         .ToList();
@@ -379,8 +378,8 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                 {
                     ChannelNumber = i,
                     Frequency = ChannelFrequencyTable.ChannelList[i].Frequency,
-                    StateA = SignalState.NoSignal,
-                    StateB = SignalState.NoSignal,
+                    StateA = SignalState.Interference,
+                    StateB = SignalState.Interference,
                     AGCA = 0,
                     AGCB = 0
                 });
@@ -416,7 +415,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
 
             // Duo mode uses 16 marker groups, and every other mode uses 8. _totalRssi must have
             // the same count because it is indexed by marker Number - 1.
-            if (_receiver.Slots[0].ChannelMode == Slot.RenlatoChannelMode.Duo)
+            if (_receiver.Slots[0].ChannelMode == Slot.RenlatoChannelMode.Narrow)
             {
                 _totalRssi = new List<List<double>>()
                 {
@@ -709,7 +708,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                         // AGC is set to -1000, far below the 0–100 graph range.
                         RFChannelData[i].AGCA = -1000;
                         RFChannelData[i].AGCB = -1000;
-                        RFChannelData[i].StateA = RFChannelData[i].StateB = SignalState.NoSignal;
+                        RFChannelData[i].StateA = RFChannelData[i].StateB = SignalState.Interference;
                         RFChannelData[i].ChannelName = "";
                     }
 
@@ -776,7 +775,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     };
 
                     // Serial links get a 2 s command timeout, and other connection types get 10 s.
-                    var timeout = _receiver.ConType == ConnectionType.Serial
+                    var timeout = _receiver.ConType == ConnectionType.Com
                         ? TimeSpan.FromSeconds(2) :
                         TimeSpan.FromSeconds(10);
 
@@ -1125,7 +1124,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                         OverloadChannels.Add(i - 1);
                     }
                     else
-                        data.StateA = SignalState.Good;
+                        data.StateA = SignalState.Normal;
 
                     if (rfDataExample.AGCB <= 121)
                     {
@@ -1133,7 +1132,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                         OverloadChannels.Add(i - 1);
                     }
                     else
-                        data.StateB = SignalState.Good;
+                        data.StateB = SignalState.Normal;
 
                     if (rfDataExample.AGCA > 121 && rfDataExample.AGCB > 121)
                     {
@@ -1145,7 +1144,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     var str = "";
                     if (rfDataExample.ChannelStatus == 0)
                     {
-                        data.StateA = data.StateB = SignalState.NoSignal;
+                        data.StateA = data.StateB = SignalState.Interference;
                     }
                     else _channelNames.TryGetValue(data.ChannelNumber, out str);
 
@@ -1232,7 +1231,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     OverloadChannels.Add(i - 1);
                 }
                 else
-                    channel.StateA = SignalState.Good;
+                    channel.StateA = SignalState.Normal;
 
                 if (rfDataModel.AGCB <= 121)
                 {
@@ -1240,7 +1239,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     OverloadChannels.Add(i - 1);
                 }
                 else
-                    channel.StateB = SignalState.Good;
+                    channel.StateB = SignalState.Normal;
 
                 if (rfDataModel.AGCA > 121 && rfDataModel.AGCB > 121)
                 {
@@ -1252,7 +1251,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                 // A status of 0 means no signal on either side, so no slot name is shown.
                 if (rfDataModel.ChannelStatus == 0)
                 {
-                    channel.StateA = channel.StateB = SignalState.NoSignal;
+                    channel.StateA = channel.StateB = SignalState.Interference;
                 }
                 else _channelNames.TryGetValue(channel.ChannelNumber, out str);
 
@@ -1720,7 +1719,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     var num = int.Parse(content.Content.ToString());
                     var o = MarkerStates.Single(x => x.Number == num);
                     o.State = !o.State;
-                    o.Color = o.State ? RenlatoRFReferences.ChannelColors[o.Number] : _transparent;
+                    o.Color = o.State ? (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[o.Number]) : _transparent;
 
                     UpdateSpectrum(num);
                 });

@@ -146,7 +146,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		/// </summary>
 		private void ClickCancelFunction()
 		{
-			if (CurrentReceiver.Mode == ReceiverMode.Demo)
+			if (CurrentReceiver.Mode == ReceiverMode.Renlato)
 			{
 				Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
 				this.ClosingRequest?.Invoke(this, EventArgs.Empty);

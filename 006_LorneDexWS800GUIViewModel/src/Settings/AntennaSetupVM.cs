@@ -138,7 +138,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 				try
 				{
 					// A network link gets 3 s per read and any other link gets 1 s.
-					TimeSpan timeout = ((CurrentReceiver.ConType == SystemStatus.ConnectionType.NETWORK) ? TimeSpan.FromSeconds(3.0) : TimeSpan.FromSeconds(1.0));
+					TimeSpan timeout = ((CurrentReceiver.ConType == Model.SystemStatus.ConnectionType.Ethernet) ? TimeSpan.FromSeconds(3.0) : TimeSpan.FromSeconds(1.0));
 					cts = new CancellationTokenSource();
 					Receiver receiver = (Receiver)(await ThreadingUtils.ExecuteAsync(new Command
 					{
@@ -205,8 +205,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 			try
 			{
 				// Poll until AnttenA equals AntennaValue. This stops after 10 reads or when the
-				// window closes.
-				while (AntennaValue != antenaVal && tryTime < 10 && !cts.IsCancellationRequested)
+				// window closes; offline there is no read (cts is made only when loaded online).
+				while (AntennaValue != antenaVal && tryTime < 10 && cts != null && !cts.IsCancellationRequested)
 				{
 					Receiver receiver = (Receiver)(await ThreadingUtils.ExecuteAsync(new Command
 					{
@@ -250,7 +250,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		/// </summary>
 		private void ClickCancelFunction()
 		{
-			if (CurrentReceiver.Mode == ReceiverMode.Demo)
+			if (CurrentReceiver.Mode == ReceiverMode.Renlato)
 			{
 				Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
 				this.ClosingRequest?.Invoke(this, EventArgs.Empty);

@@ -204,7 +204,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 
 		private void ClickCancelFunction()
 		{
-			if (CurrentReceiver.Mode == ReceiverMode.Demo)
+			if (CurrentReceiver.Mode == ReceiverMode.Renlato)
 			{
 				Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
 				this.ClosingRequest?.Invoke(this, EventArgs.Empty);

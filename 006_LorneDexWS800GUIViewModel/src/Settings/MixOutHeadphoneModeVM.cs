@@ -90,7 +90,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		{
 			CurrentReceiver = receiver;
 			// When offline the dialog shows MIC, whatever mode is stored.
-			_outputMode = (receiver.IsOnline ? receiver.HeadphoneJackMode : HeadphoneModeEnum.MIC);
+			_outputMode = (receiver.IsOnline ? receiver.HeadphoneJackMode : HeadphoneModeEnum.HeadphoneMode);
 			IsOnline = receiver.IsOnline;
 			ClickCancel = new RelayCommand(delegate
 			{
@@ -153,7 +153,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		/// </summary>
 		private void ClickCancelFunction()
 		{
-			if (CurrentReceiver.Mode == ReceiverMode.Demo)
+			if (CurrentReceiver.Mode == ReceiverMode.Renlato)
 			{
 				Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
 				this.ClosingRequest?.Invoke(this, EventArgs.Empty);

@@ -150,7 +150,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		/// </summary>
 		public virtual void SetCurrentReceiver(Receiver receiver)
 		{
-			if (receiver.Mode == ReceiverMode.Demo)
+			if (receiver.Mode == ReceiverMode.Renlato)
 			{
 				Application.Current.Windows.OfType<RenlatoWindow>().First().Activate();
 			}

@@ -1,3 +1,4 @@
+using System;
 using LorneDex.WS800.Common.MVVM;
 
 namespace LorneDex.WS800.GUI.ViewModel.Settings
@@ -5,7 +6,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 	/// <summary>
 	/// A flag paired with two slot numbers. Only Value raises change notifications.
 	/// </summary>
-	public class RedundancyModel : ViewModelBase
+	public class RedundancyModel : ViewModelBase, IDisposable
 	{
 		private bool _value;
 
@@ -25,5 +26,12 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 		public int Slot1 { get; set; }
 
 		public int Slot2 { get; set; }
+
+		/// <summary>
+		/// Holds nothing to release: the dialog keeps using the pair after RedundancyVM disposes it.
+		/// </summary>
+		public void Dispose()
+		{
+		}
 	}
 }

@@ -9,7 +9,6 @@ using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Repository;
 using LorneDex.WS800.Repository.Command;
 using LorneDex.WS800.Repository.Command.Extension;
-using LorneDex.WS800.Repository.Other;
 using LorneDex.WS800.Repository.Threading;
 
 namespace LorneDex.WS800.GUI.ViewModel.Settings

@@ -90,8 +90,14 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
         private void doSaveReceiverNameCommand(object obj)
         {
             // Both Renlato modes take the direct-write path. The window choice in
-            // SetCurrentReceiver still treats Renlato4Slot like the other modes.
-            if (CurrentReceiver.Mode == ReceiverMode.Renlato || CurrentReceiver.Mode == ReceiverMode.Renlato4Slot)
+            // SetCurrentReceiver still treats Dialog10 like the other modes.
+            // Offline there is no device to answer GetRcvrName, so the name is set on the model,
+            // as the reply would set it online.
+            if (!CurrentReceiver.IsOnline)
+            {
+                CurrentReceiver.Name = StrNewReceiverName.Trim();
+            }
+            else if (CurrentReceiver.Mode == ReceiverMode.Renlato || CurrentReceiver.Mode == ReceiverMode.Dialog10)
             {
                 Command setNameCmd = new Command
                 {
@@ -205,7 +211,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
         }
 
         /// <summary>
-        /// Virtual, so a subclass can choose which window regains focus. Renlato4Slot falls to
+        /// Virtual, so a subclass can choose which window regains focus. Dialog10 falls to
         /// WS800Window here.
         /// </summary>
         public virtual void SetCurrentReceiver(Receiver receiver)

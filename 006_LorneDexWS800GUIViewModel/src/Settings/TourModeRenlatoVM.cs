@@ -13,7 +13,6 @@ using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.Threading;
 using LorneDex.WS800.Repository.Command;
 using LorneDex.WS800.Repository.Command.Extension;
-using LorneDex.WS800.Repository.Other;
 using LorneDex.WS800.Repository.Threading;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
@@ -108,7 +107,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
                         _firstLoad = true;
                         _cts = new CancellationTokenSource();
                         // Serial connections wait 2 s per request, other connection types 5 s.
-                        var timeout = _currentReceiver.ConType == ConnectionType.SERIAL ? TimeSpan.FromSeconds(2) : TimeSpan.FromSeconds(5);
+                        var timeout = _currentReceiver.ConType == Model.SystemStatus.ConnectionType.Com ? TimeSpan.FromSeconds(2) : TimeSpan.FromSeconds(5);
                         var tourModeData = (List<bool>)(await ThreadingUtils.ExecuteAsync(new Command { Id = RenlatoCommandType.GetTourMode }, _currentReceiver.Address,
                         _currentReceiver.ConType, timeout, _cts, null, 10)).ToModel();
                         await TourModeTypeReceiver(tourModeData, _cts, timeout);

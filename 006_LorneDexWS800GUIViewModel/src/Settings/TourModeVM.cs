@@ -182,7 +182,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
                     TimeSpan timeout;
                     switch (_currentReceiver.ConType)
                     {
-                        case SystemStatus.ConnectionType.Wireless:
+                        case Model.SystemStatus.ConnectionType.Com:
                             timeout = TimeSpan.FromSeconds(1);
                             break;
                         default:
@@ -203,7 +203,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
                     var sync = syncMap.Where(e => e.Value == true).Select(e => e.Key).ToList();
                     foreach (var i in sync)
                     {
-                        var mark = txSync.TxTourModeSync[i] == SyncStatus.Sync;
+                        var mark = txSync.TxTourModeSync[i] == SyncStatus.SyncOK;
                         TourModes[i].IsSync = mark;
                         syncMap[i] = !mark;
                     }
@@ -255,7 +255,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
                         TimeSpan timeout;
                         switch (_currentReceiver.ConType)
                         {
-                            case SystemStatus.ConnectionType.Wireless:
+                            case Model.SystemStatus.ConnectionType.Com:
                                 timeout = TimeSpan.FromSeconds(2);
                                 break;
                             default:
@@ -380,7 +380,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
         private bool canSaveRedundancy(object obj)
         {
             // Saving is disabled while the comm link is down.
-            return _currentReceiver.SystemStatus.CommLink != SystemStatus.LinkStatus.Down;
+            return _currentReceiver.SystemStatus.CommLink != Model.SystemStatus.CommLink.Offline;
         }
 
         /// <summary>

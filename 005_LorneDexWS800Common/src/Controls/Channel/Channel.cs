@@ -125,7 +125,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
                 var newValue = e.NewValue as LorneDex.WS800.Model.Slot.Slot;
                 // Read before any updater runs. In offline mode it is the only sync state used,
                 // even though the updaters below may change Slot.Sync.
-                var isSynced = newValue.Sync == SyncStatus.Synced;
+                var isSynced = newValue.Sync == SyncStatus.SyncOK;
 
                 // FindResource throws if a key is missing. The catch below then skips the whole
                 // update, so all four styles must be reachable from this control.
@@ -168,7 +168,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
                         channel.Slot.NeedToSyncRFStandbyMode || channel.Slot.NeedToSyncTxLock ||
                         channel.Slot.NeedToSyncTxRFPower || channel.Slot.NeedToSynName || channel.Slot.NeedToSyncChannelNumber || channel.Slot.NeedToSyncTxPreampGain)
                     {
-                        channel.Slot.Sync = SyncStatus.NotSync;
+                        channel.Slot.Sync = SyncStatus.NeedToSync;
                         // A loaded preset keeps the slot in preset mode for two changes that still
                         // have pending fields. After that IsLoadedPreset is cleared and _flag
                         // restarts at 0. Changes where every field is already synced do not
@@ -196,7 +196,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
                     }
                     else
                     {
-                        channel.Slot.Sync = SyncStatus.Synced;
+                        channel.Slot.Sync = SyncStatus.SyncOK;
                     }
                     // Cleared on every online pass. The "IsEdited" branches in the updaters
                     // therefore act only on the first change after an edit.
@@ -324,7 +324,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			}
 			// With no transmitter to answer, the reported value is taken as the new baseline.
 			// Nothing is highlighted, and pending state is left as it is.
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldTxRFPower = newValue.TxRfPower;
 				return;
@@ -417,7 +417,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldLowCut = newValue.LowCut;
 				return;
@@ -499,7 +499,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
 				channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
@@ -554,7 +554,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 		private void UpdateSyncTxLock(Channel channel, LorneDex.WS800.Model.Slot.Slot oldValue, LorneDex.WS800.Model.Slot.Slot newValue,
 									EnumToFriendlyNameConverter enumconverter, Style needToSyncColor, Style needToSyncBackgroundColor, Style syncedColor, Style isSyncBackgroundColor)
 		{
-			if (channel.Slot.TxType == TransmiterType.TTR || channel.Slot.TxType == TransmiterType.TT10RU)
+			if (channel.Slot.TxType == TransmiterType.Boundary || channel.Slot.TxType == TransmiterType.Podium)
 			{
 				return;
 			}
@@ -583,7 +583,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldTxLock = newValue.TxLock;
 				return;
@@ -669,7 +669,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldRFStandbyMode = newValue.StandbyMode;
 				return;
@@ -726,7 +726,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 		{
 			if (channel.Slot.IsLoadedPreset)
 			{
-				if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.TTBUDDY && channel.Slot.TxType != TransmiterType.TTBUDDYU)
+				if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.HandHeld && channel.Slot.TxType != TransmiterType.Bodypack)
 				{
 					channel.Slot.OldTXButtonMode = newValue.ButtonMode;
 					channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -738,7 +738,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			}
 			if (channel.Slot.IsEdited)
 			{
-				if (!oldValue.OldTXButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.TTBUDDY && channel.Slot.TxType != TransmiterType.TTBUDDYU)
+				if (!oldValue.OldTXButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.HandHeld && channel.Slot.TxType != TransmiterType.Bodypack)
 				{
 					channel.Slot.OldTXButtonMode = newValue.ButtonMode;
 					channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -749,7 +749,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldTXButtonMode = newValue.ButtonMode;
 				return;
@@ -814,7 +814,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 				// Any differing field marks the whole slot NotSync. Fields that are equal are
 				// reset to the synced style only when the slot already counted as synced on entry.
 				// Otherwise they keep their current highlight.
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 			}
 			else if (isSynced)
 			{
@@ -825,7 +825,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.channelNumber.Style = needToSyncColor;
 				channel.channelNumberParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 			}
 			else if (isSynced)
 			{
@@ -838,7 +838,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.txGain.Style = needToSyncColor;
 				channel.txGainParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				// Only gain is recorded here. OldPad is left unchanged in offline mode.
 				channel.Slot.OldTxPreampGain = newValue.TxPreampGain;
 			}
@@ -851,7 +851,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.lowCut.Style = needToSyncColor;
 				channel.lowCutParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldLowCut = newValue.LowCut;
 			}
 			else if (isSynced)
@@ -863,7 +863,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.txRF.Style = needToSyncColor;
 				channel.txRFParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldTxRFPower = newValue.TxRfPower;
 			}
 			else if (isSynced)
@@ -875,7 +875,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.pwrSwitch.Style = needToSyncColor;
 				channel.pwrSwitchParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
 			}
 			else if (isSynced)
@@ -887,7 +887,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.btnMode.Style = needToSyncColor;
 				channel.btnModeParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldTXButtonMode = newValue.ButtonMode;
 			}
 			else if (isSynced)
@@ -899,7 +899,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.txLock.Style = needToSyncColor;
 				channel.txLockParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldTxLock = newValue.TxLock;
 			}
 			else if (isSynced)
@@ -912,7 +912,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.muteMode.Style = needToSyncColor;
 				channel.muteModeParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 			}
 			else if (isSynced)
 			{
@@ -923,7 +923,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			{
 				channel.standbyMode.Style = needToSyncColor;
 				channel.standbyModeParent.Style = needToSyncBackgroundColor;
-				channel.Slot.Sync = SyncStatus.NotSync;
+				channel.Slot.Sync = SyncStatus.NeedToSync;
 				channel.Slot.OldRFStandbyMode = newValue.StandbyMode;
 			}
 			else if (isSynced)
@@ -961,7 +961,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 			}
 			// With the transmitter off or without a sensor, the pending name state is kept
 			// unchanged until it reports again.
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				return;
 			}
@@ -1079,7 +1079,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 					return;
 				}
 			}
-			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.NoSensor)
+			if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
 			{
 				channel.Slot.OldTxPreampGain = newValue.TxPreampGain;
 				channel.Slot.OldPad = newValue.Pad;

@@ -131,7 +131,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                 // This is read before any update runs. The offline pass therefore compares against
                 // the sync state the slot arrived with, not the NO_SYNC it may set during the
                 // pass.
-                bool isSynced = (newValue.Sync == LorneDex.WS800.Model.Slot.SyncStatus.IS_SYNC);
+                bool isSynced = (newValue.Sync == LorneDex.WS800.Model.Slot.SyncStatus.SyncOK);
                 // The default is reset on each change. Only a changed channel number in offline
                 // mode sets the darker value again.
                 example.ChannelBackgroundColor = "#e3e3e3";
@@ -146,7 +146,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     // Writes back into the Slot that was just assigned. This mutates the model
                     // object and does not set the dependency property again, so SlotDataChanged is
                     // not re-entered.
-                    example.Slot.Sync = example.Slot.NeedToSyncChannelNumber ? LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC : LorneDex.WS800.Model.Slot.SyncStatus.IS_SYNC;
+                    example.Slot.Sync = example.Slot.NeedToSyncChannelNumber ? LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync : LorneDex.WS800.Model.Slot.SyncStatus.SyncOK;
                 }
 
             }
@@ -175,7 +175,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             // throws from the coerce callback, and that path is not covered by the try in
             // SlotDataChanged.
             LorneDex.WS800.Model.Slot.Slot custom = (LorneDex.WS800.Model.Slot.Slot)baseValue;
-            if (custom.TxStatus == LorneDex.WS800.Model.Slot.TxStatus.TX_DetectedDisconnected)
+            if (custom.TxStatus == LorneDex.WS800.Model.Slot.TxStatus.Off)
             {
                 custom.RfChannel.RfSignalAX = 0;
                 custom.RfChannel.RfSignalBX = 0;
@@ -277,7 +277,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             }
             // A disconnected or muted transmitter cannot confirm a value. The pending value is
             // overwritten with the incoming one and the styles are left as they are.
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
 
                 channel.Slot.OldTxRFPower = newValue.TxRfPower;
@@ -342,7 +342,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     return;
                 }
             }
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
 
                 channel.Slot.OldLowCut = newValue.LowCut;
@@ -404,7 +404,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     return;
                 }
             }
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
                 return;
@@ -465,7 +465,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     return;
                 }
             }
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
 
                 channel.Slot.OldTxLock = newValue.TxLock;
@@ -516,7 +516,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
         {
             if (channel.Slot.IsLoadedPreset)
             {
-                if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) &&channel.Slot.TxType != TransmiterType.TT_FM_INMIC_G1 && channel.Slot.TxType != TransmiterType.TT_FM_BODYPACK_G1)
+                if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) &&channel.Slot.TxType != TransmiterType.HandHeld && channel.Slot.TxType != TransmiterType.Bodypack)
                 {
                     channel.Slot.OldTXButtonMode = newValue.ButtonMode;
                     channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -527,7 +527,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             }
             if (channel.Slot.IsEdited)
             {
-                if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.TT_FM_INMIC_G1 && channel.Slot.TxType != TransmiterType.TT_FM_BODYPACK_G1)
+                if (!oldValue.ButtonMode.Equals(newValue.ButtonMode) && channel.Slot.TxType != TransmiterType.HandHeld && channel.Slot.TxType != TransmiterType.Bodypack)
                 {
                     channel.Slot.OldTXButtonMode = newValue.ButtonMode;
                     channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -537,7 +537,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     return;
                 }
             }
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
 
                 channel.Slot.OldTXButtonMode = newValue.ButtonMode;
@@ -591,7 +591,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.slotName.Style = needToSyncColor;
                 channel.slotNameParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
             }
             else
             {
@@ -609,7 +609,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                 channel.channelNumber.Style = needToSyncColor;
                 channel.ChannelBackgroundColor = "#FF465561";
                 channel.channelNumberParent.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF465561"));
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
             }
             else
             {
@@ -626,7 +626,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.txGain.Style = needToSyncColor;
                 channel.txGainParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldTxPreampGain = newValue.TxPreampGain;
             }
             else
@@ -642,7 +642,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.lowCut.Style = needToSyncColor;
                 channel.lowCutParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldLowCut = newValue.LowCut;
             }
             else
@@ -658,7 +658,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.txRF.Style = needToSyncColor;
                 channel.txRFParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldTxRFPower = newValue.TxRfPower;
             }
             else
@@ -674,7 +674,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.pwrSwitch.Style = needToSyncColor;
                 channel.pwrSwitchParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
             }
             else
@@ -690,7 +690,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.btnMode.Style = needToSyncColor;
                 channel.btnModeParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldTXButtonMode = newValue.ButtonMode;
             }
             else
@@ -706,7 +706,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.txLock.Style = needToSyncColor;
                 channel.txLockParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldTxLock = newValue.TxLock;
             }
             else
@@ -722,7 +722,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             {
                 channel.standbyMode.Style = needToSyncColor;
                 channel.standbyModeParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NO_SYNC;
+                channel.Slot.Sync = LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync;
                 channel.Slot.OldRFStandbyMode = newValue.StandbyMode;
             }
             else
@@ -759,7 +759,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                 }
             }
             // A disconnected or muted transmitter leaves the name styling unchanged.
-            if (channel.Slot.TxStatus == TxStatus.TX_DetectedDisconnected || channel.Slot.TxStatus == TxStatus.TX_Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 return;
             }
@@ -798,7 +798,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                     return;
                 }
             }
-            if (!(channel.Slot.NeedToSyncChannelNumber && channel.Slot.TxStatus != TxStatus.TX_DetectedDisconnected))
+            if (!(channel.Slot.NeedToSyncChannelNumber && channel.Slot.TxStatus != TxStatus.Off))
                 return;
             channel.channelNumber.Style = syncedColor;
             channel.channelNumberParent.Style = isSyncBackgroundColor;

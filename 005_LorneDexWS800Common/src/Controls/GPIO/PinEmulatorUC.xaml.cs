@@ -57,14 +57,14 @@ namespace LorneDex.WS800.Common.Controls.GPIO
             GPIOSetupVO pin = (sender as Button).Tag as GPIOSetupVO;
             // Only these three states take part in the cycle; any other direction value is left
             // untouched.
-            if (pin.Direction == Model.GPIO.PinConfigEnum.Disabled
-                || pin.Direction == Model.GPIO.PinConfigEnum.Input
-                || pin.Direction == Model.GPIO.PinConfigEnum.Output)
+            if (pin.Direction == Model.GPIO.PinConfigEnum.unused
+                || pin.Direction == Model.GPIO.PinConfigEnum.input
+                || pin.Direction == Model.GPIO.PinConfigEnum.output)
             {
                 // Cycles Disabled -> Input -> Output -> Disabled, one step per double-click. The
                 // change is made on the bound GPIOSetupVO itself, so it reaches the shared Pins
                 // collection directly.
-                pin.Direction = pin.Direction == Model.GPIO.PinConfigEnum.Disabled ? Model.GPIO.PinConfigEnum.Input : (pin.Direction == Model.GPIO.PinConfigEnum.Input ? Model.GPIO.PinConfigEnum.Output : Model.GPIO.PinConfigEnum.Disabled);
+                pin.Direction = pin.Direction == Model.GPIO.PinConfigEnum.unused ? Model.GPIO.PinConfigEnum.input : (pin.Direction == Model.GPIO.PinConfigEnum.input ? Model.GPIO.PinConfigEnum.output : Model.GPIO.PinConfigEnum.unused);
             }// else it's reserved and we don't change it
         }
     }

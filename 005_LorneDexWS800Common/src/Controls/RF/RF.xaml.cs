@@ -13,16 +13,16 @@ public partial class RF : UserControl
     /// No default and no callback, so Channel is null until set, and changing it runs no code here.
     /// </summary>
     public static readonly DependencyProperty ChannelProperty =
-      DependencyProperty.Register("Channel", typeof(Channel), typeof(RF));
+      DependencyProperty.Register("Channel", typeof(Model.Slot.Channel), typeof(RF));
 
     public RF()
     {
         InitializeComponent();
     }
 
-    public Channel Channel
+    public Model.Slot.Channel Channel
     {
-        get { return (Channel)GetValue(ChannelProperty); }
+        get { return (Model.Slot.Channel)GetValue(ChannelProperty); }
         set { SetValue(ChannelProperty, value); }
     }
 }

@@ -250,7 +250,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
         }
 
         var range = RenlatoRFReferences.GetTable()[channelNumber];
-        var color = RenlatoRFReferences.ChannelColors[range];
+        var color = (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[range]);
         return color;
     }
 

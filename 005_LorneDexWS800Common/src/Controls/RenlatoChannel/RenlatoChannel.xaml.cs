@@ -173,7 +173,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
 
                 // This is captured before any comparison. The offline method uses it to decide
                 // whether unchanged fields are repainted as synced or left as they are.
-                bool isSynced = slot_new.Sync==SyncStatus.Synced;
+                bool isSynced = slot_new.Sync==SyncStatus.SyncOK;
 
                 // The default is reset on every change. The offline path sets the dark value again
                 // only while the channel number differs.
@@ -192,7 +192,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
                 renlatoChannel.UpdateSyncChannelNumber(renlatoChannel, slot_old, slot_new, enumconverter, needToSyncColor, needToSyncBackgroundColor, syncedColor, isSyncBackgroundColorChannel);
                 // In online mode the overall sync state rests only on the channel number. Any
                 // pending flag on another field does not affect it.
-                renlatoChannel.Slot.Sync = renlatoChannel.Slot.NeedToSyncChannelNumber ? SyncStatus.NotSynced : SyncStatus.Synced;
+                renlatoChannel.Slot.Sync = renlatoChannel.Slot.NeedToSyncChannelNumber ? SyncStatus.NeedToSync : SyncStatus.SyncOK;
             }catch(Exception ex)
             {
                 logger.Error(ex);
@@ -214,7 +214,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
 
             // An unplugged transmitter has no signal and no audio. Readings left over from the
             // last poll are forced to 0 so the meters drop.
-            if (input.TxStatus == TxStatus.Unplugged)
+            if (input.TxStatus == TxStatus.Off)
             {
                 input.RfChannel.RfSignalAX = 0;
                 input.RfChannel.RfSignalBX = 0;
@@ -308,7 +308,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             // While the transmitter is unplugged or muted, the value is only recorded and the
             // styles are left untouched. This works because the device cannot confirm the value in
             // that state.
-            if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldTxRFPower = newValue.TxRfPower;
                 return;
@@ -385,7 +385,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
                 }
             }
 
-            if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldLowCut = newValue.LowCut;
                 return;
@@ -454,7 +454,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
 
             }
 
-            if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
                 return;
@@ -523,7 +523,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
                 }
             }
 
-            if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldTxLock = newValue.TxLock;
                 return;
@@ -578,7 +578,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 if (!oldValue.ButtonMode.Equals(newValue.ButtonMode))
                 {
-                    if (channel.Slot.TxType != TransmiterType.MIX && channel.Slot.TxType != TransmiterType.HANDHELD)
+                    if (channel.Slot.TxType != TransmiterType.Bodypack && channel.Slot.TxType != TransmiterType.HandHeld)
                     {
                         channel.Slot.OldTXButtonMode = newValue.ButtonMode;
                         channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -592,7 +592,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 if (!oldValue.ButtonMode.Equals(newValue.ButtonMode))
                 {
-                    if (channel.Slot.TxType != TransmiterType.MIX && channel.Slot.TxType != TransmiterType.HANDHELD)
+                    if (channel.Slot.TxType != TransmiterType.Bodypack && channel.Slot.TxType != TransmiterType.HandHeld)
                     {
                         channel.Slot.OldTXButtonMode = newValue.ButtonMode;
                         channel.btnMode.Text = enumconverter.Convert(channel.Slot.OldTXButtonMode, null, null, null).ToString();
@@ -604,7 +604,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
                 }
             }
 
-            if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+            if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
             {
                 channel.Slot.OldTXButtonMode = newValue.ButtonMode;
                 return;
@@ -657,7 +657,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.slotName.Style = needToSyncColor;
                 channel.slotNameParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
             }
             else if (isSynced)
             {
@@ -674,7 +674,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
                 channel.ChannelBackgroundColor  = "#FF465561";
                 channel.channelNumberParent.Background = new SolidColorBrush((Color)ColorConverter.ConvertFromString("#FF465561"));
                
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
             }
             else if (isSynced)
             {
@@ -691,7 +691,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.txGain.Style = needToSyncColor;
                 channel.txGainParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldTxPreampGain = newValue.TxPreampGain;
             }
             else if (isSynced)
@@ -705,7 +705,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.lowCut.Style = needToSyncColor;
                 channel.lowCutParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldLowCut = newValue.LowCut;
 
             }
@@ -721,7 +721,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.txRF.Style = needToSyncColor;
                 channel.txRFParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldTxRFPower = newValue.TxRfPower;
             }
             else if (isSynced)
@@ -738,7 +738,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.pwrSwitch.Style = needToSyncColor;
                 channel.pwrSwitchParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldPowerSwitchMode = newValue.PowerSwitchMode;
 
             }
@@ -755,7 +755,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.btnMode.Style = needToSyncColor;
                 channel.btnModeParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldTXButtonMode = newValue.ButtonMode;
             }
             else if (isSynced)
@@ -771,7 +771,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.txLock.Style = needToSyncColor;
                 channel.txLockParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldTxLock = newValue.TxLock;
             }
             else if (isSynced)
@@ -787,7 +787,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.standbyMode.Style = needToSyncColor;
                 channel.standbyModeParent.Style = needToSyncBackgroundColor;
-                channel.Slot.Sync = SyncStatus.NotSynced;
+                channel.Slot.Sync = SyncStatus.NeedToSync;
                 channel.Slot.OldRFStandbyMode = newValue.StandbyMode;
             }
             else if (isSynced)
@@ -830,7 +830,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             }
             else
             {
-                if (channel.Slot.TxStatus == TxStatus.Unplugged || channel.Slot.TxStatus == TxStatus.Muted)
+                if (channel.Slot.TxStatus == TxStatus.Off || channel.Slot.TxStatus == TxStatus.Mute)
                     return;
                 if (channel.Slot.NeedToSynName)
                 {
@@ -874,7 +874,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             }
 
             // Muted does not block clearing here, unlike the other fields. Only Unplugged does.
-            if (channel.Slot.NeedToSyncChannelNumber && channel.Slot.TxStatus != TxStatus.Unplugged)
+            if (channel.Slot.NeedToSyncChannelNumber && channel.Slot.TxStatus != TxStatus.Off)
             {
                 channel.channelNumber.Style = syncedColor;
                 channel.channelNumberParent.Style = isSyncBackgroundColor;

@@ -6,7 +6,6 @@ using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.SystemSettings;
 using LorneDex.WS800.Model.Slot;
-using LorneDex.WS800.Repository.Command.Methods;
 using LorneDex.WS800.Repository.Threading;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;

@@ -1,8 +1,6 @@
 using LorneDex.WS800.Common.Utilities;
-using LorneDex.WS800.GUI.Translation;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
-using LorneDex.WS800.GUI.WSControl.ExtensionControl;
 using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.ModelVO;
 using LorneDex.WS800.Model.Obj;

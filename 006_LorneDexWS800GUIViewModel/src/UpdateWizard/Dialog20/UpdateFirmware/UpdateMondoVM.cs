@@ -1,5 +1,4 @@
 using LorneDex.WS800.Common.MVVM;
-using LorneDex.WS800.GUI.Interface;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Repository.Threading;

@@ -1,0 +1,20 @@
+namespace LorneDex.WS800.GUI.View.Connection
+{
+	using System.Windows;
+	using LorneDex.WS800.GUI.ViewModel.Connection;
+
+	/// <summary>
+	///     Interaction logic for ConnectToTX.xaml
+	/// </summary>
+	public partial class ConnectToTX : Window
+	{
+		/// <summary>
+		/// The search starts when the window is loaded; the view model closes the window when it ends.
+		/// </summary>
+		public ConnectToTX()
+		{
+			this.InitializeComponent();
+			this.Loaded += (s, e) => (this.DataContext as ConnectToTXVM)?.WindowLoaded.Execute(this);
+		}
+	}
+}
