@@ -227,9 +227,33 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string ANTENNA_FIXED {
+            get {
+                return ResourceManager.GetString("ANTENNA_FIXED", resourceCulture);
+            }
+        }
+        
+        public static string ANTENNA_RF_LIMITER {
+            get {
+                return ResourceManager.GetString("ANTENNA_RF_LIMITER", resourceCulture);
+            }
+        }
+        
+        public static string AUTO_SCAN_TITLE {
+            get {
+                return ResourceManager.GetString("AUTO_SCAN_TITLE", resourceCulture);
+            }
+        }
+        
         public static string BAD_KEY {
             get {
                 return ResourceManager.GetString("BAD_KEY", resourceCulture);
+            }
+        }
+        
+        public static string BALANCED_MODE {
+            get {
+                return ResourceManager.GetString("BALANCED_MODE", resourceCulture);
             }
         }
         
@@ -389,6 +413,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string COMMON_BTN_LOAD {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_LOAD", resourceCulture);
+            }
+        }
+        
         public static string COMMON_BTN_NO {
             get {
                 return ResourceManager.GetString("COMMON_BTN_NO", resourceCulture);
@@ -413,9 +443,39 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string COMMON_BTN_SAVE {
+            get {
+                return ResourceManager.GetString("COMMON_BTN_SAVE", resourceCulture);
+            }
+        }
+        
         public static string COMMON_BTN_YES {
             get {
                 return ResourceManager.GetString("COMMON_BTN_YES", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_CLOSE {
+            get {
+                return ResourceManager.GetString("COMMON_CLOSE", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_OFF {
+            get {
+                return ResourceManager.GetString("COMMON_OFF", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_ON {
+            get {
+                return ResourceManager.GetString("COMMON_ON", resourceCulture);
+            }
+        }
+        
+        public static string COMMON_START {
+            get {
+                return ResourceManager.GetString("COMMON_START", resourceCulture);
             }
         }
         
@@ -428,6 +488,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string CONFIRM_LOAD_PRESET2 {
             get {
                 return ResourceManager.GetString("CONFIRM_LOAD_PRESET2", resourceCulture);
+            }
+        }
+        
+        public static string CONFIRM_LOAD_PRESET_FROM_FILE {
+            get {
+                return ResourceManager.GetString("CONFIRM_LOAD_PRESET_FROM_FILE", resourceCulture);
             }
         }
         
@@ -455,6 +521,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string CONNECTION_ADVANCED {
+            get {
+                return ResourceManager.GetString("CONNECTION_ADVANCED", resourceCulture);
+            }
+        }
+        
         public static string CONNECTION_BROADCASTING {
             get {
                 return ResourceManager.GetString("CONNECTION_BROADCASTING", resourceCulture);
@@ -464,6 +536,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string CONNECTION_CANCELING {
             get {
                 return ResourceManager.GetString("CONNECTION_CANCELING", resourceCulture);
+            }
+        }
+        
+        public static string CONNECTION_COM {
+            get {
+                return ResourceManager.GetString("CONNECTION_COM", resourceCulture);
             }
         }
         
@@ -497,6 +575,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string CONNECTION_FIND_RECEIVER {
+            get {
+                return ResourceManager.GetString("CONNECTION_FIND_RECEIVER", resourceCulture);
+            }
+        }
+        
         public static string CONNECTION_FOUND {
             get {
                 return ResourceManager.GetString("CONNECTION_FOUND", resourceCulture);
@@ -512,6 +596,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string CONNECTION_LOAD_ONE {
             get {
                 return ResourceManager.GetString("CONNECTION_LOAD_ONE", resourceCulture);
+            }
+        }
+        
+        public static string CONNECTION_NO_RECEIVER_FOUND {
+            get {
+                return ResourceManager.GetString("CONNECTION_NO_RECEIVER_FOUND", resourceCulture);
             }
         }
         
@@ -545,9 +635,57 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string DEVICE_MANAGER {
+            get {
+                return ResourceManager.GetString("DEVICE_MANAGER", resourceCulture);
+            }
+        }
+        
         public static string DEVICE_NOT_FOUND {
             get {
                 return ResourceManager.GetString("DEVICE_NOT_FOUND", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_FRONT_PANEL {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_FRONT_PANEL", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_LIMITS {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_LIMITS", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_RESET_PER {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_RESET_PER", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_RESET_TIME {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_RESET_TIME", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_RX_BUTTONS {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_RX_BUTTONS", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_TEST_MODE {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_TEST_MODE", resourceCulture);
+            }
+        }
+        
+        public static string DIAGNOSTICS_TITLE {
+            get {
+                return ResourceManager.GetString("DIAGNOSTICS_TITLE", resourceCulture);
             }
         }
         
@@ -587,15 +725,57 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string EDIT_CHANNEL_APPLY_TO {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_APPLY_TO", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_BUTTON_MODE {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_BUTTON_MODE", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_CHANNEL {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_CHANNEL", resourceCulture);
+            }
+        }
+        
         public static string EDIT_CHANNEL_DISABLE_TX {
             get {
                 return ResourceManager.GetString("EDIT_CHANNEL_DISABLE_TX", resourceCulture);
             }
         }
         
+        public static string EDIT_CHANNEL_LED_MODE {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_LED_MODE", resourceCulture);
+            }
+        }
+        
         public static string EDIT_CHANNEL_LOWCUTOFF {
             get {
                 return ResourceManager.GetString("EDIT_CHANNEL_LOWCUTOFF", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_MUTE_MODE {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_MUTE_MODE", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_NAME {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_NAME", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_POWER_BUTTON {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_POWER_BUTTON", resourceCulture);
             }
         }
         
@@ -608,6 +788,36 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string EDIT_CHANNEL_RFSTANDBY_ENABLED {
             get {
                 return ResourceManager.GetString("EDIT_CHANNEL_RFSTANDBY_ENABLED", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_TITLE {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_TX_GAIN {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_TX_GAIN", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_TX_LOCK {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_TX_LOCK", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_TX_RF_POWER {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_TX_RF_POWER", resourceCulture);
+            }
+        }
+        
+        public static string EDIT_CHANNEL_TX_TYPE {
+            get {
+                return ResourceManager.GetString("EDIT_CHANNEL_TX_TYPE", resourceCulture);
             }
         }
         
@@ -665,9 +875,33 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string ETHERNET_DHCP {
+            get {
+                return ResourceManager.GetString("ETHERNET_DHCP", resourceCulture);
+            }
+        }
+        
+        public static string ETHERNET_GATEWAY {
+            get {
+                return ResourceManager.GetString("ETHERNET_GATEWAY", resourceCulture);
+            }
+        }
+        
+        public static string ETHERNET_IP_ADDRESS {
+            get {
+                return ResourceManager.GetString("ETHERNET_IP_ADDRESS", resourceCulture);
+            }
+        }
+        
         public static string ETHERNET_SET_SUCCESSFULY {
             get {
                 return ResourceManager.GetString("ETHERNET_SET_SUCCESSFULY", resourceCulture);
+            }
+        }
+        
+        public static string ETHERNET_SUBNET_MASK {
+            get {
+                return ResourceManager.GetString("ETHERNET_SUBNET_MASK", resourceCulture);
             }
         }
         
@@ -833,6 +1067,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string HEADPHONE_MODE {
+            get {
+                return ResourceManager.GetString("HEADPHONE_MODE", resourceCulture);
+            }
+        }
+        
         public static string HELP_ABOUT_RECEIVER {
             get {
                 return ResourceManager.GetString("HELP_ABOUT_RECEIVER", resourceCulture);
@@ -917,6 +1157,36 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string HELP_TITLE_ANTENNA_PW {
+            get {
+                return ResourceManager.GetString("HELP_TITLE_ANTENNA_PW", resourceCulture);
+            }
+        }
+        
+        public static string HELP_TITLE_ANTENNA_SETUP {
+            get {
+                return ResourceManager.GetString("HELP_TITLE_ANTENNA_SETUP", resourceCulture);
+            }
+        }
+        
+        public static string HELP_TITLE_AUDIO_MIX {
+            get {
+                return ResourceManager.GetString("HELP_TITLE_AUDIO_MIX", resourceCulture);
+            }
+        }
+        
+        public static string HELP_TITLE_ETHERNET_SETTINGS {
+            get {
+                return ResourceManager.GetString("HELP_TITLE_ETHERNET_SETTINGS", resourceCulture);
+            }
+        }
+        
+        public static string HELP_TITLE_REDUNDANCY {
+            get {
+                return ResourceManager.GetString("HELP_TITLE_REDUNDANCY", resourceCulture);
+            }
+        }
+        
         public static string HELP_VISIT_WEBSITE {
             get {
                 return ResourceManager.GetString("HELP_VISIT_WEBSITE", resourceCulture);
@@ -932,6 +1202,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string INSTALL_SOFTWARE {
             get {
                 return ResourceManager.GetString("INSTALL_SOFTWARE", resourceCulture);
+            }
+        }
+        
+        public static string INSTALL_USB_DRIVER {
+            get {
+                return ResourceManager.GetString("INSTALL_USB_DRIVER", resourceCulture);
             }
         }
         
@@ -983,9 +1259,99 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string LOAD_SKIP_CHANNEL_NAMES {
+            get {
+                return ResourceManager.GetString("LOAD_SKIP_CHANNEL_NAMES", resourceCulture);
+            }
+        }
+        
         public static string MAIN_FACTORY {
             get {
                 return ResourceManager.GetString("MAIN_FACTORY", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_DIAGNOSTICS {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_DIAGNOSTICS", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_ENABLE_BAT_LOG {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_ENABLE_BAT_LOG", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_FACTORY_PRESETS {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_FACTORY_PRESETS", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_FILE {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_FILE", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_HOME {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_HOME", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_LOAD_USER_PRESET {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_LOAD_USER_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_OLED_DIMMING {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_OLED_DIMMING", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_PRINT {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_PRINT", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_READ_CHARGER_LOG {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_READ_CHARGER_LOG", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_READ_TX_EE {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_READ_TX_EE", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_RECEIVER_NAME {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_RECEIVER_NAME", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_SAVE_USER_PRESET {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_SAVE_USER_PRESET", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_SETTINGS {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_SETTINGS", resourceCulture);
+            }
+        }
+        
+        public static string MAIN_MENU_TOUR_MODE {
+            get {
+                return ResourceManager.GetString("MAIN_MENU_TOUR_MODE", resourceCulture);
             }
         }
         
@@ -1151,6 +1517,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string OFF_DIALOG10 {
+            get {
+                return ResourceManager.GetString("OFF_DIALOG10", resourceCulture);
+            }
+        }
+        
         public static string OFF_RENLATO {
             get {
                 return ResourceManager.GetString("OFF_RENLATO", resourceCulture);
@@ -1175,6 +1547,36 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string OLED_DIM_AFTER {
+            get {
+                return ResourceManager.GetString("OLED_DIM_AFTER", resourceCulture);
+            }
+        }
+        
+        public static string OLED_DIMMING_TITLE {
+            get {
+                return ResourceManager.GetString("OLED_DIMMING_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string OLED_MODE_ALWAYS_BRIGHT {
+            get {
+                return ResourceManager.GetString("OLED_MODE_ALWAYS_BRIGHT", resourceCulture);
+            }
+        }
+        
+        public static string OLED_MODE_BRIGHT_AT_SYNCING {
+            get {
+                return ResourceManager.GetString("OLED_MODE_BRIGHT_AT_SYNCING", resourceCulture);
+            }
+        }
+        
+        public static string OLED_MODE_BRIGHT_IF_ANY_TX_ONLINE {
+            get {
+                return ResourceManager.GetString("OLED_MODE_BRIGHT_IF_ANY_TX_ONLINE", resourceCulture);
+            }
+        }
+        
         public static string OPERATION_CANCELLED {
             get {
                 return ResourceManager.GetString("OPERATION_CANCELLED", resourceCulture);
@@ -1187,9 +1589,33 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string PRESET_NUMBER {
+            get {
+                return ResourceManager.GetString("PRESET_NUMBER", resourceCulture);
+            }
+        }
+        
         public static string PRESET_SAVE {
             get {
                 return ResourceManager.GetString("PRESET_SAVE", resourceCulture);
+            }
+        }
+        
+        public static string PROGRAM_RX_SN_INVALID {
+            get {
+                return ResourceManager.GetString("PROGRAM_RX_SN_INVALID", resourceCulture);
+            }
+        }
+        
+        public static string PROGRAM_RX_SN_TITLE {
+            get {
+                return ResourceManager.GetString("PROGRAM_RX_SN_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string PROGRAM_TX_SN_TITLE {
+            get {
+                return ResourceManager.GetString("PROGRAM_TX_SN_TITLE", resourceCulture);
             }
         }
         
@@ -1241,9 +1667,27 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string RECEIVER_NAME_TITLE {
+            get {
+                return ResourceManager.GetString("RECEIVER_NAME_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string RECOVER_D10_RECEIVER {
+            get {
+                return ResourceManager.GetString("RECOVER_D10_RECEIVER", resourceCulture);
+            }
+        }
+        
         public static string RECOVER_RECOVER_TX {
             get {
                 return ResourceManager.GetString("RECOVER_RECOVER_TX", resourceCulture);
+            }
+        }
+        
+        public static string RECOVER_TITLE {
+            get {
+                return ResourceManager.GetString("RECOVER_TITLE", resourceCulture);
             }
         }
         
@@ -1256,6 +1700,18 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string RESTART_AFTER_MUX {
             get {
                 return ResourceManager.GetString("RESTART_AFTER_MUX", resourceCulture);
+            }
+        }
+        
+        public static string RESTART_AS_ADMINISTRATOR {
+            get {
+                return ResourceManager.GetString("RESTART_AS_ADMINISTRATOR", resourceCulture);
+            }
+        }
+        
+        public static string RETRY {
+            get {
+                return ResourceManager.GetString("RETRY", resourceCulture);
             }
         }
         
@@ -1373,6 +1829,18 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string SAVE_PRESET_TITLE {
+            get {
+                return ResourceManager.GetString("SAVE_PRESET_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string SAVE_SETTINGS_TO_FILE_TITLE {
+            get {
+                return ResourceManager.GetString("SAVE_SETTINGS_TO_FILE_TITLE", resourceCulture);
+            }
+        }
+        
         public static string SAVE_USER_PRESET_MESSAGE_DAY {
             get {
                 return ResourceManager.GetString("SAVE_USER_PRESET_MESSAGE_DAY", resourceCulture);
@@ -1427,6 +1895,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string SLOT_TITLE {
+            get {
+                return ResourceManager.GetString("SLOT_TITLE", resourceCulture);
+            }
+        }
+        
         public static string SLOTALERT_BATTERY_LOW {
             get {
                 return ResourceManager.GetString("SLOTALERT_BATTERY_LOW", resourceCulture);
@@ -1472,6 +1946,18 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string TOUR_MODE_KEY_LOADED {
             get {
                 return ResourceManager.GetString("TOUR_MODE_KEY_LOADED", resourceCulture);
+            }
+        }
+        
+        public static string TOUR_MODE_SEND_KEY {
+            get {
+                return ResourceManager.GetString("TOUR_MODE_SEND_KEY", resourceCulture);
+            }
+        }
+        
+        public static string TOUR_MODE_TITLE {
+            get {
+                return ResourceManager.GetString("TOUR_MODE_TITLE", resourceCulture);
             }
         }
         
@@ -1529,9 +2015,33 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string UPDATE_DOWNLOAD_RN_D10 {
+            get {
+                return ResourceManager.GetString("UPDATE_DOWNLOAD_RN_D10", resourceCulture);
+            }
+        }
+        
         public static string UPDATE_DOWNLOAD_RN_DAY {
             get {
                 return ResourceManager.GetString("UPDATE_DOWNLOAD_RN_DAY", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_DOWNLOAD_RN_RX {
+            get {
+                return ResourceManager.GetString("UPDATE_DOWNLOAD_RN_RX", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_DOWNLOAD_RN_RX_CARD {
+            get {
+                return ResourceManager.GetString("UPDATE_DOWNLOAD_RN_RX_CARD", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_DOWNLOAD_RN_SW {
+            get {
+                return ResourceManager.GetString("UPDATE_DOWNLOAD_RN_SW", resourceCulture);
             }
         }
         
@@ -1559,6 +2069,12 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string UPDATE_RX_ADMINISTRATOR {
+            get {
+                return ResourceManager.GetString("UPDATE_RX_ADMINISTRATOR", resourceCulture);
+            }
+        }
+        
         public static string UPDATE_RX_ON_RX_SLAVE {
             get {
                 return ResourceManager.GetString("UPDATE_RX_ON_RX_SLAVE", resourceCulture);
@@ -1571,15 +2087,81 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string UPDATE_RX_TITLE_D10 {
+            get {
+                return ResourceManager.GetString("UPDATE_RX_TITLE_D10", resourceCulture);
+            }
+        }
+        
         public static string UPDATE_RX_TITLE_DAY {
             get {
                 return ResourceManager.GetString("UPDATE_RX_TITLE_DAY", resourceCulture);
             }
         }
         
+        public static string UPDATE_TRANSMITTER {
+            get {
+                return ResourceManager.GetString("UPDATE_TRANSMITTER", resourceCulture);
+            }
+        }
+        
         public static string UPDATE_TX_NOT_FOUND {
             get {
                 return ResourceManager.GetString("UPDATE_TX_NOT_FOUND", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_RX_EEPROM_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_RX_EEPROM_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_RX_HUB_RECOVER {
+            get {
+                return ResourceManager.GetString("UPGRADE_RX_HUB_RECOVER", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_RX_HUB_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_RX_HUB_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_RX_MUX_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_RX_MUX_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_RX_RF_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_RX_RF_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_ST_USB {
+            get {
+                return ResourceManager.GetString("UPGRADE_ST_USB", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_TX_EEPROM_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_TX_EEPROM_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_TX_HUB_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_TX_HUB_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string UPGRADE_TX_RF_TITLE {
+            get {
+                return ResourceManager.GetString("UPGRADE_TX_RF_TITLE", resourceCulture);
             }
         }
         
@@ -1955,6 +2537,18 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
+        public static string WELCOME_OFFLINE_MODE {
+            get {
+                return ResourceManager.GetString("WELCOME_OFFLINE_MODE", resourceCulture);
+            }
+        }
+        
+        public static string WELCOME_ONLINE_MODE {
+            get {
+                return ResourceManager.GetString("WELCOME_ONLINE_MODE", resourceCulture);
+            }
+        }
+        
         public static string WELCOME_RESTART {
             get {
                 return ResourceManager.GetString("WELCOME_RESTART", resourceCulture);
@@ -1964,6 +2558,12 @@ namespace LorneDex.WS800.Translation.Properties {
         public static string WELCOME_USB_BOOTLOADER {
             get {
                 return ResourceManager.GetString("WELCOME_USB_BOOTLOADER", resourceCulture);
+            }
+        }
+        
+        public static string WELCOME_USB_DIALOG10 {
+            get {
+                return ResourceManager.GetString("WELCOME_USB_DIALOG10", resourceCulture);
             }
         }
         

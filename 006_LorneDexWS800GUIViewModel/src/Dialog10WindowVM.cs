@@ -198,7 +198,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
 					// The editor works on a deep copy, so a cancelled edit leaves the receiver's
 					// slots unchanged.
-					var vm = new EditChannelForRenlatoVM(slot.DeepCopy(), Context.ConnectionType == ConnectionType.LOCAL, slot1Channel, (int)receiver.Mode, RenlatoWindowVM.CheckLedMode(this.Receivers[this._currentIndexTab]));
+					var vm = new EditChannelForRenlatoVM(slot.DeepCopy(), Context.ConnectionType == ConnectionType.Offline, slot1Channel, (int)receiver.Mode, RenlatoWindowVM.CheckLedMode(this.Receivers[this._currentIndexTab]));
 					view.DataContext = vm;
 					view.Closed += (sender, e) =>
 					{
@@ -240,7 +240,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 									BackgroundWriteThread.Instance.Queue(receiver.Address, new Command { Device = receiver.Id, Id = RenlatoCommandType.GetRedundancy });
 
 								// Current local connection
-								if (Context.ConnectionType == ConnectionType.LOCAL)
+								if (Context.ConnectionType == ConnectionType.Offline)
 								{
 									slo.RfChannel.ChannelNumber = vm.Slot.RfChannel.ChannelNumber;
 									slo.TxRfPower = vm.Slot.TxRfPower;
@@ -267,9 +267,9 @@ namespace LorneDex.WS800.GUI.ViewModel
 							vm.Slot.RfChannel.ChannelNumber = rfChannel;
 
 							// Once set, dirty stays true; it turns on when any slot reports Sync
-							// NO.
+							// NeedToSync.
 							if (!this._dirty)
-								this._dirty = receiver.Slots[i].Sync == SyncStatus.NO;
+								this._dirty = receiver.Slots[i].Sync == SyncStatus.NeedToSync;
 						}
 					};
 					view.ShowDialog();
@@ -359,7 +359,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
 				// For a transmitter that is not off, the Old values overwrite the current ones
 				// before writing; this also changes the live slot object.
-				if (slot.TxStatus != TxStatus.OFF)
+				if (slot.TxStatus != TxStatus.Off)
 				{
 					if (slot.LowCut != slot.OldLowCut) slot.LowCut = slot.OldLowCut;
 					if (slot.ButtonMode != slot.OldTXButtonMode) slot.ButtonMode = slot.OldTXButtonMode;
@@ -389,9 +389,9 @@ namespace LorneDex.WS800.GUI.ViewModel
 			results.Add($"{receiver.OLEDTimeout.OledMode}");
 
 			// A null GPIO makes the lifted comparison false, so no pin lines are written.
-			for (int pin = 0; pin < this._activeReceiver.GPIO?.Pins.Count; pin++)
+			for (int pin = 0; pin < receiver.GPIO?.Pins.Count; pin++)
 			{
-				results.Add($"{this._activeReceiver.GPIO.Pins[pin].Enabled}");
+				results.Add($"{receiver.GPIO.Pins[pin].Enabled}");
 			}
 
 			try

@@ -325,7 +325,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             // Enabled only when the selected receiver's first card firmware is at least 1.5.6.
             ClickRedundancy = new RelayCommand(param => ClickRedundancyFunction(),
                 new System.Predicate<object>(_ => {
-                    return CheckLedMode(Receivers[_currentIndexTab]);
+                    return CheckLedMode(Receivers.ElementAtOrDefault(_currentIndexTab));
                 }));
             ClickTourMode = new RelayCommand(param => ClickTourModeFunction());
             ClickAntennaSetup = new RelayCommand(param => ClickAntennaSetupFunction());
@@ -911,14 +911,15 @@ namespace LorneDex.WS800.GUI.ViewModel
                     }
                     else if (cmd.Id.GetValue() == RenlatoCommandType.GetInit.GetValue()) {                        
                         // GetInit refreshes the OLED timeout and the output levels. The headphone
-                        // level is shared, so slot 0's value is written to both slots.
+                        // level is shared, so slot 0's value is written to every slot (two on a
+                        // Dialog20, one on a Dialog10).
                         var init = (Receiver)modelObj;
                         resultReceiver.OLEDTimeout = init.OLEDTimeout;
 
-                        resultReceiver.Slots[0].MainOutput.Level = init.Slots[0].MainOutput.Level;
-                        resultReceiver.Slots[1].MainOutput.Level = init.Slots[1].MainOutput.Level;
-
-                        resultReceiver.Slots[0].Headphone.Level = resultReceiver.Slots[1].Headphone.Level = init.Slots[0].Headphone.Level;
+                        for (var i = 0; i < resultReceiver.Slots.Count; i++) {
+                            resultReceiver.Slots[i].MainOutput.Level = init.Slots[i].MainOutput.Level;
+                            resultReceiver.Slots[i].Headphone.Level = init.Slots[0].Headphone.Level;
+                        }
                     }
                     else if (cmd.Id.GetValue() == RenlatoCommandType.GetRcvrName.GetValue()) {
                         var name = (modelObj as string);
@@ -943,11 +944,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                         ReloadPresetMenu();
                     }else if (cmd.Id.GetValue() == RenlatoCommandType.GetRedundancy.GetValue()) {
                         // The redundancy flag is stored on the second slot only; LED modes are
-                        // stored per slot.
+                        // stored per slot. A Dialog10 has only the first slot.
                         var red = (modelObj as RedundancySetting);
-                        resultReceiver.Slots[1].Redundancy = red.Enabled;
                         resultReceiver.Slots[0].LEDMode = red.Slot1LEDMode;
-                        resultReceiver.Slots[1].LEDMode = red.Slot2LEDMode;
+                        if (resultReceiver.Slots.Count > 1) {
+                            resultReceiver.Slots[1].Redundancy = red.Enabled;
+                            resultReceiver.Slots[1].LEDMode = red.Slot2LEDMode;
+                        }
                     }
 
                     
@@ -1786,6 +1789,15 @@ namespace LorneDex.WS800.GUI.ViewModel
         }
 
         /// <summary>
+        /// The slot of the channel tile that raised a strip event: a RenlatoChannel in this window,
+        /// a Dialog10Channel in the Dialog10 window.
+        /// </summary>
+        protected static Slot SlotOf(object tile)
+        {
+            return (tile as RenlatoChannel)?.Slot ?? (tile as LorneDex.WS800.Common.Controls.Dialog10Channel.Dialog10Channel)?.Slot;
+        }
+
+        /// <summary>
         /// OriginalSource carries a bool: true for the main output mute, false for the headphone
         /// mute. Offline, the model is toggled directly. Online, only the command is queued, and
         /// the next status poll brings the new mute state.
@@ -1798,7 +1810,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 {
                     RoutedEventArgs eventArgs = (RoutedEventArgs)param;
                     bool isMic = (bool)eventArgs.OriginalSource;
-                    RenlatoChannel sender = (RenlatoChannel)eventArgs.Source;
+                    var sender = new { Slot = SlotOf(eventArgs.Source) };
                     var cmd1 = new Command
                     {
                         Id = RenlatoCommandType.Mute,
@@ -1827,14 +1839,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                     }
                     else
                     {
-                        // Slot 2 addresses the shared headphone output. Offline, both slots
-                        // therefore get the same value.
-                        cmd1.Slot = 2;
+                        // The slot after the last (2 on a Dialog20, 1 on a Dialog10) addresses the
+                        // shared headphone output. Offline, all slots therefore get the same value.
+                        cmd1.Slot = re.Slots.Count;
                         var headphoneBtn = sender.Slot.Headphone.Mute != 0 ? 0 : 1;
                         if (!_isOnline)
                         {
-                            re.Slots[0].Headphone.Mute = headphoneBtn;
-                            re.Slots[1].Headphone.Mute = headphoneBtn;
+                            foreach (var s in re.Slots) s.Headphone.Mute = headphoneBtn;
                         }
                         else
                         {
@@ -1877,7 +1888,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         public ICommand AudioLockCommand {
             get {
                 return new RelayCommand(p => {
-                    var sender = (p as RoutedEventArgs).Source as RenlatoChannel;
+                    var sender = new { Slot = SlotOf((p as RoutedEventArgs).Source) };
                     _updateVolumnLocked[sender.Slot.SlotNumber - 1] = true;
                     _onDrag[sender.Slot.SlotNumber - 1] = true;
                 });
@@ -1888,8 +1899,8 @@ namespace LorneDex.WS800.GUI.ViewModel
             get {
                 return new RelayCommand(p => {
                     // Clears only the receiver-level alert text; slot alerts are left as they are.
-                    RenlatoChannel sender = (p as RoutedEventArgs).Source as RenlatoChannel;
-                    var rx = Receivers.Where(r => r.Address.Equals(sender.Slot.ReceiverAddress)).Single();
+                    var sender = new { Slot = SlotOf((p as RoutedEventArgs).Source) };
+                    var rx = Receivers.Where(r => r.Slots.Contains(sender.Slot)).Single();
                     rx.SystemStatus.Alert = ConverterHelper.GetUIString("SLOTALERT_NOALERT");
                 });
             }
@@ -1897,9 +1908,9 @@ namespace LorneDex.WS800.GUI.ViewModel
 
         /// <summary>
         /// The main output level is queued, with slot number 1 sent as slot 0 and any other as slot
-        /// 1. The headphone level goes to slot 2 and is written straight to the connection instead
-        /// of the queue. If no connection exists, only an error is logged, and the model is still
-        /// updated.
+        /// 1. The headphone level goes to the slot after the last (2 on a Dialog20, 1 on a Dialog10)
+        /// and is written straight to the connection instead of the queue. If no connection exists,
+        /// only an error is logged, and the model is still updated.
         /// </summary>
         public ICommand ValueChangedCommand
         {
@@ -1910,7 +1921,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     try {
                         RoutedEventArgs eventArgs = (RoutedEventArgs)param;
                         bool isMic = (bool)eventArgs.OriginalSource;
-                        var sender = (RenlatoChannel)eventArgs.Source;
+                        var sender = new { Slot = SlotOf(eventArgs.Source) };
                         var cmd1 = new Command
                         {
                             Id = RenlatoCommandType.SetVolume,
@@ -1931,7 +1942,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         }
                         else
                         {
-                            cmd1.Slot = 2;
+                            cmd1.Slot = Receivers[CurrentIndexTab].Slots.Count;
                             var cmd = cmd1.ToCommand(sender.Slot.Headphone.Level);
                             var con = ConnectionManager.Instance.Get(Receivers[CurrentIndexTab].Address);
                             if (con == null) {
@@ -1941,8 +1952,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 con.Write(cmd.Build());
                             }
                             
-                            Receivers[CurrentIndexTab].Slots[0].Headphone.Level = sender.Slot.Headphone.Level;
-                            Receivers[CurrentIndexTab].Slots[1].Headphone.Level = sender.Slot.Headphone.Level;
+                            foreach (var s in Receivers[CurrentIndexTab].Slots) s.Headphone.Level = sender.Slot.Headphone.Level;
                         }
                         // The lock is released one second after the last change, unless a new drag
                         // has started in the meantime.
@@ -2003,7 +2013,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         }
         
         private void VisitToLorneDexWebsiteClickFunction() {
-            Process.Start("http://www.vendor.example/");
+            Process.Start(new ProcessStartInfo("http://www.vendor.example/") { UseShellExecute = true });
         }
 
         private void SerialControlProtocolClickFunction()
@@ -2044,7 +2054,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         private void showDocument(string name)
         {
             string c = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            Process.Start(c + "\\Resources\\" + name);
+            Process.Start(new ProcessStartInfo(c + "\\Resources\\" + name) { UseShellExecute = true });
         }
 
         public ICommand ChannelFrequencyAssignmentCommand
@@ -2445,7 +2455,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     var view = new GUI.View.UpdateWizard.GetBetaFWNew {
                         Owner = _currentWindow,
                     };
-                    var vm = new GetBetaFirmwareNewVM(view);
+                    var vm = new GetBetaFirmwareNewVM(view, true);
                     view.DataContext = vm;
                     e = view.ShowDialog();
                 });

@@ -68,12 +68,13 @@ using System.Windows.Threading;
 using WPFLocalizeExtension.Engine;
 
 using LorneDex.WS800.Common.Helper;
-using LorneDex.WS800.Model.RF.Scan;
 
-using LorneDex.WS800.Repository.Utilities;
 
 using Command = LorneDex.WS800.Model.Command;
 using Slot = LorneDex.WS800.Model.Slot;
+using Channel = LorneDex.WS800.Common.Controls.Channel.Channel;
+using GPIOModel = LorneDex.WS800.Model.GPIO.GPIOModel;
+using GPIOType = LorneDex.WS800.Model.GPIO.GPIOType;
 
 #endregion Header
 
@@ -631,10 +632,10 @@ namespace LorneDex.WS800.GUI.ViewModel
             if (state.Data as string == "ConError")
             {
                 Receiver receiver = this.Receivers.Single(r => r.Address.Equals(state.ConAddress));
-                if (receiver.SystemStatus.CommLink != CommLink.Online)
+                if (receiver.SystemStatus.CommLink != CommLink.LinkOk)
                     return;
 
-                receiver.SystemStatus.CommLink = CommLink.Reconnecting;
+                receiver.SystemStatus.CommLink = CommLink.LinkReconnect;
                 if (_currentWindow != null && state.ConAddress != null)
                 {
                     View.Help.MessageDialog.ShowError("CONNECTION_ERROR", Utilities.Help.GetUIString("CONNECTION_ERROR_INFO", state.ConAddress), _currentWindow);
@@ -649,13 +650,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                 // A new token source replaces _cts. ClickHomeFunction and the connect-failure path
                 // cancel whatever _cts holds at that moment.
                 _cts = new CancellationTokenSource();
-                receiver.SystemStatus.CommLink = CommLink.Connecting;
+                receiver.SystemStatus.CommLink = CommLink.LinkReconnect;
 
                 BackgroundReadThread.Instance.Reconnecting = true;
                 ConnectionManager.Instance.Remove(state.ConAddress);
                 // Reconnection always asks for large mode. The new connection object gets its own
                 // OnDisconnect handler, identical to the one added in Window_Loaded.
-                var con = await ThreadingUtils.Reconnect(state.ConAddress, this.Context.ConnectionType, ReceiverMode.WS800_RX_LARGE_MODE, _cts);
+                var con = await ThreadingUtils.Reconnect(state.ConAddress, this.Context.ConnectionType, ReceiverMode.WS880, _cts);
                 if (con != null)
                 {
                     con.OnDisconnect += (s, e) =>
@@ -681,7 +682,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 BackgroundReadThread.Instance.Start();
                 SynchronizeThread.Instance.Start();
 
-                receiver.SystemStatus.CommLink = CommLink.Online;
+                receiver.SystemStatus.CommLink = CommLink.LinkOk;
                 // UpdateUI runs on the UI thread, so this sleep freezes the window for one second.
                 System.Threading.Thread.Sleep(1000);
             }
@@ -697,7 +698,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     if (cmd.Id.GetValue() == CommandType.ReadStatus.GetValue())
                     {
                         // In hub mode, status frames for the upper group (Slot 4) are dropped.
-                        if (receiver.Mode == ReceiverMode.WS800_RX_HUB_MODE && cmd.Slot == 4)
+                        if (receiver.Mode == ReceiverMode.WS840 && cmd.Slot == 4)
                         {
                             return;
                         }
@@ -706,8 +707,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                         {
                             if (this._flagLoadPreset)
                             {
-                                this.logger.Debug("=============Debug Slot name: "+ s.Name + "============Slot Number: "+ s.SlotNumber);
-                                this.logger.Debug(s);
+                                logger.Debug("=============Debug Slot name: "+ s.Name + "============Slot Number: "+ s.SlotNumber);
+                                logger.Debug(s);
                             }
                             // The slot is looked up by SlotNumber, not by position, and a deep
                             // copy is edited. The copy is written back at the end, and replacing
@@ -731,7 +732,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             // alerts as already raised and send no notification for a missing
                             // transmitter. The flags are set again on every status frame while it
                             // stays disconnected.
-                            if (s.TxStatus == TxStatus.NotConnect)
+                            if (s.TxStatus == TxStatus.Off)
                             {
                                 slot.IsAlertRFSignalLow = true;
                                 slot.IsAlertBatteryRuntimeHours = true;
@@ -748,7 +749,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             if (s.TxStatus != slot.TxStatus)
                             {
                                 slot.TxStatus = s.TxStatus;
-                                if (slot.TxStatus == TxStatus.NotConnect)
+                                if (slot.TxStatus == TxStatus.Off)
                                 {
                                     var alertLine = Utilities.Help.GetUIString("ALERT_TX_OFF_ON_SLOT", slot.SlotNumber);
                                     var fullMessage = Utilities.Help.GetUIString("ALERT_EMAIL_TITLE") + alertLine;
@@ -805,7 +806,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 // connected and neither of the other two conditions is active. The
                                 // matching else branches for runtime and battery apply the same
                                 // rule, each with its own flag left out.
-                                if (slot.TxStatus != TxStatus.NotConnect && !slot.IsAlertBatteryLow && !slot.IsAlertBatteryRuntimeHours)
+                                if (slot.TxStatus != TxStatus.Off && !slot.IsAlertBatteryLow && !slot.IsAlertBatteryRuntimeHours)
                                 {
                                     slot.IsAlert = false;
                                     slot.Alert = Utilities.Help.GetUIString("SLOTALERT_NOALERT");
@@ -838,7 +839,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             else
                             {
                                 slot.IsAlertBatteryRuntimeHours = false;
-                                if (slot.TxStatus != TxStatus.NotConnect && !slot.IsAlertBatteryLow && !slot.IsAlertRFSignalLow)
+                                if (slot.TxStatus != TxStatus.Off && !slot.IsAlertBatteryLow && !slot.IsAlertRFSignalLow)
                                 {
                                     slot.IsAlert = false;
                                     slot.Alert = Utilities.Help.GetUIString("SLOTALERT_NOALERT");
@@ -881,7 +882,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             else
                             {
                                 slot.IsAlertBatteryLow = false;
-                                if (slot.TxStatus != TxStatus.NotConnect && !slot.IsAlertRFSignalLow && !slot.IsAlertBatteryRuntimeHours)
+                                if (slot.TxStatus != TxStatus.Off && !slot.IsAlertRFSignalLow && !slot.IsAlertBatteryRuntimeHours)
                                 {
                                     slot.IsAlert = false;
                                     slot.Alert = Utilities.Help.GetUIString("SLOTALERT_NOALERT");
@@ -902,7 +903,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             slot.Ber = s.Ber;
                             // The audio meter is forced to 0 while the transmitter is absent or
                             // unpaired, whatever level the device reports.
-                            slot.AudioLevel = (s.TxStatus == TxStatus.NotConnect ||s.TxStatus == TxStatus.NotPaired)? 0 : s.AudioLevel;
+                            slot.AudioLevel = (s.TxStatus == TxStatus.Off ||s.TxStatus == TxStatus.Mute)? 0 : s.AudioLevel;
 
                             // A device level that differs from the model sets the slot's countdown
                             // to 30. If a preset load armed this slot, the device level is taken
@@ -1147,7 +1148,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         // An RS232 link waits 2 seconds per command, any other link 10 seconds.
                         // The link type comes from the stored receiver entry, while the commands
                         // use Context.ConnectionType.
-                        TimeSpan timeout = receiver.ConType == ConnectionType.RS232
+                        TimeSpan timeout = receiver.ConType == ConnectionType.Com
                             ? TimeSpan.FromSeconds(2)
                             : TimeSpan.FromSeconds(10);
 
@@ -1182,7 +1183,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             new ReceiverSystemStatus()
                             {
                                 Alert = Utilities.Help.GetUIString("MAIN_NO_ALERT"),
-                                CommLink = CommLink.Online,
+                                CommLink = CommLink.LinkOk,
                                 Connection = this.Context.ConnectionType
                             };
                         receiver.Address = address;
@@ -1254,7 +1255,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         // hidden entries stay in the factory menu with Visible set to false.
                         receiver.Presets.Skip(4).Take(2).ToList().ForEach(p => p.Visible = false);
 
-                        if (receiver.ChannelCount == ChannelMode.Plus16)
+                        if (receiver.ChannelCount == Slot.ChannelMode.Stage)
                         {
                             receiver.Presets.Skip(2).Take(2).ToList().ForEach(p => p.Visible = false);
                         }
@@ -1315,7 +1316,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         for (int i1 = 0; i1 < receiver.Slots.Count; i1++)
                         {
                             receiver.Slots[i1].Name = names[i1];
-                            receiver.Slots[i1].Sync = SyncStatus.Synchronized;
+                            receiver.Slots[i1].Sync = SyncStatus.SyncOK;
                         }
 
                         List<ReceiverCardVO> rxCards = new List<ReceiverCardVO>();
@@ -1492,7 +1493,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 CancellationTokenSource cts = new CancellationTokenSource();
 
                 var ConAddress = Receivers[this.CurrentIndexTab].Address;
-                TimeSpan timeout = Receivers[this.CurrentIndexTab].ConType == ConnectionType.RS232
+                TimeSpan timeout = Receivers[this.CurrentIndexTab].ConType == ConnectionType.Com
                                                                 ? TimeSpan.FromSeconds(2)
                                                                 : TimeSpan.FromSeconds(10);
 
@@ -1674,7 +1675,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                             // clears it.
                             if (!this._dirty)
                             {
-                                this._dirty = activedReceiver.Slots[i].Sync == SyncStatus.IsNotSync;
+                                this._dirty = activedReceiver.Slots[i].Sync == SyncStatus.NeedToSync;
                             }
                         }
                     };
@@ -1825,7 +1826,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             CancellationTokenSource cts = new CancellationTokenSource();
 
             string ConAddress = Receivers[this._currentIndexTab].Address;
-            TimeSpan timeout = Receivers[this._currentIndexTab].ConType == ConnectionType.RS232
+            TimeSpan timeout = Receivers[this._currentIndexTab].ConType == ConnectionType.Com
                                                    ? TimeSpan.FromSeconds(2)
                                                    : TimeSpan.FromSeconds(10);
 
@@ -1991,7 +1992,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
         private void VisitToLorneDexWebsiteClickFunction()
         {
-            Process.Start("http://www.lornedex.example/");
+            Process.Start(new ProcessStartInfo("http://www.lornedex.example/") { UseShellExecute = true });
         }
 
         private void SerialControlProtocolClickFunction()
@@ -2027,7 +2028,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
         private void showDocument(string name)
         {
-            Process.Start(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\" + name);
+            Process.Start(new ProcessStartInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\" + name) { UseShellExecute = true });
         }
 
         #endregion Help for quick start
@@ -2149,7 +2150,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         {
             var dialog = new SaveFileDialog { FileName = "ws800" };
 
-            if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.WS800_RX_SMALL_MODE)
+            if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.Renlato)
             {
                 dialog.FileName = "dialog20";
             }
@@ -2161,7 +2162,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             var result = dialog.ShowDialog();
             if (result == true)
             {
-                if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.WS800_RX_SMALL_MODE)
+                if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.Renlato)
                 {
                     this.SavePresetForRenlato(dialog.FileName);
                 }
@@ -2193,7 +2194,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                 // For a connected transmitter, settings are restored to their Old* values before
                 // writing. This also changes the live slot model.
-                if(slot.TxStatus != TxStatus.NotConnect)
+                if(slot.TxStatus != TxStatus.Off)
                 {
 
                     if (slot.LowCut != slot.OldLowCut)
@@ -2300,14 +2301,14 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                     // With the pad enabled, gain is written as a negative number: 6 becomes -6,
                     // and 0 becomes -20.
-                    if (slot.Pad == AudioPad.ENABLED)
+                    if (slot.Pad == AudioPad.On)
                     {
                         txPreampGain = slot.TxPreampGain == 0 ? -20 : 0 - slot.TxPreampGain;
                     }
 
                     outputFile.WriteLine(txPreampGain);
 
-                    if (slot.TxStatus != TxStatus.NotConnect)
+                    if (slot.TxStatus != TxStatus.Off)
                     {
                         if (slot.LowCut != slot.OldLowCut)
                         {
@@ -2369,10 +2370,10 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                 // The OLED mode is folded into DimAfter. DISABLED adds 0, AFTER_1MIN adds 64, and
                 // any other mode adds 128. DimAfter 3 with AFTER_1MIN is written as 67.
-                if (Receivers[this._currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.DISABLED)
+                if (Receivers[this._currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.BrightIfAnyTxOnline)
                 {
                     outputFile.WriteLine(Receivers[this._currentIndexTab].OLEDTimeout.DimAfter);
-                }else if (Receivers[this._currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.AFTER_1MIN)
+                }else if (Receivers[this._currentIndexTab].OLEDTimeout.OledMode == OLEDModeEnum.BrightAtSyncing)
                 {
                     outputFile.WriteLine(Receivers[this._currentIndexTab].OLEDTimeout.DimAfter + 64);
                 }
@@ -2446,7 +2447,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     // The transmitter's Compressed flag selects the flash view model's mode.
                     // ReadAll may take up to 100 seconds.
                     bool isDatarom = ((TxInfoModel)(await ThreadingUtils.ExecuteAsyncTX(infoCmd, txPort, TimeSpan.FromSeconds(100), null,
-                        ConnectionType.RS232))?.ToModel()).Compressed;
+                        ConnectionType.Com))?.ToModel()).Compressed;
 
                     // The port is stored statically on UpdateTXVM for the update view models to
                     // use.
@@ -2528,11 +2529,11 @@ namespace LorneDex.WS800.GUI.ViewModel
                         };
 
                         Receiver receiver = (Receiver)(await ThreadingUtils.ExecuteAsync(infoCmd, port,
-                            ConnectionType.RS232, TimeSpan.FromSeconds(5), new CancellationTokenSource())).ToModel();
+                            ConnectionType.Com, TimeSpan.FromSeconds(5), new CancellationTokenSource())).ToModel();
                         List<int> listSlot;
                         // Any mode other than large is treated as four slots. FPGA slot numbers
                         // are 0-based.
-                        if (receiver.Mode != ReceiverMode.WS800_RX_LARGE_MODE)
+                        if (receiver.Mode != ReceiverMode.WS880)
                         {
                             listSlot = new List<int>()
                                 {
@@ -2602,10 +2603,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                         };
 
                         Receiver receiver = (Receiver)(await ThreadingUtils.ExecuteAsync(infoCmd, port,
-                            ConnectionType.RS232, TimeSpan.FromSeconds(5), new CancellationTokenSource())).ToModel();
+                            ConnectionType.Com, TimeSpan.FromSeconds(5), new CancellationTokenSource())).ToModel();
                         List<int> listSlot;
                         // EEPROM slot numbers are 1-based: 1 to 4, or 1 to 8 in large mode.
-                        if (receiver.Mode != ReceiverMode.WS800_RX_LARGE_MODE)
+                        if (receiver.Mode != ReceiverMode.WS880)
                         {
                             listSlot = new List<int>()
                             {

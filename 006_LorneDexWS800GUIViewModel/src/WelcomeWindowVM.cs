@@ -55,7 +55,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 OnPropertyChanged("InProgress");
             }
         }
-        private UsbDriverStatus _usbRX = UsbDriverStatus.Pending;
+        private UsbDriverStatus _usbRX = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbRX
         {
             get => _usbRX;
@@ -66,7 +66,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             }
         }
 
-        private UsbDriverStatus _usbTx = UsbDriverStatus.Pending;
+        private UsbDriverStatus _usbTx = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbTX
         {
             get => _usbTx;
@@ -76,7 +76,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 OnPropertyChanged("UsbTX");
             }
         }
-        private UsbDriverStatus _usbBootloader = UsbDriverStatus.Pending;
+        private UsbDriverStatus _usbBootloader = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbBootloader
         {
             get => _usbBootloader;
@@ -86,7 +86,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 OnPropertyChanged("UsbBootloader");
             }
         }
-        private UsbDriverStatus _usbDatona = UsbDriverStatus.Pending;
+        private UsbDriverStatus _usbDatona = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbRenlato
         {
             get => _usbDatona;
@@ -96,7 +96,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 OnPropertyChanged("UsbRenlato");
             }
         }
-        private UsbDriverStatus _usbDialog10 = UsbDriverStatus.Pending;
+        private UsbDriverStatus _usbDialog10 = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbDialog10
         {
             get => _usbDialog10;
@@ -261,10 +261,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                 await Task.Delay(1000);
                 try
                 {
-                    UsbRX = UsbDriverStatus.Processing;
+                    UsbRX = UsbDriverStatus.Checking;
                     var rs = DriverHelper.DriverPackagePreinstall($@"{StartupApplication}{USB_DRIVER}", 16);
 
-                    UsbRX = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.Failed;
+                    UsbRX = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     logger.Info($"DriverPackagePreinstall USB_DRIVER {UsbRX} " + rs);
                 }
                 catch (Exception ex) {
@@ -272,10 +272,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                 }
                 try
                 {
-                    UsbTX = UsbDriverStatus.Processing;
+                    UsbTX = UsbDriverStatus.Checking;
                     var rs = DriverHelper.DriverPackagePreinstall($@"{StartupApplication}{FREESCALE_CDC_DRIVER}", 16);
 
-                    UsbTX = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.Failed;
+                    UsbTX = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     logger.Info($"DriverPackagePreinstall FREESCALE_CDC_DRIVER {UsbTX} " + rs);
                 }
                 catch (Exception ex) {
@@ -283,10 +283,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                 }
                 try
                 {
-                    UsbBootloader = UsbDriverStatus.Processing;
+                    UsbBootloader = UsbDriverStatus.Checking;
                     var rs = DriverHelper.DriverPackagePreinstall($@"{StartupApplication}{BOOTLOADER_DRIVER}", 16);
 
-                    UsbBootloader = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.Failed;
+                    UsbBootloader = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     logger.Info($"DriverPackagePreinstall BOOTLOADER_DRIVER {UsbBootloader} " + rs);
                 }
                 catch (Exception ex) {
@@ -294,10 +294,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                 }
                 try
                 {
-                    UsbRenlato = UsbDriverStatus.Processing;
+                    UsbRenlato = UsbDriverStatus.Checking;
                     var rs = DriverHelper.DriverPackagePreinstall($@"{StartupApplication}{RENLATO_DRIVER}", 16);
 
-                    UsbRenlato = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.Failed;
+                    UsbRenlato = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     logger.Info($"DriverPackagePreinstall RENLATO_DRIVER {UsbRenlato} " + rs);
                 }
                 catch (Exception ex) {
@@ -307,10 +307,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                 {
                     // Windows 7 gets a different package for the same Dialog10 status row.
                     var driver = Utilities.Help.IsWindows7 ? DIALOG10_DRIVER_win7 : DIALOG10_DRIVER;
-                    UsbDialog10 = UsbDriverStatus.Processing;
+                    UsbDialog10 = UsbDriverStatus.Checking;
                     var rs = DriverHelper.DriverPackagePreinstall($@"{StartupApplication}{driver}", 16);
 
-                    UsbDialog10 = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.Failed;
+                    UsbDialog10 = CheckingInstallStatus(rs) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     logger.Info("DriverPackagePreinstall DIALOG10_DRIVER OK " + rs);
                 }
                 catch (Exception ex) {
@@ -432,6 +432,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     var exeName = Process.GetCurrentProcess().MainModule.FileName;
                     ProcessStartInfo startInfo = new ProcessStartInfo(exeName);
                     startInfo.Verb = "runas";
+                    startInfo.UseShellExecute = true; // the verb is a shell verb; without the shell it is ignored
                     try
                     {
                         var p2 = Process.GetProcessById(Process.Start(startInfo).Id);

@@ -58,6 +58,7 @@ namespace ReceiverStandIn
             Set(RenlatoCommandType.SetAESKey, r => Slots[r.Slot & 1].AesKey = r.Body);
             Set(RenlatoCommandType.SetGPIOConfig, r => Gpio = r.Body);
             Set(RenlatoCommandType.SetRedundancy, r => Redundancy = r[0] == 1);
+            Set(RenlatoCommandType.SetSN, r => Serial = r.Body.Take(4).ToArray());
         }
 
         public override string Description => SlotCount == 2 ? "a Dialog20 receiver (2 slots)" : "a Dialog10 receiver (1 slot)";
@@ -65,6 +66,11 @@ namespace ReceiverStandIn
         public byte[] Gpio { get; set; } = new byte[8];
 
         public bool Redundancy { get; set; }
+
+        /// <summary>
+        /// The four serial bytes GetInit starts with, most significant first; SetSN writes them.
+        /// </summary>
+        public byte[] Serial { get; set; }
 
         /// <summary>
         /// Slot 0 and 1 are the slots' main outputs, slot 2 the headphone output they share.
@@ -130,7 +136,7 @@ namespace ReceiverStandIn
 
         private byte[] Init()
         {
-            var body = new List<byte> { 0x00, 0x01, 0x02, (byte)(0x30 + SlotCount), 0, 0, 0x01, 0x02 };
+            var body = new List<byte>(Serial ?? new byte[] { 0x00, 0x01, 0x02, (byte)(0x30 + SlotCount) }) { 0, 0, 0x01, 0x02 };
             // model 1 is a Dialog 20, 2 a Dialog 10; PCB 0x18 is 4.0
             body.AddRange(new byte[] { (byte)(SlotCount == 2 ? 1 : 2), 0x18 });
             body.AddRange(new[] { (byte)(Slots[0].MainLevel + 100), (byte)(Slots[1].MainLevel + 100), (byte)(Slots[0].HeadphoneLevel + 100), (byte)OledByte });

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using FirmwareDeviceStandIn;
 
 namespace ReceiverStandIn
 {

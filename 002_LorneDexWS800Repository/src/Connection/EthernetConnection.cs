@@ -19,7 +19,7 @@ namespace LorneDex.WS800.Repository.Connection
     /// A receiver on the network: the same FD..FE frames as on the serial port, over one TCP
     /// connection to TcpPort at the receiver's IPv4 address.
     /// </summary>
-    public class EthernetConnection : AbstractConnection
+    public class EthernetConnection : LinkConnection
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         // How long Receive waits for the first byte before it returns null.
@@ -40,150 +40,85 @@ namespace LorneDex.WS800.Repository.Connection
         /// </summary>
         public static int DiscoveryPort { get; set; } = 10001;
 
-        private readonly string _address;
-        private readonly object _lock = new object();
         private TcpClient _client;
         private NetworkStream _stream;
-        private volatile bool _connectable;
 
-        public override event EventHandler<string> OnDisconnect;
-
-        public EthernetConnection(string ip, ReceiverMode mode, bool isTX = false)
+        public EthernetConnection(string ip, ReceiverMode mode, bool isTX = false) : base(ip, mode, isTX)
         {
-            _address = ip;
-            Mode = mode;
-            IsTX = isTX;
+        }
+
+        protected override bool IsOpen => _stream != null;
+
+        /// <summary>
+        /// Connects to TcpPort at the address; a client that cannot connect is closed and the
+        /// SocketException thrown.
+        /// </summary>
+        protected override void OpenLink()
+        {
+            var client = new TcpClient();
+            try
+            {
+                client.Connect(GetAddress(), TcpPort);
+            }
+            catch (SocketException)
+            {
+                client.Close();
+                throw;
+            }
+            _client = client;
+            _stream = client.GetStream();
+        }
+
+        protected override void CloseLink()
+        {
+            _stream = null;
+            _client?.Close();
+            _client = null;
         }
 
         /// <summary>
-        /// Connects if not connected yet. On failure a breakable call throws the SocketException,
-        /// otherwise it returns false.
+        /// A link the receiver has closed is lost (reported through OnDisconnect).
         /// </summary>
-        public override bool Open(bool breakable = false)
-        {
-            lock (_lock)
-            {
-                if (_stream != null)
-                    return true;
-                var client = new TcpClient();
-                try
-                {
-                    client.Connect(_address, TcpPort);
-                    _client = client;
-                    _stream = client.GetStream();
-                    _connectable = true;
-                    logger.Info($"Connected to {_address}:{TcpPort}");
-                    return true;
-                }
-                catch (SocketException ex)
-                {
-                    logger.Error($"Cannot connect to {_address}:{TcpPort}", ex);
-                    client.Close();
-                    Lost();
-                    if (breakable)
-                        throw;
-                    return false;
-                }
-            }
-        }
-
-        public override bool Close()
-        {
-            _connectable = false;
-            lock (_lock)
-            {
-                _stream = null;
-                _client?.Close();
-                _client = null;
-            }
-            return true;
-        }
-
-        public override bool Connectable()
-        {
-            return _connectable;
-        }
-
-        public override string GetAddress()
-        {
-            return _address;
-        }
-
-        /// <summary>
-        /// Returns the bytes that have arrived, or null when none arrive within a few milliseconds
-        /// or the link is down. A link the receiver has closed is reported through OnDisconnect.
-        /// </summary>
-        public override byte[] Receive()
+        protected override byte[] ReceiveArrived()
         {
             var client = _client;
             var stream = _stream;
             if (client == null || stream == null)
                 return null;
-            try
+            if (!client.Client.Poll(RECEIVE_WAIT_MICROSECONDS, SelectMode.SelectRead))
+                return null;
+            var count = client.Available;
+            var buffer = new byte[Math.Max(count, 1)];
+            // Readable with nothing to read means the receiver closed the connection.
+            var read = count == 0 ? 0 : stream.Read(buffer, 0, count);
+            if (read == 0)
             {
-                if (!client.Client.Poll(RECEIVE_WAIT_MICROSECONDS, SelectMode.SelectRead))
-                    return null;
-                var count = client.Available;
-                var buffer = new byte[Math.Max(count, 1)];
-                // Readable with nothing to read means the receiver closed the connection.
-                var read = count == 0 ? 0 : stream.Read(buffer, 0, count);
-                if (read == 0)
-                {
-                    logger.Error($"Connection closed by {_address}");
-                    Lost();
-                    return null;
-                }
-                if (read < buffer.Length)
-                    Array.Resize(ref buffer, read);
-                return buffer;
-            }
-            catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException)
-            {
-                logger.Error($"Cannot read from {_address}", ex);
+                logger.Error($"Connection closed by {GetAddress()}");
                 Lost();
                 return null;
             }
+            if (read < buffer.Length)
+                Array.Resize(ref buffer, read);
+            return buffer;
         }
 
-        public override void SetConnectable(bool value)
+        protected override void WriteLink(byte[] buffer)
         {
-            _connectable = value;
+            (_stream ?? throw new ObjectDisposedException(GetAddress())).Write(buffer, 0, buffer.Length);
         }
 
-        /// <summary>
-        /// Connects when needed and writes the whole buffer. On failure the link is closed and
-        /// OnDisconnect raised; a breakable call then throws a SocketException, otherwise it
-        /// returns false.
-        /// </summary>
-        public override bool Write(byte[] buffer, bool breakable = false)
+        protected override bool IsFailure(Exception ex)
         {
-            if (!Open(breakable))
-                return false;
-            try
-            {
-                (_stream ?? throw new ObjectDisposedException(_address)).Write(buffer, 0, buffer.Length);
-                return true;
-            }
-            catch (Exception ex) when (ex is IOException || ex is SocketException || ex is ObjectDisposedException)
-            {
-                logger.Error($"Cannot write to {_address}", ex);
-                Lost();
-                if (breakable)
-                    throw ex as SocketException ?? ex.InnerException as SocketException ??
-                          new SocketException((int)SocketError.NotConnected);
-                return false;
-            }
+            return ex is IOException || ex is SocketException || ex is ObjectDisposedException;
         }
 
         /// <summary>
-        /// Closes the link; the first loss of a working link raises OnDisconnect with the address.
+        /// A breakable Write throws a SocketException.
         /// </summary>
-        private void Lost()
+        protected override Exception BreakingError(Exception ex)
         {
-            var wasConnectable = _connectable;
-            Close();
-            if (wasConnectable)
-                OnDisconnect?.Invoke(this, _address);
+            return ex as SocketException ?? ex.InnerException as SocketException ??
+                   new SocketException((int)SocketError.NotConnected);
         }
 
         /// <summary>

@@ -15,7 +15,7 @@ using LorneDex.WS800.Model;
 using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.Model.DataContext;
 using LorneDex.WS800.Model.SystemStatus;
-using LorneDex.WS800.Repository.CommandVersioning;
+using LorneDex.WS800.CommandVersioning;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Connection;
 using LorneDex.WS800.Repository.Threading;
@@ -214,7 +214,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
             {
                 InProgress = true;
                 // Anything not USB is treated as Ethernet; EthenetChecked is not consulted here.
-                ConnectionType connectionType = UsbChecked ? ConnectionType.USB : ConnectionType.ETHERNET;
+                ConnectionType connectionType = UsbChecked ? ConnectionType.Com : ConnectionType.Ethernet;
                 List<string> cons = null;
 
                 // cons selects the search mode. Null means LAN broadcast. Otherwise each listed
@@ -307,7 +307,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                             var receiver = new Receiver();
 
                             var port = 2;
-                            if (connectionType == ConnectionType.ETHERNET)
+                            if (connectionType == ConnectionType.Ethernet)
                             {
                                 port = 5;
                             }
@@ -385,7 +385,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
 
                 if (_context.Receivers == null || !_context.Receivers.Any())
                 {
-                    if (_context.ConnectionType == ConnectionType.USB)
+                    if (_context.ConnectionType == ConnectionType.Com)
                     {
                         var recoverWindow = new RecoverRX
                         {
@@ -440,8 +440,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                     var allCons = _context.Receivers.Select(r => r.Address).ToList();
                     ConnectionManager.Instance.Remove((s) => !allCons.Contains(s));
 
-                    // Basic Ethernet, which uses broadcast, asks for confirmation before opening
-                    // WS800Window. Choosing Cancel keeps this window open for another search.
+                    // Basic Ethernet, which uses broadcast, asks for confirmation before the window
+                    // is picked below. Choosing Cancel keeps this window open for another search.
                     if (EthenetChecked && !AdvandedOption)
                     {
                         string msg = "";
@@ -465,26 +465,17 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                         }
                         var messageResult = MessageDialog.Show("LorneDex GUI", msg, MessageBoxButton.OKCancel, MessageBoxImage.None, _currentWindow);
 
-                        if (messageResult == MessageBoxResult.OK)
+                        if (messageResult != MessageBoxResult.OK)
                         {
-                            var wsHome = new WS800Window();
-                            var ws800VM = new WS800WindowVM(_context);
-                            wsHome.DataContext = ws800VM;
-                            _currentWindow.Close();
-                            if (_parentWindow != null)
-                            {
-                                _parentWindow.Close();
-                            }
-                            wsHome.Show();
+                            return;
                         }
                     }
-                    else
                     {
-                        // The window is picked by mode, with priority Renlato, then LorneDex, then
+                        // The window is picked by mode, with priority Renlato, then Dialog10, then
                         // WS800. Receivers is narrowed to the chosen mode, so receivers of other
                         // modes from the same search are not passed on.
                         var renlatos = _context.Receivers.Where(r => r.Mode == ReceiverMode.Renlato).ToList();
-                        var ones = _context.Receivers.Where(r => r.Mode == ReceiverMode.LorneDex).ToList();
+                        var ones = _context.Receivers.Where(r => r.Mode == ReceiverMode.Dialog10).ToList();
                         if (renlatos.Any())
                         {
                             _context.Receivers = renlatos;

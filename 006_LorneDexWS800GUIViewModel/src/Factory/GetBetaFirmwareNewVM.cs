@@ -111,7 +111,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
 
         protected CancellationTokenSource _cts;
         protected Window _currentWindow;
-        protected ProxyConfig _proxy;
+        protected ProxyConfig _proxy = new ProxyConfig();
         protected static readonly string FIRMWARE_LOCATION = Help.CommonApplicationData;
         protected bool _isRenlato;
 

@@ -470,19 +470,19 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 if (_currentRX.Slots[0].Ber > 0)
                     Slot1RF.ErrorCount++;
 
-                if (Slot1RF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                if (Slot1RF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     Slot1RF.Progress++;
                 else
                 {
                     // A left pass leaves the colour black. Green is set only after the right
                     // antenna passes.
-                    if (Slot1RF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                    if (Slot1RF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     {
                         Slot1RF.Status = "Left Antenna PASSED";
                         logger.Info("Finished Slot1RFTest Left");
                         return true;
                     }
-                    Slot1RF.Status = _currentRX.Slots[0].TxStatus != TxStatus.None ? "FAIL: Error Count Left Antenna" : "FAIL: No Transmitter Detected";
+                    Slot1RF.Status = _currentRX.Slots[0].TxStatus != TxStatus.Off ? "FAIL: Error Count Left Antenna" : "FAIL: No Transmitter Detected";
                     Slot1RF.Color = _red;
                     logger.Info(Invariant($"Stopped Slot1RFTest Left:: {Slot1RF.Status}"));
 
@@ -515,11 +515,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 if (_currentRX.Slots[0].Ber > 0)
                     Slot1RF.ErrorCount++;
 
-                if (Slot1RF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                if (Slot1RF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     Slot1RF.Progress++;
                 else
                 {
-                    if (Slot1RF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                    if (Slot1RF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     {
                         Slot1RF.Status = "PASSED";
                         Slot1RF.Color = _green;
@@ -527,7 +527,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                         logger.Info("Finished Slot1RFTest");
                         return true;
                     }
-                    Slot1RF.Status = _currentRX.Slots[0].TxStatus != TxStatus.None ? "FAIL: Error Count Right Antenna" : "FAIL: No Transmitter Detected";
+                    Slot1RF.Status = _currentRX.Slots[0].TxStatus != TxStatus.Off ? "FAIL: Error Count Right Antenna" : "FAIL: No Transmitter Detected";
                     Slot1RF.Color = _red;
                     logger.Info(Invariant($"Stopped Slot1RFTest Right:: {Slot1RF.Status}"));
 
@@ -559,17 +559,17 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 if (_currentRX.Slots[1].Ber > 0)
                     Slot2RF.ErrorCount++;
 
-                if (Slot2RF.Progress < 100 && _currentRX.Slots[1].TxStatus != TxStatus.None)
+                if (Slot2RF.Progress < 100 && _currentRX.Slots[1].TxStatus != TxStatus.Off)
                     Slot2RF.Progress++;
                 else
                 {
-                    if (Slot2RF.ErrorCount == 0 && _currentRX.Slots[1].TxStatus != TxStatus.None)
+                    if (Slot2RF.ErrorCount == 0 && _currentRX.Slots[1].TxStatus != TxStatus.Off)
                     {
                         Slot2RF.Status = "Left Antenna PASSED";
                         logger.Info("Finished Slot2RFTest LEFT");
                         return true;
                     }
-                    Slot2RF.Status = _currentRX.Slots[1].TxStatus != TxStatus.None ? "FAIL: Error Count Left Antenna" : "FAIL: No Transmitter Detected";
+                    Slot2RF.Status = _currentRX.Slots[1].TxStatus != TxStatus.Off ? "FAIL: Error Count Left Antenna" : "FAIL: No Transmitter Detected";
                     Slot2RF.Color = _red;
                     logger.Info(Invariant($"Stopped Slot2RFTest LEFT:: {Slot2RF.Status}"));
                     return false;
@@ -600,11 +600,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 if (_currentRX.Slots[1].Ber > 0)
                     Slot2RF.ErrorCount++;
 
-                if (Slot2RF.Progress < 100 && _currentRX.Slots[1].TxStatus != TxStatus.None)
+                if (Slot2RF.Progress < 100 && _currentRX.Slots[1].TxStatus != TxStatus.Off)
                     Slot2RF.Progress++;
                 else
                 {
-                    if (Slot2RF.ErrorCount == 0 && _currentRX.Slots[1].TxStatus != TxStatus.None)
+                    if (Slot2RF.ErrorCount == 0 && _currentRX.Slots[1].TxStatus != TxStatus.Off)
                     {
                         Slot2RF.Status = "PASSED";
                         Slot2RF.Color = _green;
@@ -612,7 +612,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                         logger.Info("Finished Slot2RFTest");
                         return true;
                     }
-                    Slot2RF.Status = _currentRX.Slots[1].TxStatus != TxStatus.None ? "FAIL: Error Count Right Antenna" : "FAIL: No Transmitter Detected";
+                    Slot2RF.Status = _currentRX.Slots[1].TxStatus != TxStatus.Off ? "FAIL: Error Count Right Antenna" : "FAIL: No Transmitter Detected";
                     Slot2RF.Color = _red;
                     logger.Info(Invariant($"Stopped Slot2RFTest RIGHT::{Slot2RF.Status}"));
 
@@ -654,18 +654,18 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 if (_currentRX.Slots[0].Ber > 0)
                     TXRF.ErrorCount++;
 
-                if (TXRF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                if (TXRF.Progress < 100 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     TXRF.Progress++;
                 else
                 {
-                    if (TXRF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.None)
+                    if (TXRF.ErrorCount == 0 && _currentRX.Slots[0].TxStatus != TxStatus.Off)
                     {
                         TXRF.Status = "PASSED";
                         TXRF.Color = _green;
                         logger.Info("Finished TXRFTest");
                         return;
                     }
-                    TXRF.Status = _currentRX.Slots[0].TxStatus != TxStatus.None ? "FAIL: Error Count" : "FAIL: No Transmitter Detected";
+                    TXRF.Status = _currentRX.Slots[0].TxStatus != TxStatus.Off ? "FAIL: Error Count" : "FAIL: No Transmitter Detected";
                     TXRF.Color = _red;
                     logger.Info(Invariant($"Stopped TXRFTest:: {TXRF.Status}"));
                     return;
@@ -1029,18 +1029,18 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
         /// The reply is cast to byte, so only its low eight bits are used as button states.
         /// </summary>
         private async Task<byte> SendOLEDTest(int led, CancellationTokenSource cts) =>
-            (byte)(await ThreadingUtils.ExecuteAsync(_oledTest.ToCommand(led), _currentRX.Address, timeout: TimeSpan.FromSeconds(2), cts: cts, retry: 10))
+            (byte)(await ThreadingUtils.ExecuteAsync(_oledTest.ToCommand(led), _currentRX.Address, _currentRX.ConType, timeout: TimeSpan.FromSeconds(2), cts: cts, retryTimes: 10))
                 .ToModel();
 
         private async Task<byte> SendGPIOTest(int led, CancellationTokenSource cts) =>
-            (byte)(await ThreadingUtils.ExecuteAsync(_gpioTest.ToCommand(led), _currentRX.Address, timeout: TimeSpan.FromSeconds(2), cts: cts, retry: 10))
+            (byte)(await ThreadingUtils.ExecuteAsync(_gpioTest.ToCommand(led), _currentRX.Address, _currentRX.ConType, timeout: TimeSpan.FromSeconds(2), cts: cts, retryTimes: 10))
                 .ToModel();
 
         /// <summary>
         /// The result is the first byte of the reply body.
         /// </summary>
         private async Task<byte> SendPlinkTest(CancellationTokenSource cts) =>
-            (await ThreadingUtils.ExecuteAsync(_pLinkTest, _currentRX.Address, timeout: TimeSpan.FromSeconds(2), cts: cts, retry: 10)).Body[0];
+            (await ThreadingUtils.ExecuteAsync(_pLinkTest, _currentRX.Address, _currentRX.ConType, timeout: TimeSpan.FromSeconds(2), cts: cts, retryTimes: 10)).Body[0];
 
         private void SendDivControl(int slot, int value)
         {

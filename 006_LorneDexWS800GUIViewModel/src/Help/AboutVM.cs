@@ -15,6 +15,7 @@ using System.Threading;
 using LorneDex.WS800.GUI.View.Help;
 using System.Globalization;
 using LorneDex.WS800.GUI.Utilities;
+using SystemStatus = LorneDex.WS800.Model.SystemStatus;
 
 namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 {

@@ -95,7 +95,7 @@ namespace LorneDex.WS800.GUI.ViewModel.OfflineModeSelection
 
             var context = new DataContext
             {
-                ConnectionType = ConnectionType.OFFLINE,
+                ConnectionType = ConnectionType.Offline,
                 ReceiverModeSelectedOffline = ReceiverMode.Renlato
             };
             var renlatoW = new RenlatoWindow();
@@ -112,7 +112,7 @@ namespace LorneDex.WS800.GUI.ViewModel.OfflineModeSelection
         {
             var context = new DataContext
             {
-                ConnectionType = ConnectionType.OFFLINE,
+                ConnectionType = ConnectionType.Offline,
                 ReceiverModeSelectedOffline = ReceiverMode.WS840
             };
             var ws800W = new WS800Window();
@@ -125,7 +125,7 @@ namespace LorneDex.WS800.GUI.ViewModel.OfflineModeSelection
         private void WS880CommandFunction() {
             var context = new DataContext
             {
-                ConnectionType = ConnectionType.OFFLINE,
+                ConnectionType = ConnectionType.Offline,
                 ReceiverModeSelectedOffline = ReceiverMode.WS880
             };
             var ws800W = new WS800Window();
@@ -138,7 +138,7 @@ namespace LorneDex.WS800.GUI.ViewModel.OfflineModeSelection
         {
             var context = new DataContext
             {
-                ConnectionType = ConnectionType.OFFLINE,
+                ConnectionType = ConnectionType.Offline,
                 ReceiverModeSelectedOffline = ReceiverMode.Dialog10
             };
             var window = new Dialog10Window();

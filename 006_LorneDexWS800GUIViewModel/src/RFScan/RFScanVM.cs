@@ -415,7 +415,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
 
             // Duo mode uses 16 marker groups, and every other mode uses 8. _totalRssi must have
             // the same count because it is indexed by marker Number - 1.
-            if (_receiver.Slots[0].ChannelMode == Slot.RenlatoChannelMode.Narrow)
+            if (_receiver.Slots[0].ChannelMode == RenlatoChannelMode.Narrow)
             {
                 _totalRssi = new List<List<double>>()
                 {

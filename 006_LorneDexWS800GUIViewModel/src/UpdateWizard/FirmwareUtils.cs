@@ -4,13 +4,13 @@ using System.Linq;
 
 namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
 {
-    public class FirmwareUtils
+    public static class FirmwareUtils
     {
         /// <summary>
         /// Sums every byte as an unsigned value (0 to 255) into a long, so there is no overflow for
         /// any array size. An empty array gives 0. Example: {0x01, 0xFF} gives 256.
         /// </summary>
-        public static long UpdateCheckSum(byte[] dataSent)
+        public static long UpdateCheckSum(this byte[] dataSent)
         {
             long checkSumValue = 0;
 
@@ -68,7 +68,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
         /// Same slice as GetDataToSendSecond but without the three-byte zero prefix. An offset past
         /// the end gives an empty array.
         /// </summary>
-        public static byte[] GetDataToSendFirst(byte[] fileBytes, int from, int len)
+        public static byte[] GetDataToSendFirst(this byte[] fileBytes, int from, int len)
         {
             System.Collections.Generic.List<byte> result = new System.Collections.Generic.List<byte>();
 
@@ -95,7 +95,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
         /// Produces the same bytes as GetDataToFlashBlockSent: a three-byte zero prefix, then the
         /// slice.
         /// </summary>
-        public static byte[] GetDataToSendSecond(byte[] fileBytes, int from, int len)
+        public static byte[] GetDataToSendSecond(this byte[] fileBytes, int from, int len)
         {
             System.Collections.Generic.List<byte> result = new System.Collections.Generic.List<byte> {
                 0x00, 0x00, 0x00

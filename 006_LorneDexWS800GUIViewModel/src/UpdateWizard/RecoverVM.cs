@@ -103,7 +103,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                         // BaseDirectory ends with a directory separator, so appending the file
                         // name gives a full path to the .inf next to the executable.
                         var status = DriverHelper.DriverPackagePreinstall(StartupApplication + USB_DRIVER, 0x10);
-                        USBDriverStatus = CheckingInstallStatus(status) ? UsbDriverStatus.Success : UsbDriverStatus.Failed;
+                        USBDriverStatus = CheckingInstallStatus(status) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
                     }
                     catch (Exception e)
                     {

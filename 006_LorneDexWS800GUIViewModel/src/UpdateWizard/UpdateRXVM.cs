@@ -3,7 +3,6 @@ using LorneDex.WS800.Common.Utilities;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.GUI.View.UpdateWizard;
-using LorneDex.WS800.GUI.View.UpdateWizard.ResourceStructure.XmlModel;
 using LorneDex.WS800.GUI.View.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.Model;
@@ -274,7 +273,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
         private async Task<Receiver> CheckCurrentReceiverVersion()
         {
             var cmd = new Command{ Id = CommandType.GetInit };
-            var rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Local, _cancellation, TimeSpan.FromSeconds(5));
+            var rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Com, _cancellation, TimeSpan.FromSeconds(5));
             return (Receiver)rx.ToModel();
         }
 
@@ -636,7 +635,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                 Slot = 0
             };
 
-            var rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Local, _cancellation, TimeSpan.FromSeconds(5));
+            var rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Com, _cancellation, TimeSpan.FromSeconds(5));
             var info = (List<ReceiverCardVO>)rx.ToModel();
             result.AddRange(info);
 
@@ -649,7 +648,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                     Id = CommandType.SendRxInfo,
                     Slot = 4
                 };
-                rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Local, _cancellation, TimeSpan.FromSeconds(5));
+                rx = await ThreadingUtils.ExecuteSync(cmd, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Com, _cancellation, TimeSpan.FromSeconds(5));
                 info = (List<ReceiverCardVO>)rx.ToModel();
                 result.AddRange(info);
             }
@@ -698,17 +697,17 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                      // Each of the three drivers is checked separately and gets its own status.
                      // The result is true only if all three pass.
                      var result = DriverHelper.DriverPackagePreinstall(StartupApplication + USB_DRIVER, 16);
-                     RXVersion.RXUsbDriver = CheckingInstallStatus(result) ? UsbDriverStatus.Alright : UsbDriverStatus.Missing;
+                     RXVersion.RXUsbDriver = CheckingInstallStatus(result) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
 
                      result = DriverHelper.DriverPackagePreinstall(StartupApplication + FREESCALE_CDC_DRIVER, 16);
-                     RXVersion.RXUsbCDCDriver = CheckingInstallStatus(result) ? UsbDriverStatus.Alright : UsbDriverStatus.Missing;
+                     RXVersion.RXUsbCDCDriver = CheckingInstallStatus(result) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
 
                      result = DriverHelper.DriverPackagePreinstall(StartupApplication + BOOTLOADER_DRIVER, 16);
-                     RXVersion.RXUsbBootDriver = CheckingInstallStatus(result) ? UsbDriverStatus.Alright : UsbDriverStatus.Missing;
+                     RXVersion.RXUsbBootDriver = CheckingInstallStatus(result) ? UsbDriverStatus.OK : UsbDriverStatus.NOK;
 
-                     return RXVersion.RXUsbDriver == UsbDriverStatus.Alright
-                            && RXVersion.RXUsbCDCDriver == UsbDriverStatus.Alright
-                            && RXVersion.RXUsbBootDriver == UsbDriverStatus.Alright;
+                     return RXVersion.RXUsbDriver == UsbDriverStatus.OK
+                            && RXVersion.RXUsbCDCDriver == UsbDriverStatus.OK
+                            && RXVersion.RXUsbBootDriver == UsbDriverStatus.OK;
                  }
                  catch (Exception e)
                  {
@@ -772,7 +771,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                   Id = CommandType.DecoderCheckSum
                               };
                     var command = cmd.ToCommand(i);
-                    Command rx = await ThreadingUtils.ExecuteSync(command, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Local, _cancellation, TimeSpan.FromSeconds(5));
+                    Command rx = await ThreadingUtils.ExecuteSync(command, _port, LorneDex.WS800.Model.SystemStatus.ConnectionType.Com, _cancellation, TimeSpan.FromSeconds(5));
                     var model = rx.ToModel();
                     var version = (string)model;
                     // The entry is chosen by the slot in the reply, not by the loop index.
@@ -863,9 +862,9 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
             RXVersion = new RXVersionInformation
                          {
                              FWReleaseDate = new VersionDate(),
-                             RXUsbDriver = UsbDriverStatus.Missing,
-                             RXUsbBootDriver = UsbDriverStatus.Missing,
-                             RXUsbCDCDriver = UsbDriverStatus.Missing,
+                             RXUsbDriver = UsbDriverStatus.NOK,
+                             RXUsbBootDriver = UsbDriverStatus.NOK,
+                             RXUsbCDCDriver = UsbDriverStatus.NOK,
                              Cards = Enumerable.Repeat(new RXVersionInformation.RXCardVersion(), cardCount).ToList()
                          };
         }

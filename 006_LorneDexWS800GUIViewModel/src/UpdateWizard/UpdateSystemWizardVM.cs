@@ -10,14 +10,12 @@ using LorneDex.WS800.GUI.View.UpdateWizard;
 using LorneDex.WS800.GUI.View.UpdateWizardDialog10;
 using LorneDex.WS800.GUI.View.UpdateWizardRenlato;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10;
-using LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.Common;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.SystemStatus;
 using LorneDex.WS800.Repository.Command.Extension;
-using LorneDex.WS800.Repository.Device.WS800.Firmware;
 using LorneDex.WS800.Repository.Threading;
 using log4net;
 
@@ -173,9 +171,9 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                             // The receiver's init data is read over USB before the window is
                             // shown. The token source is never cancelled here, so only the
                             // 5-second timeout limits the read.
-                            var receiverModel = (Model.Receiver)(await ThreadingUtils.ExecuteAsync(
+                            var receiverModel = (Model.Receiver)((await ThreadingUtils.ExecuteAsync(
                                 new Command() {Id = CommandType.GetInit}, port,
-                                ConnectionType.Usb, System.TimeSpan.FromSeconds(5), new System.Threading.CancellationTokenSource()).ToModel());
+                                ConnectionType.Com, System.TimeSpan.FromSeconds(5), new System.Threading.CancellationTokenSource())).ToModel());
 
                             var viewModel = new UpdateRXVM(window, port, receiverModel);
                             window.DataContext = viewModel;

@@ -15,7 +15,6 @@ using LorneDex.WS800.Model.TX;
 using LorneDex.WS800.Model.Update;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Connection;
-using LorneDex.WS800.Repository.Device.WS800.Firmware;
 using LorneDex.WS800.Repository.Threading;
 using log4net;
 
@@ -160,6 +159,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                     }
 
                     TXPortDisconnected = false;
+                    MonitoringTXConnection();
 
                     // The current version must be read first, because it sets _compressed, which
                     // decides which latest versions apply.
@@ -364,7 +364,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
             Updatable = false;
 
             // The read waits up to 50 seconds for the transmitter.
-            var result = (TxInfoModel)(await ThreadingUtils.ExecuteAsyncTX(readTXInfo, TXPort, TimeSpan.FromMilliseconds(50000), null)?.ToModel());
+            var result = (TxInfoModel)(await ThreadingUtils.ExecuteAsyncTX(readTXInfo, TXPort, TimeSpan.FromMilliseconds(50000), null))?.ToModel();
 
             // Invariant culture keeps '.' as the decimal separator on every locale. Example: 2
             // becomes "2.0".

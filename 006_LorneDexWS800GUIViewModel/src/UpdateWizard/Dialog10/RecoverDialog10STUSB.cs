@@ -14,8 +14,6 @@ using LorneDex.WS800.Model.SystemStatus;
 using LorneDex.WS800.Repository.Command;
 using LorneDex.WS800.Repository.Connection;
 using LorneDex.WS800.Repository.Threading;
-using LorneDex.WS800.Service.Command;
-using LorneDex.WS800.Service.Tasks;
 using System.Threading;
 using System.Windows;
 using System.Threading.Tasks;
@@ -294,6 +292,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10
                             CubeProgrammerAPIWrapper.DeleteInterfaceList();
 
                             ProgramingState = goodProcess ? Help.GetUIString("UPGRADE_HUB_D10_DONE") : Help.GetUIString("UPGRADE_HUB_FAILED");
+                            IsSuccess = goodProcess;
                             Working = false;
                             ProgressValue = 0;
                             
@@ -304,7 +303,6 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10
                         });
 
                         _done = true;
-                        IsSuccess = true;
 
                         CommandName = Help.GetUIString("UPGRADE_HUB_CLOSE");
                     }

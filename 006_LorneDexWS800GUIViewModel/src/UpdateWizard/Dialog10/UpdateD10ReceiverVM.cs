@@ -14,10 +14,8 @@ using LorneDex.WS800.Model.Update;
 using LorneDex.WS800.Repository.Command;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Connection;
-using LorneDex.WS800.Repository.Setting;
 using LorneDex.WS800.Repository.Threading;
 using LorneDex.WS800.GUI.View.Help;
-using Version = LorneDex.WS800.Model.Update.Version;
 using System.Collections.Generic;
 using LorneDex.WS800.GUI.View.UpdateWizardRenlato.UpgradeFirmware;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware;
@@ -121,13 +119,13 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10
             {
                 Id = RenlatoCommandType.GetInit
             };
-            await ThreadingUtils.ExecuteAsync(cmd, _port, ConnectionType.Usb, TimeSpan.FromSeconds(5), _cancellation);
+            await ThreadingUtils.ExecuteAsync(cmd, _port, ConnectionType.Com, TimeSpan.FromSeconds(5), _cancellation);
 
             // GetInit is sent twice. Only the second response is parsed.
             var response = await ThreadingUtils.ExecuteAsync(new Command
             {
                 Id = RenlatoCommandType.GetInit
-            }, _port, ConnectionType.Usb, TimeSpan.FromSeconds(5), _cancellation);
+            }, _port, ConnectionType.Com, TimeSpan.FromSeconds(5), _cancellation);
 
             _receiver = (Receiver)response.ToModel();
 

@@ -92,7 +92,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                 try
                 {
                     var connection = ConnectionManager.Instance.CreateConnection(port,
-                        Model.SystemStatus.ConnectionType.Command, Model.ReceiverMode.DanteMode, false);
+                        Model.SystemStatus.ConnectionType.Com, Model.ReceiverMode.Undefined, false);
                     // Set before sending FlashHub so that an early insertion is checked against
                     // READY.TXT.
                     _state = READY;

@@ -3,13 +3,11 @@ using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Model.Command;
 using LorneDex.WS800.Model.ModelVO;
-using LorneDex.WS800.Model.Obj;
 using LorneDex.WS800.Model.Slot;
 using LorneDex.WS800.Repository.Command;
 using LorneDex.WS800.Repository.Command.Adapter;
 using LorneDex.WS800.Repository.Command.Extension;
 using LorneDex.WS800.Repository.Connection;
-using LorneDex.WS800.Repository.Obj.Translator;
 using LorneDex.WS800.Repository.Threading;
 using CommonServiceLocator;
 using log4net;
@@ -27,7 +25,6 @@ using Help = LorneDex.WS800.GUI.Utilities.Help;
 using LorneDex.WS800.GUI.View.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Connection;
-using LorneDex.WS800.Repository.Service;
 using System.Windows;
 using System.Windows.Threading;
 
@@ -167,7 +164,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 
                         List<ReceiverCardVO> rxCards = new List<ReceiverCardVO>();
                         ProgramingState = Help.GetUIString("UPGRADE_TX_EEPROM_LOADING");
-                        Command cards = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.SendRxInfo, Device = 0, Slot = 0 }, _port, ConnectionType.Serial, TimeSpan.FromMilliseconds(1000), _cancellation, null, 10);
+                        Command cards = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.SendRxInfo, Device = 0, Slot = 0 }, _port, ConnectionType.Com, TimeSpan.FromMilliseconds(1000), _cancellation, null, 10);
                         // Replies are appended in slot order because later code indexes RXCards by
                         // slot - 1. With 8 slots, a second request starting at slot 4 adds the
                         // rest.
@@ -175,7 +172,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 
                         if (_rxInfo.Slots.Count == 8)
                         {
-                            Command cards2 = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.SendRxInfo, Device = 0, Slot = 4 }, _port, ConnectionType.Serial, TimeSpan.FromMilliseconds(1000), _cancellation, null, 10);
+                            Command cards2 = await ThreadingUtils.ExecuteAsync(new Command { Id = CommandType.SendRxInfo, Device = 0, Slot = 4 }, _port, ConnectionType.Com, TimeSpan.FromMilliseconds(1000), _cancellation, null, 10);
                             rxCards.AddRange((List<ReceiverCardVO>)cards2.ToModel());
                         }
                         _rxInfo.RXCards = rxCards;
@@ -229,7 +226,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                     ProgressMax = TX_EEPROM_SIZE;
 
 
-                                    IConnection conn = ConnectionManager.Instance.CreateConnection(_port, ConnectionType.Serial, ReceiverMode.RxCardUpdateMode);
+                                    IConnection conn = ConnectionManager.Instance.CreateConnection(_port, ConnectionType.Com, ReceiverMode.Undefined);
                                     // _cards holds 1-based slot numbers, while the device commands
                                     // take 0-based slots.
                                     Command cmdInit = new Command { Id = CommandType.RxEeInit, Slot = slot - 1 };   //LorneDex will send init command before programing
@@ -410,7 +407,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                 }
                 else
                 {
-                    file = (_rxInfo.ChannelCount != ChannelMode.DECT) ? RX_EE25 : RX_EE1;
+                    file = (_rxInfo.ChannelCount != ChannelMode.Conference) ? RX_EE25 : RX_EE1;
                 }
             }
             else

@@ -122,7 +122,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             // Clears all registered connections so this port is the only one; flow control is RTS
             // plus XOn/XOff.
             ConnectionManager.Instance.RemoveAll();
-            _connection = new SystemRSConnection(_port, ReceiverMode.PrimaryTX, false)
+            _connection = new SystemRSConnection(_port, ReceiverMode.Undefined, false)
             {
                 ComPort = {   Handshake = Handshake.RequestToSendXOnXOff  }
             };

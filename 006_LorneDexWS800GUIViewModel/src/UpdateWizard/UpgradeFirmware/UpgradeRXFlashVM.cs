@@ -220,7 +220,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                         var from = 0;
                         // A new RS-232 connection is created for each slot, using RTS/XON
                         // handshaking.
-                        var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_port, ConnectionType.RS_232, ReceiverMode.Ambient, false);
+                        var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_port, ConnectionType.Com, ReceiverMode.Undefined, false);
                         conn.ComPort.Handshake = RJCP.IO.Ports.Handshake.RtsXOn;
                         var frFirm = new Command
                         {

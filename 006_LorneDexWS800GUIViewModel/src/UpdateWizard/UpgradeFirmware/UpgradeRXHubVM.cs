@@ -2,7 +2,6 @@ using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Repository.Connection;
-using LorneDex.WS800.Service;
 using log4net;
 using System;
 using System.Diagnostics;

@@ -222,7 +222,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 
                             // This connection uses both RTS and XON/XOFF flow control.
                             var conn =
-                                new Repository.Connection.SystemRSConnection(_port, ReceiverMode.FAE, false)
+                                new Repository.Connection.SystemRSConnection(_port, ReceiverMode.Undefined, false)
                                 {
                                     ComPort =
                                     {

@@ -2,7 +2,6 @@ using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Model.Command;
-using LorneDex.WS800.Model.Common;
 using LorneDex.WS800.Model.Connection;
 using LorneDex.WS800.Model.SystemStatus;
 using LorneDex.WS800.Model.TX;
@@ -141,7 +140,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                 Programable = false;
                 // Drops every open connection so the transmitter port is the only one registered.
                 ConnectionManager.Instance.RemoveAll();
-                ConnectionManager.Instance.CreateNew(UpdateTXVM.TXPort, ConnectionType.COM);
+                ConnectionManager.Instance.CreateNew(UpdateTXVM.TXPort, ConnectionType.Com);
                 _txInfo = await CheckCurrentTXVersion();
                 Programable = true;
             }

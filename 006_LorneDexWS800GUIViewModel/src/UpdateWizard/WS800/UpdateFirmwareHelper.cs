@@ -19,7 +19,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800
             {
                 Id = CommandType.ReadStatus,
                 Device = 0
-            }, port, ConnectionType.Usb, TimeSpan.FromMilliseconds(500), cts);
+            }, port, ConnectionType.Com, TimeSpan.FromMilliseconds(500), cts);
 
             return pingResult.IsSucceed;
         }

@@ -324,7 +324,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             FirmwareInfo fwInfo = FirmwareUltilities.ReadFirmwareFile(RENLATO_FW_ROOT, _fwFile);
 
                             // Create connection & Send Flash hub command
-                            var conn = (RSConnection) ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.RS232, ReceiverMode.RENLATO);
+                            var conn = (RSConnection) ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.Com, ReceiverMode.Renlato);
 
                             ProgramingState = Help.GetUIString("UPGRADE_HUB_DFU");
                             SendFlashHub(conn);
@@ -333,7 +333,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             await Task.Delay(1000);
                             
                             // Open connection
-                            conn = CreateConnection(Const.MASTER);
+                            conn = CreateConnection(_type);
                             // Sequence numbering restarts on the update-mode connection, so the
                             // first header carries seq 1 and next 2.
                             _seqNumber = 1;
@@ -404,7 +404,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                         if (_live)
                         {
                             ConnectionManager.Instance.Remove(_masterPort);
-                            ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.RS232, ReceiverMode.RENLATO);
+                            ConnectionManager.Instance.CreateNew(_masterPort, ConnectionType.Com, ReceiverMode.Renlato);
                             BackgroundReadThread.Instance.Start();
                             BackgroundWriteThread.Instance.Start();
                             RenlatoSynchronizeThread.Instance.Start();
@@ -422,7 +422,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
 
         private RSConnection CreateConnection(int type)
         {
-            var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_port, ConnectionType.RS232, ReceiverMode.RENLATO, type == Const.TRANSMITTER);
+            var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_port, ConnectionType.Com, ReceiverMode.Renlato, type == Const.TRANSMITTER);
             // Infinite port timeouts; the per-packet limit is enforced by WaitResponse instead.
             conn.ComPort.ReadTimeout = SerialPort.InfiniteTimeout;
             conn.ComPort.WriteTimeout = SerialPort.InfiniteTimeout;

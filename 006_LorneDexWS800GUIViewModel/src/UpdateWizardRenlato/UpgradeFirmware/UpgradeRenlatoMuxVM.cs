@@ -218,8 +218,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             {Id = CommandType.SendCs};
 
                         var connection =
-                            (RSConnection)ConnectionManager.Instance.CreateConnection(_port, ConnectionType.Serial,
-                                ReceiverMode.ClearPathReceiverRs);
+                            (RSConnection)ConnectionManager.Instance.CreateConnection(_port, ConnectionType.Com,
+                                ReceiverMode.Undefined);
 
                         connection.Write(startFlashingCommand.Build(), true);
                         var tempBuffer = new List<byte>();

@@ -138,7 +138,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                                 // This first connection only carries the flash command; after the
                                 // 1 s wait a new connection is made for the same port through
                                 // CreateConnectionD10.
-                                var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.SERIAL, ReceiverMode.MASTER);
+                                var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.Com, ReceiverMode.Renlato);
                                 ProgramingState = Help.GetUIString("UPGRADE_HUB_DFU");
                                 SendFlashHub(conn);
                                 // The steps are paced only by these fixed waits (1 s, 3 s, 1 s);
@@ -243,15 +243,13 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                             // Only the type 1 path sets goodProcess to false; failures in the type
                             // 0 path reach the catch blocks as exceptions.
                             ProgramingState = goodProcess ? Help.GetUIString("UPGRADE_HUB_D10_DONE") : Help.GetUIString("UPGRADE_HUB_FAILED");
+                            IsSuccess = goodProcess;
 
                             Working = false;
                             ProgressValue = 0;
                             ConnectionManager.Instance.RemoveAll();
                         });
-                        // Reached whenever the task returns without throwing, whatever goodProcess
-                        // ended as, so IsSuccess does not reflect a failed DFU step.
                         _done = true;
-                        IsSuccess = true;
                         CommandName = Help.GetUIString("UPGRADE_HUB_CLOSE");
                     }
                     catch (TimeoutException e)
@@ -290,7 +288,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                             // from CreateConnectionD10, and only then are the background threads
                             // restarted, in the reverse order they were stopped.
                             ConnectionManager.Instance.Remove(_portD10);
-                            ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.SERIAL, ReceiverMode.MASTER);
+                            ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.Com, ReceiverMode.Renlato);
                             BackgroundReadThread.Instance.Start();
                             BackgroundWriteThread.Instance.Start();
                             RenlatoSynchronizeThread.Instance.Start();
@@ -306,7 +304,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
         /// </summary>
         private RSConnection CreateConnectionD10(int type = 0)
         {
-            var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.SERIAL, ReceiverMode.MASTER, type == 0x02);
+            var conn = (RSConnection)ConnectionManager.Instance.CreateNew(_portD10, ConnectionType.Com, ReceiverMode.Renlato, type == 0x02);
             conn.ComPort.ReadTimeout = -1;
             conn.ComPort.WriteTimeout = -1;
             conn.ComPort.DtrEnable = false;

@@ -305,12 +305,12 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800.UpdateFirmware.WS800.R
         {
             try
             {
-                var ch = Version.Parse(hub);
-                var cm = Version.Parse(mux);
-                var cf = Version.Parse(fpga);
+                var ch = System.Version.Parse(hub);
+                var cm = System.Version.Parse(mux);
+                var cf = System.Version.Parse(fpga);
 
-                return compressed && ch.CompareTo(Version.Parse("6.1")) > -1 && cm.CompareTo(Version.Parse("3.1")) > -1 &&
-                       cf.CompareTo(Version.Parse("3.5")) > -1;
+                return compressed && ch.CompareTo(System.Version.Parse("6.1")) > -1 && cm.CompareTo(System.Version.Parse("3.1")) > -1 &&
+                       cf.CompareTo(System.Version.Parse("3.5")) > -1;
             }
             catch
             {

@@ -1,0 +1,25 @@
+namespace LorneDex.WS800.GUI.View.UpdateWizardRenlato
+{
+	using System.Windows;
+	using LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato;
+
+	/// <summary>
+	///     Interaction logic for UpdateRenlatoRX.xaml
+	/// </summary>
+	public partial class UpdateRenlatoRX : Window
+	{
+		/// <summary>
+		/// The opener sets the wizard view model as DataContext; the versions are read when the window is loaded.
+		/// </summary>
+		public UpdateRenlatoRX()
+		{
+			this.InitializeComponent();
+			this.Loaded += (s, e) => (this.DataContext as UpdateRenlatoRXVM)?.WindowLoaded.Execute(this);
+		}
+
+		private void Close_Click(object sender, RoutedEventArgs e)
+		{
+			this.Close();
+		}
+	}
+}
