@@ -57,7 +57,7 @@ namespace LorneDex.WS800.Tests
                         var file = Bytes(4 + 9000, firstPhase ? 1 : 2);
                         File.WriteAllBytes(_dir + (firstPhase ? "dc old.dat" : "dc.dat"), file);
                         update.FirstPhase = firstPhase;
-                        Assert.Equal(UpdateEventType.ProgrammingSuccess, Run(update, 30).Last());
+                        Assert.Equal(UpdateEventType.Done, Run(update, 30).Last());
                         // The first 4 bytes are the start command's checksum, the rest the image.
                         Assert.Equal(file.Take(4), device.DecoderStartBody);
                         Assert.Equal(file.Skip(4), device.DecoderMemory.Take(9000));
@@ -82,7 +82,7 @@ namespace LorneDex.WS800.Tests
                 try
                 {
                     var events = Run(new UpdateBootloader(device.PortName, device.PortName) { RENLATO_FW_ROOT = _dir }, 30);
-                    Assert.Equal(UpdateEventType.FIRMWARE_UPDATE_DONE, events.Last());
+                    Assert.Equal(UpdateEventType.Done, events.Last());
                     Assert.True(device.Received(RenlatoCommandType.FlashHub));
                     Assert.Equal(2, device.DfuImageType);
                     Assert.Equal(image.Length, device.DfuImageSize);
@@ -106,7 +106,7 @@ namespace LorneDex.WS800.Tests
                 try
                 {
                     var events = Run(new UpdateBootloader(silentLine.PortName, silentLine.PortName) { RENLATO_FW_ROOT = _dir }, 20);
-                    Assert.Equal(UpdateEventType.FIRMWARE_UPDATE_TIMED_OUT, events.Last());
+                    Assert.Equal(UpdateEventType.Timedout, events.Last());
                     Assert.DoesNotContain(UpdateEventType.SendInitPacket, events);
                 }
                 finally
@@ -122,7 +122,7 @@ namespace LorneDex.WS800.Tests
             using (var device = new FirmwareDevice())
             {
                 var events = Run(new UpdateBootloader(device.PortName, device.PortName) { RENLATO_FW_ROOT = _dir }, 10);
-                Assert.Equal(UpdateEventType.FIRMWARE_UPDATE_FAILED, events.Last());
+                Assert.Equal(UpdateEventType.Error, events.Last());
                 Assert.Empty(device.Frames);
             }
         }
@@ -138,10 +138,10 @@ namespace LorneDex.WS800.Tests
                 {
                     var update = new UpdateMondo(device.PortName, false) { MondoFile = "cp2_dialog-v2.1.mdo", RENLATO_FW_ROOT = _dir };
                     var events = Run(update, 40);
-                    Assert.Equal(UpdateEventType.MONDO_SUCCESS, events.Last());
-                    Assert.Contains(UpdateEventType.MONDO_RX_SEND_TO_MASTER_DONE, events);
-                    Assert.Contains(UpdateEventType.MONDO_RX_TX_SKIPPED, events);
-                    Assert.Contains(UpdateEventType.MONDO_RX_TX_UPDATE_PACKAGE_SUCCESS, events);
+                    Assert.Equal(UpdateEventType.Done, events.Last());
+                    Assert.Contains(UpdateEventType.MondoUpdateMasterDone, events);
+                    Assert.Contains(UpdateEventType.SlaveDoesNotExisted, events);
+                    Assert.Contains(UpdateEventType.MondoUpdateFirmwareStartOnDeviceDone, events);
                     Assert.Equal(module.Length, device.MondoSize);
                     Assert.Equal(0, device.MondoReceived.Count % 128);
                     Assert.Equal(module, device.MondoReceived.Take(module.Length));

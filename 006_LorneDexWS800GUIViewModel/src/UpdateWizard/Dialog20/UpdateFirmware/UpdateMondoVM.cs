@@ -67,16 +67,16 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog20.UpdateFirmware
         {
             switch (type)
             {
-                case UpdateEventType.MONDO_INIT:
+                case UpdateEventType.SendImagePacket:
                     this._phase = 1;
                     this.State11 = Help.GetUIString("MondoSendToMasterPacket");
                     this.Progress1 = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.MONDO_SUCCESS:
+                case UpdateEventType.Done:
                     this._phase = 0;
                     this.Done = true;
                     break;
-                case UpdateEventType.MONDO_FAILURE:
+                case UpdateEventType.Error:
                     switch (this._phase)
                     {
                         // Phase 0 has no stage line of its own, so the exception text replaces the
@@ -95,48 +95,48 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog20.UpdateFirmware
                             break;
                     }
                     break;
-                case UpdateEventType.MONDO_RX_PACKET_INFO_DONE:
+                case UpdateEventType.LoadFirmwareDone:
                     this.ProgressMax1 = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.MONDO_RX_ERASE_FLASH_DONE:
+                case UpdateEventType.SendImagePacketDone:
                     // A finished erase fills the first bar regardless of the last packet count.
                     this.Progress1 = this.ProgressMax1;
                     break;
-                case UpdateEventType.MONDO_RX_TX_TIMESTAMP_DONE:
+                case UpdateEventType.Start:
                     // Clearing Programable also arms the close confirmation, which is skipped
                     // while Programable is true.
                     this.Programable = false;
                     break;
-                case UpdateEventType.MONDO_RX_SEND_TO_MASTER_DONE:
+                case UpdateEventType.MondoUpdateMasterDone:
                     this.State12 = Help.GetUIString("MondoSendToMasterDone");
                     break;
-                case UpdateEventType.MONDO_RX_SEND_TO_MASTER_FAILED:
+                case UpdateEventType.MondoUpdateMasterFailed:
                     this.State12 = Help.GetUIString("MondoSendFileFailed");
                     break;
-                case UpdateEventType.MONDO_RX_SEND_TO_SLAVE_PACKET:
+                case UpdateEventType.MondoSendImageToSlave:
                     _phase = 2;
                     this.State21 = Help.GetUIString("MondoSendToSlavePacket");
                     this.Progress2 = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.MONDO_RX_SEND_TO_SLAVE_FAILED:
+                case UpdateEventType.MondoSendImageToSlaveFailed:
                     this.State22 = Help.GetUIString("MondoSendFileFailed");
                     break;
-                case UpdateEventType.MONDO_RX_SEND_TO_SLAVE_DONE:
+                case UpdateEventType.MondoSendImageToSlaveDone:
                     this.State22 = Help.GetUIString("MondoSendToSlaveDone");
                     break;
-                case UpdateEventType.MONDO_RX_UPDATE_PACKAGE:
+                case UpdateEventType.MondoUpdateFirmwareStartOnDevice:
                     _phase = 3;
                     this.State31 = Help.GetUIString("MondoUpdating");
                     this.Progress3 = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.MONDO_RX_TX_UPDATE_PACKAGE_SUCCESS:
+                case UpdateEventType.MondoUpdateFirmwareStartOnDeviceDone:
                     // IsSuccess is set only here; MONDO_SUCCESS only sets Done.
                     this.State31 = "";
                     this.State32 = Help.GetUIString("MondoUpdateDone");
                     this.IsSuccess = true;
                     this.Progress3 = ProgressMax3;
                     break;
-                case UpdateEventType.FIRMWARE_UPDATE_TIMED_OUT:
+                case UpdateEventType.Timedout:
                     // A timeout in phase 0 changes no status line.
                     switch (this._phase)
                     {
@@ -151,10 +151,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog20.UpdateFirmware
                             break;
                     }
                     break;
-                case UpdateEventType.MONDO_RX_TX_SKIPPED:
+                case UpdateEventType.SlaveDoesNotExisted:
                     this.State21 = Help.GetUIString("MondoSlaveSkipped");
                     break;
-                case UpdateEventType.MONDO_RX_CUSTOM_DATA_DONE:
+                case UpdateEventType.SendStartPacket:
                     break;
             }
         }

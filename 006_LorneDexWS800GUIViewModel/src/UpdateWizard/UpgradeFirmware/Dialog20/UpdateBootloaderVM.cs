@@ -52,50 +52,50 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware.Dialog20
         {
             switch (type)
             {
-                case UpdateEventType.LOAD_FIRMWARE_INIT:
+                case UpdateEventType.LoadFirmware:
                     this.Waiting = true;
                     this.State = Help.GetUIString("UpdateLoadFirmware");
                     break;
-                case UpdateEventType.LOAD_FIRMWARE_DONE:
+                case UpdateEventType.LoadFirmwareDone:
                     this.State = "LoadFirmwareDone";
                     // parameters[0] is the total step count, and IMAGE_PKG_DONE reports against
                     // it, e.g. "120/480".
                     this.ProgressMax = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.HUB_PREPARE_PKG_DONE:
+                case UpdateEventType.SendInitCommand:
                     this.State = Help.GetUIString("UPGRADE_HUB_DFU");
                     await Task.Delay(1000);
                    break;
-                case UpdateEventType.START_PKG_DONE:
+                case UpdateEventType.SendStartPacket:
                     this.State = Help.GetUIString("UpdateDialog20StartPkg");
                     await Task.Delay(1000);
                     break;
-                case UpdateEventType.INIT_PKG_DONE:
+                case UpdateEventType.SendInitPacket:
                     this.State = Help.GetUIString("UpdateDialog20InitPkg");
                     await Task.Delay(1000);
                     break;
-                case UpdateEventType.IMAGE_PKG_DONE:
+                case UpdateEventType.SendImagePacket:
                     this.Waiting = false;
                     this.State = Help.GetUIString("UpdateDialog20ImagePkg");
                     this.ProgressValue = Convert.ToInt32(parameters[0]);
                     this.Status = $"{ProgressValue}/{ProgressMax}";
                     break;
-                case UpdateEventType.IMAGE_VERIFY_DONE:
+                case UpdateEventType.SendImagePacketDone:
                     this.Waiting = true;
                     this.Status = "";
                     break;
-                case UpdateEventType.STOP_PKG_DONE:
+                case UpdateEventType.SendStopPacket:
                     this.State = Help.GetUIString("UpdateDialog20StopPkg");
                     await Task.Delay(500);
                     break;
-                case UpdateEventType.FIRMWARE_UPDATE_DONE:
+                case UpdateEventType.Done:
                     this.Waiting = false;
                     this.State = Help.GetUIString("UPGRADE_HUB_DONE");
                     this.Done = true;
                     this.IsSuccess = true;
                     this.ProgressValue = 0;
                     break;
-                case UpdateEventType.FIRMWARE_UPDATE_FAILED:
+                case UpdateEventType.Error:
                     System.Diagnostics.Debug.WriteLine(parameters[0]);
                     Exception failedException = (Exception)parameters[0];
                     logger.Error(failedException);
@@ -108,7 +108,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware.Dialog20
                     });
                     this.State = Help.GetUIString("UPGRADE_HUB_FAILED");
                     break;
-                case UpdateEventType.FIRMWARE_UPDATE_TIMED_OUT:
+                case UpdateEventType.Timedout:
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         // The message includes the current State, the step that was running, so it
@@ -128,8 +128,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware.Dialog20
 
             // Bitwise test: Done is set for any event type that shares a bit with one of the three
             // terminal values.
-            if ((type & (UpdateEventType.FIRMWARE_UPDATE_FAILED | UpdateEventType.FIRMWARE_UPDATE_TIMED_OUT |
-                         UpdateEventType.FIRMWARE_UPDATE_DONE)) != 0)
+            if ((type & (UpdateEventType.Error | UpdateEventType.Timedout |
+                         UpdateEventType.Done)) != 0)
             {
                 this.Done = true;
                 Console.WriteLine(type);

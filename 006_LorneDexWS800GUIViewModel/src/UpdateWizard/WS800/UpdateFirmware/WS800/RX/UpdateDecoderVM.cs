@@ -84,13 +84,13 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800.UpdateFirmware.WS800.R
                     logger.Info($"Start updating phase: {GetPhase(_service.UpdatingSlot)} on slot {_service.UpdatingSlot}");
                     Programable = false;
                     break;
-                case UpdateEventType.FileLoaded:
+                case UpdateEventType.LoadFirmwareDone:
                     ProgressMax = Convert.ToInt32(parameters[0]);
                     break;
-                case UpdateEventType.ProgrammingStart:
+                case UpdateEventType.SendInitCommand:
                     State = string.Format(Resources.UpdateDecoderStart, _service.UpdatingSlot);
                     break;
-                case UpdateEventType.Programming:
+                case UpdateEventType.SendImagePacket:
                     Status = $"{ProgressValue}/{ProgressMax} bytes";
                     ProgressValue = Convert.ToInt32(parameters[0]);
                     // The second parameter is true when a block is being resent.
@@ -98,14 +98,14 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800.UpdateFirmware.WS800.R
                         ? string.Format(Resources.UpdateDecoderStart, _service.UpdatingSlot)
                         : Resources.UpdateDecoderResend;
                     break;
-                case UpdateEventType.ProgrammingSuccess:
+                case UpdateEventType.Done:
                     IsSuccess = true;
                     break;
                 case UpdateEventType.Error:
                     Console.WriteLine("error");
                     State = (parameters[0] as Exception).Message;
                     break;
-                case UpdateEventType.Timeout:
+                case UpdateEventType.Timedout:
                     State = string.Format(Resources.UpdateTimeout, _service.UpdatingSlot);
                     // The dialog is shown on the UI thread, and programming is re-enabled only
                     // after the user closes it.
@@ -115,10 +115,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.WS800.UpdateFirmware.WS800.R
                         Programable = true;
                     });
                     break;
-                case UpdateEventType.Cancelled:
+                case UpdateEventType.Canceled:
                     State = string.Format(Resources.UpdateCanceled, _service.UpdatingSlot);
                     break;
-                case UpdateEventType.UpdateSetting:
+                case UpdateEventType.UpdateTime:
                     // The service reports a new timing value, and it is stored so the next run
                     // starts with it.
                     Utilities.Help.UpdateSetting("deTime", Convert.ToInt32(parameters[0]));

@@ -1,7 +1,6 @@
 namespace LorneDex.WS800.GUI.View.UpdateWizardRenlato.UpgradeFirmware
 {
 	using System.Windows;
-	using System.Windows.Input;
 	using LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10;
 	using LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware;
 
