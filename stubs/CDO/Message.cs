@@ -18,14 +18,13 @@ namespace CDO
         public string To { get; set; }
         public string TextBody { get; set; }
 
-        // Sends over the network (sendusing 2) to smtpserver:smtpserverport (25 when unset);
+        // Sends over the network (sendusing 2) to smtpserver:smtpserverport;
         // smtpusessl connects over SSL and smtpauthenticate 1 logs in with sendusername/sendpassword.
         public void Send()
         {
             var fields = Configuration.Fields;
             string host = Convert.ToString(fields[Schema + "smtpserver"].Value);
-            object portValue = fields[Schema + "smtpserverport"].Value;
-            int port = portValue == null ? 25 : Convert.ToInt32(portValue);
+            int port = Convert.ToInt32(fields[Schema + "smtpserverport"].Value);
             bool useSsl = Convert.ToBoolean(fields[Schema + "smtpusessl"].Value);
             bool authenticate = Convert.ToInt32(fields[Schema + "smtpauthenticate"].Value) == 1;
 

@@ -56,7 +56,6 @@ namespace FirmwareDeviceStandIn
         public bool DfuStopped { get; private set; }
 
         public long MondoSize { get; private set; }
-        public int MondoSlot { get; private set; }
         public List<byte> MondoReceived { get; } = new List<byte>();
 
         public FirmwareDevice()
@@ -172,7 +171,6 @@ namespace FirmwareDeviceStandIn
             else if (id == RenlatoCommandType.SendMondoStart.GetValue())
             {
                 MondoSize = ((long)body[0] << 24) | ((long)body[1] << 16) | ((long)body[2] << 8) | body[3];
-                MondoSlot = slot;
                 MondoReceived.Clear();
             }
             else if (id == RenlatoCommandType.SendMondoData1.GetValue() || id == RenlatoCommandType.SendMondoData2.GetValue())

@@ -29,9 +29,6 @@ namespace FslWinusb
         private static bool _open;
         private static byte _status;
 
-        /// <summary>Whether the device is plugged in; false makes open, status and transfers fail.</summary>
-        public static bool Present { get; set; } = true;
-
         /// <summary>The 64 KiB the bootloader erases and programs, blank (0xFF) at start.</summary>
         public static byte[] Memory { get; } = NewBlankMemory();
 
@@ -48,7 +45,7 @@ namespace FslWinusb
                 guid.Data2, guid.Data3, guid.Data4, guid.Data5, guid.Data6, guid.Data7);
             lock (Gate)
             {
-                _open = Present && asked == InterfaceGuid;
+                _open = asked == InterfaceGuid;
                 return _open;
             }
         }
@@ -57,7 +54,7 @@ namespace FslWinusb
         {
             lock (Gate)
             {
-                if (!Present || !_open || informationType != DeviceSpeed || bufferLength < 1 || buffer == null || buffer.Length < 1)
+                if (!_open || informationType != DeviceSpeed || bufferLength < 1 || buffer == null || buffer.Length < 1)
                     return false;
                 buffer[0] = FullSpeed;
                 bufferLength = 1;
@@ -70,7 +67,7 @@ namespace FslWinusb
             lengthTransferred = 0;
             lock (Gate)
             {
-                if (!Present || !_open)
+                if (!_open)
                     return false;
 
                 bool deviceToHost = (setup.RequestType & 0x80) != 0;

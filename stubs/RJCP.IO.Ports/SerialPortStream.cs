@@ -1,5 +1,4 @@
 // Stand-in for RJCP.IO.Ports.SerialPortStream (RJCP serial library): the members RSConnection and its callers use, handing on to System.IO.Ports.SerialPort.
-using System;
 using System.IO.Ports;
 
 namespace RJCP.IO.Ports
@@ -9,7 +8,7 @@ namespace RJCP.IO.Ports
     /// Settings may be changed before or after Open. Timeouts are in milliseconds, -1 is infinite;
     /// a Read or Write that times out throws TimeoutException, as System.IO.Ports does.
     /// </summary>
-    public class SerialPortStream : IDisposable
+    public class SerialPortStream
     {
         private readonly SerialPort _port;
 
@@ -18,34 +17,10 @@ namespace RJCP.IO.Ports
             _port = new SerialPort(port, baud);
         }
 
-        public string PortName
-        {
-            get { return _port.PortName; }
-            set { _port.PortName = value; }
-        }
-
         public int BaudRate
         {
             get { return _port.BaudRate; }
             set { _port.BaudRate = value; }
-        }
-
-        public int DataBits
-        {
-            get { return _port.DataBits; }
-            set { _port.DataBits = value; }
-        }
-
-        public Parity Parity
-        {
-            get { return _port.Parity; }
-            set { _port.Parity = value; }
-        }
-
-        public StopBits StopBits
-        {
-            get { return _port.StopBits; }
-            set { _port.StopBits = value; }
         }
 
         public Handshake Handshake
@@ -97,11 +72,6 @@ namespace RJCP.IO.Ports
         public void Close()
         {
             _port.Close();
-        }
-
-        public void Dispose()
-        {
-            _port.Dispose();
         }
 
         /// <summary>

@@ -17,9 +17,7 @@ namespace ReceiverStandIn
             switch (words.FirstOrDefault())
             {
                 case "ws800":
-                case "ws880":
-                case "ws840":
-                    family = words.Contains("4") || words[0] == "ws840" ? Family.WS840 : Family.WS880;
+                    family = words.Contains("4") ? Family.WS840 : Family.WS880;
                     break;
                 case "dialog20":
                     family = Family.Dialog20;

@@ -38,13 +38,10 @@ namespace ReceiverStandIn
 
         public StandIn(Family family)
         {
-            Family = family;
             Device = family == Family.WS840 || family == Family.WS880
                 ? new Ws800Device(family == Family.WS880 ? 8 : 4)
                 : (Device)new DialogDevice(family == Family.Dialog20);
         }
-
-        public Family Family { get; }
 
         public Device Device { get; }
 

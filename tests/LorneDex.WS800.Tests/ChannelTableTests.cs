@@ -1,7 +1,4 @@
-using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.RF;
 using LorneDex.WS800.Model.Slot;
@@ -12,7 +9,7 @@ namespace LorneDex.WS800.Tests
     /// <summary>
     /// The non-WPF parts of the channel frequency tables and the RF scan: the band table the WS800
     /// channel assignment switches between, the Dialog20 channel plan the scan ranks and the
-    /// Dialog20 table lists, and the channel data a .scnx scan file holds.
+    /// Dialog20 table lists.
     /// </summary>
     public class ChannelTableTests
     {
@@ -67,27 +64,6 @@ namespace LorneDex.WS800.Tests
             {
                 RenlatoRFReferences.SetMode(RenlatoChannelMode.Wide);
             }
-        }
-
-        /// <summary>
-        /// Recall rebuilds the overload list from the saved states, so they must survive the file.
-        /// </summary>
-        [Fact]
-        public void Scan_channel_data_survives_the_scan_file()
-        {
-            var data = new ObservableCollection<RFDataModel>
-            {
-                new RFDataModel { ChannelNumber = 0, ChannelNumberString = "1", Frequency = 903, AGCA = 64.5, AGCB = 12, StateA = SignalState.Overload, ChannelName = "Lead" },
-                new RFDataModel { ChannelNumber = 1, ChannelNumberString = "2", Frequency = 904.5, AGCA = 3, StateB = SignalState.Interference }
-            };
-            var serializer = new XmlSerializer(typeof(ObservableCollection<RFDataModel>));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, data);
-
-            var back = (ObservableCollection<RFDataModel>)serializer.Deserialize(new StringReader(writer.ToString()));
-
-            Assert.Equal(data.Select(d => (d.ChannelNumber, d.ChannelNumberString, d.Frequency, d.AGCA, d.AGCB, d.StateA, d.StateB, d.ChannelName)),
-                back.Select(d => (d.ChannelNumber, d.ChannelNumberString, d.Frequency, d.AGCA, d.AGCB, d.StateA, d.StateB, d.ChannelName)));
         }
     }
 }

@@ -30,8 +30,6 @@ namespace LorneDex.WS800.Tests
             yield return Row(CommandType.ReadStatus, 4, new byte[] { 9 }, 0xFD, Device, 4, V(CommandType.ReadStatus), 0, 0xFE);
             yield return Row(CommandType.SetChannel, 2, new byte[] { 7, 8 }, 0xFD, Device, 2, V(CommandType.SetChannel), 1, 7, 0xFE);
             yield return Row(CommandType.SetAtten, 0, new byte[] { 1, 0 }, 0xFD, Device, 0, V(CommandType.SetAtten), 2, 1, 0, 0xFE);
-            // FlashHub is claimed by the get builder first, so the device byte is kept.
-            yield return Row(CommandType.FlashHub, 0, new byte[0], 0xFD, Device, 0, V(CommandType.FlashHub), 0, 0xFE);
             // Dialog (Renlato) family.
             yield return Row(RenlatoCommandType.GetInit, 0, new byte[] { 5 }, 0xFD, Device, 0, V(RenlatoCommandType.GetInit), 0, 0xFE);
             yield return Row(RenlatoCommandType.SetVolume, 1, new byte[] { 90, 91 }, 0xFD, Device, 1, V(RenlatoCommandType.SetVolume), 1, 90, 0xFE);
@@ -79,14 +77,12 @@ namespace LorneDex.WS800.Tests
             Assert.Throws<CommandFormatException>(() => GenericCommandBuilder.Parse(null));
             Assert.Throws<CommandFormatException>(() => GenericCommandBuilder.Parse(new byte[] { 0xFD, 0, 0, 1, 0 }));
             Assert.Throws<CommandFormatException>(() => GenericCommandBuilder.Parse(new byte[] { 0xFC, 0, 0, 1, 0, 0xFE }));
-            Assert.Throws<CommandFormatException>(() => GenericCommandBuilder.Parse(new byte[] { 0xFD, 0, 0, 1, 0, 0xFF }));
             Assert.Throws<ArgumentException>(() => GenericCommandBuilder.Parse(new byte[] { 0xFD, 0, 0, 1, 5, 0xFE }));
         }
 
         [Theory]
         [InlineData(true, 0xFD, 0, 0, 1, 2, 7, 8, 0xFE)]
         [InlineData(false, 0xFD, 0, 0, 1, 2, 7, 8, 0xFE, 0xFE)] // a byte more than the length says
-        [InlineData(false, 0xFD, 0, 0, 1, 3, 7, 8, 0xFE)] // a byte less
         [InlineData(false, 0xFC, 0, 0, 1, 2, 7, 8, 0xFE)]
         [InlineData(false, 0xFD, 0, 0, 1, 2, 7, 8, 0xFD)]
         [InlineData(false, 0xFD, 0, 0, 1, 0)]

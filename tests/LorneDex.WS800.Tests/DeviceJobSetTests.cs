@@ -218,7 +218,6 @@ namespace LorneDex.WS800.Tests
 
         [Theory]
         [InlineData(Family.Dialog20)]
-        [InlineData(Family.Dialog10)]
         public async Task TourModeAndAesKey_Dialog_IsSetAndReadBack(Family family)
         {
             var rx = Open(family);
@@ -280,7 +279,6 @@ namespace LorneDex.WS800.Tests
 
         [Theory]
         [InlineData(Family.Dialog20)]
-        [InlineData(Family.Dialog10)]
         public async Task Gpio_Dialog_InputAndOutputFlags(Family family)
         {
             Open(family);

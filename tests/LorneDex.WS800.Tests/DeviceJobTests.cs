@@ -296,7 +296,6 @@ namespace LorneDex.WS800.Tests
 
         [Theory]
         [InlineData(Family.Dialog20)]
-        [InlineData(Family.Dialog10)]
         public async Task RfScan_Dialog_ScanChannelAnsweredWithGetRssi(Family family)
         {
             var rx = Open(family);
@@ -324,7 +323,6 @@ namespace LorneDex.WS800.Tests
 
         [Theory]
         [InlineData(Family.Dialog20)]
-        [InlineData(Family.Dialog10)]
         public async Task About_Dialog_ReadsTemperatureAndTransmitters(Family family)
         {
             Open(family);

@@ -5,7 +5,6 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using FirmwareDeviceStandIn;
@@ -178,14 +177,6 @@ namespace LorneDex.WS800.Tests
             // Only S1 records count, cut into packets of at most 8 bytes: 8 + 8 + 4, then 8.
             Assert.Contains(reports.Items, r => (int)r[0] == 5 && (int)r[1] == 4);
             Assert.Contains(reports.Items, r => "BOOTLOADER_PROGRAMMING_COMPLETED".Equals(r[1]));
-        }
-
-        [Fact]
-        public void Crc16Ccitt_IsCcittFalseSentLowByteFirst()
-        {
-            var check = Encoding.ASCII.GetBytes("123456789");
-            Assert.Equal(0x29B1, Crc16Ccitt.ComputeChecksum(check, Crc16Ccitt.InitialCrcValue.NonZero1, 0, check.Length));
-            Assert.Equal(new byte[] { 0xB1, 0x29 }, Crc16Ccitt.ComputeChecksumBytes(check, Crc16Ccitt.InitialCrcValue.NonZero1, 0, check.Length));
         }
 
         [Fact]

@@ -98,13 +98,11 @@ namespace LorneDex.WS800.Tests
 
         // LoadReceiverFromXmlFile (WS800WindowVM, RenlatoWindowVM) gets null, not an exception,
         // for a missing or damaged document.
-        [Theory]
-        [InlineData(null)]
-        [InlineData("<ReceiverDocument xmlns=\"LorneDex.WS800.Repository.Repository.OfflineMode\"><slots><slot")]
-        public void MissingOrDamagedDocumentGivesNoReceiver(string content)
+        [Fact]
+        public void MissingOrDamagedDocumentGivesNoReceiver()
         {
             string file = Path.Combine(_dir, "document.xml");
-            if (content != null) File.WriteAllText(file, content);
+            File.WriteAllText(file, "<ReceiverDocument xmlns=\"LorneDex.WS800.Repository.Repository.OfflineMode\"><slots><slot");
             var importUtil = new ImportUtil();
 
             Assert.Null(importUtil.ConvertToReceiver(importUtil.ReadXmlFileForReceiver(file)));

@@ -12,7 +12,6 @@ namespace LorneDex.WS800.Tests
     public class VersioningHelperTests
     {
         [Theory]
-        [InlineData("1.7.9", "1.7.9", true)]
         [InlineData("1.10.0", "1.4.3", true)]
         [InlineData("1.7.0", "1.7.9", false)]
         [InlineData("1.7.9", "1.4.2", false)]

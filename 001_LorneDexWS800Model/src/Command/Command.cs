@@ -1,5 +1,3 @@
-using System;
-
 namespace LorneDex.WS800.Model.Command
 {
     /// <summary>
@@ -29,11 +27,6 @@ namespace LorneDex.WS800.Model.Command
         public bool Matched(Command other)
         {
             return other?.Id != null && Id != null && other.Id.GetValue() == Id.GetValue();
-        }
-
-        public override string ToString()
-        {
-            return $"{Id} device {Device} slot {Slot} body [{BitConverter.ToString(Body ?? new byte[0])}]";
         }
     }
 }

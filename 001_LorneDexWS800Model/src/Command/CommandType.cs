@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace LorneDex.WS800.Model.Command
 {
     /// <summary>
@@ -7,10 +5,8 @@ namespace LorneDex.WS800.Model.Command
     /// with the same name has the same byte in both (ReadStatus is 0x01), and 0x04 is the Dialog
     /// Mute, so it is unused here. WS800-only commands run from 0x1B, Renlato-only ones from 0x3C.
     /// </summary>
-    public class CommandType : ICommandType
+    public class CommandType : CommandTypeBase<CommandType>
     {
-        private static readonly Dictionary<byte, string> Names = new Dictionary<byte, string>();
-
         public static readonly CommandType ReadStatus = new CommandType(0x01, nameof(ReadStatus));
         public static readonly CommandType GetInit = new CommandType(0x02, nameof(GetInit));
         public static readonly CommandType GetRcvrName = new CommandType(0x03, nameof(GetRcvrName));
@@ -70,36 +66,12 @@ namespace LorneDex.WS800.Model.Command
         public static readonly CommandType RxEeDone = new CommandType(0x3A, nameof(RxEeDone));
         public static readonly CommandType RxEeReady = new CommandType(0x3B, nameof(RxEeReady));
 
-        private readonly byte _value;
-
-        public CommandType(byte value)
+        public CommandType(byte value) : base(value)
         {
-            _value = value;
         }
 
-        private CommandType(byte value, string name) : this(value)
+        private CommandType(byte value, string name) : base(value, name)
         {
-            Names[value] = name;
-        }
-
-        public byte GetValue()
-        {
-            return _value;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj != null && obj.GetType() == GetType() && ((CommandType)obj)._value == _value;
-        }
-
-        public override int GetHashCode()
-        {
-            return _value;
-        }
-
-        public override string ToString()
-        {
-            return Names.TryGetValue(_value, out var name) ? name : $"0x{_value:X2}";
         }
     }
 }

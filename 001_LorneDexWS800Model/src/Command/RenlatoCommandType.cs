@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-
 namespace LorneDex.WS800.Model.Command
 {
     /// <summary>
@@ -7,10 +5,8 @@ namespace LorneDex.WS800.Model.Command
     /// ReadStatus is 0x01 and Mute 0x04 as in the device's test frames, commands named as in
     /// CommandType share its byte, and Renlato-only commands run from 0x3C.
     /// </summary>
-    public class RenlatoCommandType : ICommandType
+    public class RenlatoCommandType : CommandTypeBase<RenlatoCommandType>
     {
-        private static readonly Dictionary<byte, string> Names = new Dictionary<byte, string>();
-
         public static readonly RenlatoCommandType ReadStatus = new RenlatoCommandType(0x01, nameof(ReadStatus));
         public static readonly RenlatoCommandType GetInit = new RenlatoCommandType(0x02, nameof(GetInit));
         public static readonly RenlatoCommandType GetRcvrName = new RenlatoCommandType(0x03, nameof(GetRcvrName));
@@ -61,36 +57,12 @@ namespace LorneDex.WS800.Model.Command
         public static readonly RenlatoCommandType SendMondoData2 = new RenlatoCommandType(0x51, nameof(SendMondoData2));
         public static readonly RenlatoCommandType GetMondoStatus = new RenlatoCommandType(0x52, nameof(GetMondoStatus));
 
-        private readonly byte _value;
-
-        public RenlatoCommandType(byte value)
+        public RenlatoCommandType(byte value) : base(value)
         {
-            _value = value;
         }
 
-        private RenlatoCommandType(byte value, string name) : this(value)
+        private RenlatoCommandType(byte value, string name) : base(value, name)
         {
-            Names[value] = name;
-        }
-
-        public byte GetValue()
-        {
-            return _value;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj != null && obj.GetType() == GetType() && ((RenlatoCommandType)obj)._value == _value;
-        }
-
-        public override int GetHashCode()
-        {
-            return _value;
-        }
-
-        public override string ToString()
-        {
-            return Names.TryGetValue(_value, out var name) ? name : $"0x{_value:X2}";
         }
     }
 }

@@ -1,15 +1,11 @@
-using System.Collections.Generic;
-
 namespace LorneDex.WS800.Model.Command
 {
     /// <summary>
     /// Transmitter command ids. 0x06 is left free: UpgradeTXEEVM writes the raw frame FD 06 FE to
     /// end EE programming. RenlatoTXCommandType continues this numbering.
     /// </summary>
-    public class TXCommandType : ICommandType
+    public class TXCommandType : CommandTypeBase<TXCommandType>
     {
-        private static readonly Dictionary<byte, string> Names = new Dictionary<byte, string>();
-
         public static readonly TXCommandType ReadAll = new TXCommandType(0x01, nameof(ReadAll));
         public static readonly TXCommandType TxPing = new TXCommandType(0x02, nameof(TxPing));
         public static readonly TXCommandType TxPingBack = new TXCommandType(0x03, nameof(TxPingBack));
@@ -19,36 +15,12 @@ namespace LorneDex.WS800.Model.Command
         public static readonly TXCommandType FlashTRX = new TXCommandType(0x08, nameof(FlashTRX));
         public static readonly TXCommandType FlashData = new TXCommandType(0x09, nameof(FlashData));
 
-        private readonly byte _value;
-
-        public TXCommandType(byte value)
+        public TXCommandType(byte value) : base(value)
         {
-            _value = value;
         }
 
-        private TXCommandType(byte value, string name) : this(value)
+        private TXCommandType(byte value, string name) : base(value, name)
         {
-            Names[value] = name;
-        }
-
-        public byte GetValue()
-        {
-            return _value;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj != null && obj.GetType() == GetType() && ((TXCommandType)obj)._value == _value;
-        }
-
-        public override int GetHashCode()
-        {
-            return _value;
-        }
-
-        public override string ToString()
-        {
-            return Names.TryGetValue(_value, out var name) ? name : $"0x{_value:X2}";
         }
     }
 }

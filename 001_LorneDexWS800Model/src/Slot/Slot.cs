@@ -88,41 +88,21 @@ namespace LorneDex.WS800.Model.Slot
         public bool NeedToSynName { get; set; }
 
         /// <summary>
-        /// A member-wise copy in which the channel, battery and both outputs are new objects, so
-        /// changing the copy leaves this slot as it was.
+        /// A member-wise copy with its own channel, so changing the copy's channel leaves this slot
+        /// as it was.
         /// </summary>
-        public Slot DeepCopy()
-        {
-            var copy = (Slot)MemberwiseClone();
-            if (RfChannel != null)
-            {
-                copy.RfChannel = new Channel(RfChannel.ChannelNumber, RfChannel.RfSignalA, RfChannel.RfSignalB,
-                    RfChannel.RfClipA, RfChannel.RfClipB)
-                {
-                    RfSignalAX = RfChannel.RfSignalAX,
-                    RfSignalBX = RfChannel.RfSignalBX,
-                    Frequency = RfChannel.Frequency,
-                    Diversity = RfChannel.Diversity
-                };
-            }
-            if (Battery != null)
-            {
-                copy.Battery = new BatteryModel(Battery.RunTimeHour, Battery.Level, Battery.BatteryType);
-            }
-            if (MainOutput != null)
-            {
-                copy.MainOutput = new Volumn(MainOutput.Level, MainOutput.Mute);
-            }
-            if (Headphone != null)
-            {
-                copy.Headphone = new Volumn(Headphone.Level, Headphone.Mute);
-            }
-            return copy;
-        }
-
         public object Clone()
         {
-            return DeepCopy();
+            var copy = (Slot)MemberwiseClone();
+            copy.RfChannel = new Channel(RfChannel.ChannelNumber, RfChannel.RfSignalA, RfChannel.RfSignalB,
+                RfChannel.RfClipA, RfChannel.RfClipB)
+            {
+                RfSignalAX = RfChannel.RfSignalAX,
+                RfSignalBX = RfChannel.RfSignalBX,
+                Frequency = RfChannel.Frequency,
+                Diversity = RfChannel.Diversity
+            };
+            return copy;
         }
     }
 }

@@ -43,7 +43,7 @@ namespace LorneDex.WS800.Repository.Connection
         private TcpClient _client;
         private NetworkStream _stream;
 
-        public EthernetConnection(string ip, ReceiverMode mode, bool isTX = false) : base(ip, mode, isTX)
+        public EthernetConnection(string ip, ReceiverMode mode, bool isTX) : base(ip, mode, isTX)
         {
         }
 

@@ -12,7 +12,7 @@ namespace LorneDex.WS800.Repository.Connection
     {
         public SerialPortStream ComPort { get; }
 
-        public RSConnection(string port, ReceiverMode mode, bool isTX = false) : base(port, mode, isTX)
+        public RSConnection(string port, ReceiverMode mode, bool isTX) : base(port, mode, isTX)
         {
             ComPort = new SerialPortStream(port, BAUD_RATE);
         }

@@ -1,0 +1,21 @@
+namespace LorneDex.WS800.GUI.View.RFScan
+{
+	using System.Windows;
+	using LorneDex.WS800.GUI.ViewModel.RFScan;
+
+	/// <summary>
+	///     Interaction logic for RFScanView.xaml
+	/// </summary>
+	public partial class RFScanView : Window
+	{
+		/// <summary>
+		/// The view model gets the window when it is loaded and stops the scan when it is closed.
+		/// </summary>
+		public RFScanView()
+		{
+			this.InitializeComponent();
+			this.Loaded += (s, e) => (this.DataContext as RFScanVM)?.WindowLoaded.Execute(this);
+			this.Closed += (s, e) => (this.DataContext as RFScanVM)?.WindowClosed.Execute(null);
+		}
+	}
+}

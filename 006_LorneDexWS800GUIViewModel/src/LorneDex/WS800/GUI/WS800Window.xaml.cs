@@ -1,0 +1,90 @@
+namespace LorneDex.WS800.GUI
+{
+	using System.ComponentModel;
+	using System.Windows;
+	using System.Windows.Controls;
+	using System.Windows.Input;
+	using LorneDex.WS800.Common.Controls.Channel;
+
+	/// <summary>
+	///     Interaction logic for WS800Window.xaml
+	/// </summary>
+	public partial class WS800Window : Window
+	{
+		/// <summary>
+		/// The opener sets a WS800WindowVM as DataContext. WindowLoaded gets this window (it reads
+		/// the receivers and starts polling); WindowClosing stops the threads once the window has
+		/// closed, since the view model's own Closing handler may still cancel the close.
+		/// </summary>
+		public WS800Window()
+		{
+			this.InitializeComponent();
+			this.Loaded += (s, e) => this.Execute("WindowLoaded", this);
+			this.Closed += (s, e) => this.Execute("WindowClosing", this);
+		}
+
+		/// <summary>
+		/// Runs the view model's command of that name; like the bindings, the view knows its view
+		/// model only by the names of its members.
+		/// </summary>
+		private void Execute(string command, object parameter)
+		{
+			if (this.DataContext != null)
+			{
+				(TypeDescriptor.GetProperties(this.DataContext)[command]?.GetValue(this.DataContext) as ICommand)?.Execute(parameter);
+			}
+		}
+
+		private void Close_Click(object sender, RoutedEventArgs e)
+		{
+			this.Close();
+		}
+
+		private void ReceiverTabs_SelectionChanged(object sender, SelectionChangedEventArgs e)
+		{
+			// Selectors inside the tab content bubble their own SelectionChanged up to here.
+			if (e.OriginalSource == sender && this.receiverTabs.SelectedIndex >= 0)
+			{
+				this.Execute("ReceiverChanged", null);
+			}
+		}
+
+		// A channel strip raises its events with Source = the strip and OriginalSource = true for
+		// the main output, false for the headphone; the commands read both.
+		private void Channel_MuteEvent(object sender, RoutedEventArgs e)
+		{
+			this.Execute("MuteCommand", e);
+		}
+
+		private void Channel_ValueEvent(object sender, RoutedEventArgs e)
+		{
+			this.Execute("ValueChangedCommand", e);
+		}
+
+		private void Channel_ValueEventStart(object sender, RoutedEventArgs e)
+		{
+			this.Execute("AudioLockCommand", e);
+		}
+
+		private void Channel_EventGetSync(object sender, RoutedEventArgs e)
+		{
+			this.Execute("EventGetSyncCommand", e);
+		}
+
+		private void Channel_EditSlot(object sender, RoutedEventArgs e)
+		{
+			this.Execute("EditSlotCommand", ((Channel)sender).Slot.SlotNumber);
+		}
+
+		/// <summary>
+		/// A click on a strip's alert text clears the receiver's alert banner.
+		/// </summary>
+		private void Channel_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+		{
+			if ((e.OriginalSource as FrameworkElement)?.Name == "alerts")
+			{
+				this.Execute("UpdateGUINoAlertCommand", new RoutedEventArgs(e.RoutedEvent, sender));
+			}
+		}
+	}
+}
