@@ -99,7 +99,7 @@ namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
         {
             // Process.Start with a URL on .NET Framework uses the shell, which opens the default
             // browser.
-            Process.Start("http://www.wireless-mics.example/wireless_microphone_systems");
+            Process.Start(new ProcessStartInfo("http://www.wireless-mics.example/wireless_microphone_systems") { UseShellExecute = true });
         }
 
         private void SerialControlProtocolClickFunction()
@@ -143,7 +143,7 @@ namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
         /// </summary>
         void showDocument(string name)
         {
-            Process.Start(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\" + name);
+            Process.Start(new ProcessStartInfo(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\Resources\\" + name) { UseShellExecute = true });
         }
 
     }

@@ -125,7 +125,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
             {
                 return new RelayCommand((p) =>
                 {
-                    Process.Start("devmgmt.msc");
+                    Process.Start(new ProcessStartInfo("devmgmt.msc") { UseShellExecute = true });
                 });
             }
         }
