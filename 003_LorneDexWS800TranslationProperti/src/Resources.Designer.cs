@@ -1601,12 +1601,6 @@ namespace LorneDex.WS800.Translation.Properties {
             }
         }
         
-        public static string PROGRAM_RX_SN_INVALID {
-            get {
-                return ResourceManager.GetString("PROGRAM_RX_SN_INVALID", resourceCulture);
-            }
-        }
-        
         public static string PROGRAM_RX_SN_TITLE {
             get {
                 return ResourceManager.GetString("PROGRAM_RX_SN_TITLE", resourceCulture);

@@ -23,7 +23,6 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
     {
         private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
-        private readonly Window _mainWindow;
         private readonly Receiver _currentRX;
         private readonly Command _divControlCmd = new Command { Id = CommandType.DivControl };
         private readonly int[] _berCount;
@@ -32,7 +31,6 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
 
         public DiagnostiscVM(Window mainWindow, Receiver currentRX)
         {
-            _mainWindow = mainWindow;
             _currentRX = currentRX;
 
             SlotPer = new List<PeakMinValue>();
@@ -120,21 +118,15 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
 
         /// <summary>
         /// The parameter is the antenna selection as text ("1" or "2"); it is sent twice to the
-        /// selected slot, as the Dialog20 diagnostics do.
+        /// selected slot, as the Dialog20 diagnostics do; without a connection nothing is sent.
         /// </summary>
         public ICommand Diversity => new RelayCommand(e =>
         {
             var conn = ConnectionManager.Instance.Get(_currentRX.Address);
-            if (conn == null)
-            {
-                View.Help.MessageDialog.ShowError("COMMON_ERROR", "DEVICE_NOT_FOUND", _mainWindow);
-                return;
-            }
-
             _divControlCmd.Slot = SelectedSlot;
             _divControlCmd.Body = new[] { (byte)int.Parse(e as string) };
-            conn.Write(_divControlCmd.Build(), false);
-            conn.Write(_divControlCmd.Build(), false);
+            conn?.Write(_divControlCmd.Build(), false);
+            conn?.Write(_divControlCmd.Build(), false);
         });
 
         /// <summary>

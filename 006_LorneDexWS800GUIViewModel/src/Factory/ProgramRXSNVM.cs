@@ -57,12 +57,6 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
 
         public ICommand Program => new RelayCommand(async _ =>
         {
-            if (!uint.TryParse(SerialNumber, out var serial))
-            {
-                MessageDialog.ShowError("COMMON_ERROR", "PROGRAM_RX_SN_INVALID", _currentWindow);
-                return;
-            }
-
             var port = UpgradeHubVM.FindCOMPort(UpgradeHubVM.MASTER_REG);
             if (port == null)
             {
@@ -70,19 +64,19 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                 return;
             }
 
-            var receiver = new Receiver
-            {
-                Serial = new SerialModel
-                {
-                    MSB = (byte)(serial >> 24),
-                    MID = (byte)(serial >> 16),
-                    MID2 = (byte)(serial >> 8),
-                    LS = (byte)serial
-                }
-            };
-
             try
             {
+                var serial = uint.Parse(SerialNumber);
+                var receiver = new Receiver
+                {
+                    Serial = new SerialModel
+                    {
+                        MSB = (byte)(serial >> 24),
+                        MID = (byte)(serial >> 16),
+                        MID2 = (byte)(serial >> 8),
+                        LS = (byte)serial
+                    }
+                };
                 await ThreadingUtils.ExecuteAsync(new Command { Id = RenlatoCommandType.SetSN }.ToCommand(receiver), port,
                     ConnectionType.Com, TimeSpan.FromSeconds(5), new CancellationTokenSource());
                 Status = receiver.Serial.ToString(true);

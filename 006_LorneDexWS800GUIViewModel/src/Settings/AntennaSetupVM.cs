@@ -205,8 +205,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 			try
 			{
 				// Poll until AnttenA equals AntennaValue. This stops after 10 reads or when the
-				// window closes; offline there is no read (cts is made only when loaded online).
-				while (AntennaValue != antenaVal && tryTime < 10 && cts != null && !cts.IsCancellationRequested)
+				// window closes.
+				while (AntennaValue != antenaVal && tryTime < 10 && !cts.IsCancellationRequested)
 				{
 					Receiver receiver = (Receiver)(await ThreadingUtils.ExecuteAsync(new Command
 					{

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using LorneDex.WS800.Common.Helper;
 using LorneDex.WS800.GUI.Properties;
 using LorneDex.WS800.GUI.View.Help;
@@ -65,6 +67,18 @@ namespace LorneDex.WS800.GUI.Utilities
             }
             window.Activate();
             return true;
+        }
+
+        /// <summary>
+        /// Runs the view model's command of that name from a view's code-behind; like the bindings,
+        /// the view knows its view model only by the names of its members.
+        /// </summary>
+        public static void Execute(this FrameworkElement view, string command, object parameter)
+        {
+            if (view.DataContext != null)
+            {
+                (TypeDescriptor.GetProperties(view.DataContext)[command]?.GetValue(view.DataContext) as ICommand)?.Execute(parameter);
+            }
         }
 
         public static void ShowHelp(Window owner, string titleKey, string contentKey)

@@ -1,10 +1,10 @@
 namespace LorneDex.WS800.GUI
 {
-	using System.ComponentModel;
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Input;
 	using LorneDex.WS800.Common.Controls.Channel;
+	using LorneDex.WS800.GUI.Utilities;
 
 	/// <summary>
 	///     Interaction logic for WS800Window.xaml
@@ -21,18 +21,6 @@ namespace LorneDex.WS800.GUI
 			this.InitializeComponent();
 			this.Loaded += (s, e) => this.Execute("WindowLoaded", this);
 			this.Closed += (s, e) => this.Execute("WindowClosing", this);
-		}
-
-		/// <summary>
-		/// Runs the view model's command of that name; like the bindings, the view knows its view
-		/// model only by the names of its members.
-		/// </summary>
-		private void Execute(string command, object parameter)
-		{
-			if (this.DataContext != null)
-			{
-				(TypeDescriptor.GetProperties(this.DataContext)[command]?.GetValue(this.DataContext) as ICommand)?.Execute(parameter);
-			}
 		}
 
 		private void Close_Click(object sender, RoutedEventArgs e)

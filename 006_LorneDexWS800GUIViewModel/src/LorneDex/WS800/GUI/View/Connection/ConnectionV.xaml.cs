@@ -1,8 +1,7 @@
 namespace LorneDex.WS800.GUI.View.Connection
 {
-	using System.ComponentModel;
 	using System.Windows;
-	using System.Windows.Input;
+	using LorneDex.WS800.GUI.Utilities;
 
 	/// <summary>
 	///     Interaction logic for ConnectionV.xaml
@@ -19,18 +18,6 @@ namespace LorneDex.WS800.GUI.View.Connection
 			this.InitializeComponent();
 			this.Loaded += (s, e) => this.Execute("WindowLoaded", this);
 			this.Closing += (s, e) => this.Execute("WindowClosing", this);
-		}
-
-		/// <summary>
-		/// Runs the view model's command of that name; like the bindings, the view knows its view
-		/// model only by the names of its members.
-		/// </summary>
-		private void Execute(string command, object parameter)
-		{
-			if (this.DataContext != null)
-			{
-				(TypeDescriptor.GetProperties(this.DataContext)[command]?.GetValue(this.DataContext) as ICommand)?.Execute(parameter);
-			}
 		}
 	}
 }

@@ -8,7 +8,7 @@ namespace LorneDex.WS800.GUI.View.Factory
 	public partial class ProgramTXSN : Window
 	{
 		/// <summary>
-		/// Opened without a view model. The first commit holds no command that writes a transmitter serial number, so the window offers none.
+		/// Opened without a view model; no command writes a transmitter serial number, so the window only closes.
 		/// </summary>
 		public ProgramTXSN()
 		{
