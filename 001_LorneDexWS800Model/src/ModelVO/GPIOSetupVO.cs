@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 using LorneDex.WS800.Model.GPIO;
 
 namespace LorneDex.WS800.Model.ModelVO
@@ -9,7 +7,7 @@ namespace LorneDex.WS800.Model.ModelVO
     /// One row of the GPIO pin grid: the pin's settings and the choices offered for them. Rows are
     /// changed in place while shown (RS232/GPIO switch, pin emulator), so every change is raised.
     /// </summary>
-    public class GPIOSetupVO : INotifyPropertyChanged
+    public class GPIOSetupVO : ModelBase
     {
         private int _index;
         private int _slotNumber;
@@ -20,8 +18,6 @@ namespace LorneDex.WS800.Model.ModelVO
         private List<SlotVO> _slotSources;
         private List<GPIODirectionVO> _directionSources;
         private List<GPIOSignalVO> _signalSources;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The pin number, counted from 1.
@@ -81,12 +77,6 @@ namespace LorneDex.WS800.Model.ModelVO
         {
             get { return _signalSources; }
             set { Set(ref _signalSources, value); }
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace LorneDex.WS800.Model.RF
 {
@@ -8,7 +6,7 @@ namespace LorneDex.WS800.Model.RF
     /// One channel of an RF scan. The scan changes these values in place while the spectrum shows
     /// them, so every change is raised. Saved scans are written with XmlSerializer.
     /// </summary>
-    public class RFDataModel : INotifyPropertyChanged
+    public class RFDataModel : ModelBase
     {
         private int _channelNumber;
         private string _channelNumberString;
@@ -29,8 +27,6 @@ namespace LorneDex.WS800.Model.RF
         private bool _attenuator2A;
         private bool _attenuator2B;
         private int _fadeTimeout;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
         /// The channel index, counted from 0. For the 2.4 GHz scan it is the offset from 2400 MHz.
@@ -175,12 +171,6 @@ namespace LorneDex.WS800.Model.RF
         {
             get { return _fadeTimeout; }
             set { Set(ref _fadeTimeout, value); }
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

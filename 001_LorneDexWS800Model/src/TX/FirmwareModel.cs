@@ -1,6 +1,4 @@
-using System.ComponentModel;
 using System.Globalization;
-using System.Runtime.CompilerServices;
 
 namespace LorneDex.WS800.Model.TX
 {
@@ -24,12 +22,10 @@ namespace LorneDex.WS800.Model.TX
         /// One firmware part. Current and Latest are set while the update window shows them, so
         /// each change is raised, together with Updated.
         /// </summary>
-        public class Version : INotifyPropertyChanged
+        public class Version : ModelBase
         {
             private string _current;
             private string _latest;
-
-            public event PropertyChangedEventHandler PropertyChanged;
 
             public string Current
             {
@@ -79,11 +75,6 @@ namespace LorneDex.WS800.Model.TX
                     }
                     return Current.Trim() == Latest.Trim();
                 }
-            }
-
-            private void OnPropertyChanged([CallerMemberName] string propertyName = null)
-            {
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace LorneDex.WS800.Model.Update
 {
@@ -9,7 +7,7 @@ namespace LorneDex.WS800.Model.Update
     /// settings, the download progress and the installed and available versions. These change
     /// while the list is shown, so each change is raised.
     /// </summary>
-    public class DownloadFWInfo : INotifyPropertyChanged
+    public class DownloadFWInfo : ModelBase
     {
         private long _progressValue;
         private string _oldVersion;
@@ -25,8 +23,6 @@ namespace LorneDex.WS800.Model.Update
             FileInfos = fileInfos;
             ReflectName = reflectName;
         }
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public List<FileInfo> FileInfos { get; }
 
@@ -57,12 +53,6 @@ namespace LorneDex.WS800.Model.Update
         {
             get { return _uptoDated; }
             set { Set(ref _uptoDated, value); }
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace LorneDex.WS800.Model.Update.FirmwareModel
 {
@@ -9,15 +7,13 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
     /// drivers and one entry per card. The driver states are found while the update window shows
     /// them, so each change is raised.
     /// </summary>
-    public class RXVersionInformation : INotifyPropertyChanged
+    public class RXVersionInformation : ModelBase
     {
         private VersionDate _fwReleaseDate;
         private UsbDriverStatus _rxUsbDriver;
         private UsbDriverStatus _rxUsbCDCDriver;
         private UsbDriverStatus _rxUsbBootDriver;
         private List<RXCardVersion> _cards;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public VersionDate FWReleaseDate
         {
@@ -47,12 +43,6 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
         {
             get { return _cards; }
             set { Set(ref _cards, value); }
-        }
-
-        private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            field = value;
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         /// <summary>

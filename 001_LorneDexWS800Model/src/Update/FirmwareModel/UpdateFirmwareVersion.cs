@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
-using System.Runtime.CompilerServices;
 
 namespace LorneDex.WS800.Model.Update.FirmwareModel
 {
@@ -9,7 +7,7 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
     /// version found on each device. The values are filled in while the update window shows
     /// them, so each change is raised.
     /// </summary>
-    public class UpdateFirmwareVersion : INotifyPropertyChanged
+    public class UpdateFirmwareVersion : ModelBase
     {
         private string _onHardDrive;
 
@@ -18,15 +16,13 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
             OnDevice = new List<DeviceFirmware>();
         }
 
-        public event PropertyChangedEventHandler PropertyChanged;
-
         public string OnHardDrive
         {
             get { return _onHardDrive; }
             set
             {
                 _onHardDrive = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(OnHardDrive)));
+                OnPropertyChanged(nameof(OnHardDrive));
             }
         }
 
@@ -35,12 +31,10 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
         /// <summary>
         /// The version on one device. NeedToUpdate is null while the versions cannot be compared.
         /// </summary>
-        public class DeviceFirmware : INotifyPropertyChanged
+        public class DeviceFirmware : ModelBase
         {
             private string _version;
             private bool? _needToUpdate;
-
-            public event PropertyChangedEventHandler PropertyChanged;
 
             public string Version
             {
@@ -52,12 +46,6 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
             {
                 get { return _needToUpdate; }
                 set { Set(ref _needToUpdate, value); }
-            }
-
-            private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-            {
-                field = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
             }
         }
     }

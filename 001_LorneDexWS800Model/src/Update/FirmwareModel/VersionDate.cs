@@ -1,4 +1,3 @@
-using System.ComponentModel;
 
 namespace LorneDex.WS800.Model.Update.FirmwareModel
 {
@@ -6,11 +5,9 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
     /// The release date of the firmware package on disk. It is set while the update window shows
     /// it, so the change is raised.
     /// </summary>
-    public class VersionDate : INotifyPropertyChanged
+    public class VersionDate : ModelBase
     {
         private string _latest;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         public string Latest
         {
@@ -18,7 +15,7 @@ namespace LorneDex.WS800.Model.Update.FirmwareModel
             set
             {
                 _latest = value;
-                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Latest)));
+                OnPropertyChanged(nameof(Latest));
             }
         }
     }
