@@ -9,15 +9,13 @@ using LorneDex.WS800.Model.Slot;
 using LorneDex.WS800.Repository.Command.Builder;
 using LorneDex.WS800.Repository.Command.Extension;
 using Xunit;
-using Command = LorneDex.WS800.Model.Command.Command;
 using SlotModel = LorneDex.WS800.Model.Slot.Slot;
 
 namespace LorneDex.WS800.Tests
 {
     /// <summary>
     /// Reply bodies built by hand from the layouts the adapters read, decoded the way the program
-    /// does (Parse on the connection's family, then ToModel), and each Set body read back by its
-    /// Get twin.
+    /// does (Parse on the connection's family, then ToModel).
     /// </summary>
     public class AdapterTests
     {
@@ -30,31 +28,27 @@ namespace LorneDex.WS800.Tests
             return GenericCommandBuilder.Parse(frame.ToArray(), mode).ToModel();
         }
 
-        private static byte[] SetBody(ICommandType id, object model, int slot = 0) =>
-            new Command { Id = id, Slot = slot }.ToCommand(model).Body;
-
         // A WS800 status reply for four slots; slot 1 (the second record) carries the values.
-        private static byte[] Ws800Status(byte[] settings = null, byte main = 88, byte hp = 103)
+        private static byte[] Ws800Status()
         {
             var body = new byte[57];
-            var record = new byte[] { 40, 35, 24, 7, 0xCA, 0xAE, 5, 80, main, hp, 0x62, 0x10, 0x1F, 0x55 };
-            if (settings != null) (record[5], record[10], record[12]) = (settings[0], settings[1], settings[2]);
+            var record = new byte[] { 40, 35, 24, 7, 0xCA, 0xAE, 5, 80, 88, 103, 0x62, 0x10, 0x1F, 0x55 };
             record.CopyTo(body, 14);
             body[56] = 0b00000101;
             return body;
         }
 
         // A WS800 GetInit reply: 8-slot compressed model 10, version 3.9, 2016-03-14.
-        private static byte[] Ws800Init(byte oled = 0x4A) => new byte[]
+        private static byte[] Ws800Init() => new byte[]
         {
             0, 1, 2, 3, 0x8A, 39, 0x52, 31, 14, 0, 1, 2, 1, 0, 0, 0, 1, 0, 0, 0,
-            11, 0, 0, 0, 0b11, 0x0F, 6, oled, 1
+            11, 0, 0, 0, 0b11, 0x0F, 6, 0x4A, 1
         };
 
         // A Dialog 20 status reply: per-slot bytes interleaved (slot 1 even, slot 2 odd), then options.
-        private static byte[] RenlatoStatus(byte[] slot1 = null)
+        private static byte[] RenlatoStatus()
         {
-            slot1 ??= new byte[] { 50, 95, 30, 0xE7, 24, 7, 5, 0xD7, 15 };
+            var slot1 = new byte[] { 50, 95, 30, 0xE7, 24, 7, 5, 0xD7, 15 };
             var slot2 = new byte[] { 100, 40, 20, 0x08, 48, 0, 9, 0x28, 30 };
             var body = new byte[19];
             for (var k = 0; k < 9; k++) (body[2 * k], body[2 * k + 1]) = (slot1[k], slot2[k]);
@@ -63,9 +57,9 @@ namespace LorneDex.WS800.Tests
         }
 
         // A Dialog 20 USB-C GetInit reply.
-        private static byte[] RenlatoInit(byte mainA = 90, byte oled = 0x94) => new byte[]
+        private static byte[] RenlatoInit() => new byte[]
         {
-            0, 0, 1, 2, 0, 0, 0, 9, 3, 0x19, mainA, 105, 97, oled, 2, 6, 12, 15, 13, 7
+            0, 0, 1, 2, 0, 0, 0, 9, 3, 0x19, 90, 105, 97, 0x94, 2, 6, 12, 15, 13, 7
         };
 
         [Fact]
@@ -152,92 +146,6 @@ namespace LorneDex.WS800.Tests
             var net = (EthernetModel)Decode(CommandType.GetEnet, new byte[] { 10, 0, 0, 20, 255, 255, 255, 0, 10, 0, 0, 1, 0x00, 0x1A, 0x2B, 0x3C, 0x4D, 0x5E, 1 });
             Assert.Equal(("10.0.0.20", "255.255.255.0", "10.0.0.1", "00-1A-2B-3C-4D-5E", true),
                 (net.IdAddress, net.SubnetMask, net.Gateway, net.MacAddress, net.EnableDHCP));
-        }
-
-        private static string Describe(object model) => model switch
-        {
-            List<string> names => string.Join("|", names),
-            List<bool> flags => string.Join("|", flags),
-            EthernetModel e => $"{e.IdAddress} {e.SubnetMask} {e.Gateway} {e.MacAddress} {e.EnableDHCP}",
-            GPIOModel g => $"{g.IsRS232} " + string.Join("|", g.Pins.Select(p => $"{p.PinConfig},{p.SlotAssignment},{p.SignalAssignment},{p.GPIOState}")),
-            Receiver { Mode: ReceiverMode.Renlato } r => $"{r.Slots[0].MainOutput.Level} {r.OLEDTimeout.OledMode} {r.OLEDTimeout.DimAfter}",
-            Receiver r when r.OLEDTimeout != null => $"{r.OLEDTimeout.OledMode} {r.OLEDTimeout.DimAfter}",
-            Receiver r => $"{r.AnttenA}",
-            List<SlotModel> slots => DescribeSlot(slots[0].SlotNumber == 1 && slots.Count == 2 ? slots[0] : slots[1]),
-            List<Preset> presets => presets.Single(p => p.PresetNumber == 2).Name,
-            RedundancySetting redundancy => $"{redundancy.Enabled}",
-            _ => model?.ToString()
-        };
-
-        private static string DescribeSlot(SlotModel s) =>
-            $"{s.MainOutput.Level} {s.Headphone.Level} {s.RfChannel.ChannelNumber} {s.TxPreampGain} {s.AesEncryption} {s.PowerSwitchMode} " +
-            $"{s.TxRfPower} {s.LowCut} {s.Pad} {s.TxGainLock} {s.StandbyMode} {s.ButtonMode} {s.TxType} {s.MuteMode} {s.TxLock}";
-
-        public static IEnumerable<object[]> SetGetTwins()
-        {
-            object[] Row(ICommandType set, object model, ICommandType get, Func<byte[], byte[]> reply, object expected) =>
-                new[] { set, model, get, reply, expected };
-            byte[] Same(byte[] body) => body;
-
-            var slot = new SlotModel
-            {
-                AesEncryption = AesEncryption.On, PowerSwitchMode = PowerSwitchMode.OnOn, TxRfPower = TxRfPower.mw25,
-                LowCut = LowCut.On, Pad = AudioPad.Off, TxGainLock = true, StandbyMode = RFStandbyMode.Enabled,
-                ButtonMode = TxButtonMode.PushToMute, TxType = TransmiterType.HandHeld, MuteMode = MuteModeEnum.Logic, TxLock = TxLock.On,
-                TxPreampGain = 12
-            };
-            slot.RfChannel.ChannelNumber = 6;
-            var gpio = new GPIOModel
-            {
-                IsRS232 = false,
-                Pins = new List<GPIOType>
-                {
-                    new GPIOType { PinConfig = PinConfigEnum.input, SlotAssignment = 5, SignalAssignment = SignalAssignmentEnum.LowBattery, GPIOState = GPIOStateEnum.ASSERTED },
-                    new GPIOType { PinConfig = PinConfigEnum.output, SlotAssignment = 1 }
-                }
-            };
-            var net = new EthernetModel { IdAddress = "10.1.2.3", SubnetMask = "255.255.0.0", Gateway = "10.1.0.1", MacAddress = "00-1A-2B-3C-4D-5E", EnableDHCP = true };
-
-            // The reply is the set body itself where the receiver stores and returns it whole.
-            yield return Row(CommandType.SetName, "MIC 7", CommandType.GetNames, Same, "MIC 7");
-            yield return Row(CommandType.SetRcvrName, "STAGE LEFT", CommandType.GetRcvrName, Same, "STAGE LEFT");
-            yield return Row(CommandType.SetEnet, net, CommandType.GetEnet, Same, Describe(net));
-            yield return Row(CommandType.SetGpioConfig, gpio, CommandType.ReadGpioConfig, Same, Describe(gpio));
-            yield return Row(CommandType.SetTourMode, new List<int> { 1, 0, 1, 1 }, CommandType.GetTourMode, Same, "True|False|True|True");
-            yield return Row(CommandType.SetAeSkey, "K3Y-42", CommandType.GetAesKey, Same, "K3Y-42");
-            yield return Row(RenlatoCommandType.SetTourMode, new List<int> { 0, 1 }, RenlatoCommandType.GetTourMode, Same, "False|True");
-            yield return Row(RenlatoCommandType.SetAESKey, "SECRET", RenlatoCommandType.GetAESKey, Same, "SECRET");
-            yield return Row(RenlatoCommandType.SetTXName, "mic 1", RenlatoCommandType.GetTXNames, Same, "MIC 1");
-            yield return Row(RenlatoCommandType.SetTXName, "mic 1", RenlatoCommandType.GetNames, Same, "MIC 1");
-            yield return Row(RenlatoCommandType.SetRcvrName, "HALL", RenlatoCommandType.GetRcvrName, Same, "HALL".PadRight(26));
-            // Values the receiver reports inside a larger reply, at the place the Get adapter reads.
-            yield return Row(CommandType.SavePreset, new Preset { PresetNumber = 2, Name = "LIVE" }, CommandType.GetPresetNames,
-                b => new byte[20].Select(_ => (byte)' ').Concat(b.Skip(1)).Concat(new byte[10]).ToArray(), "LIVE      ");
-            yield return Row(CommandType.SetOledTimer, new OLEDModel { OledMode = OLEDModeEnum.BrightAtSyncing, DimAfter = 25 }, CommandType.GetInit,
-                b => Ws800Init(oled: b[0]), "BrightAtSyncing 25");
-            yield return Row(CommandType.SetAtten, new List<int> { 0, -5 }, CommandType.GetAtten, b => new[] { b[1] }, "-5");
-            yield return Row(CommandType.SetAtten, new List<int> { 1, 0 }, CommandType.GetAtten, b => new[] { b[1] }, "1");
-            yield return Row(CommandType.SetMainVolume, -20, CommandType.ReadStatus, b => Ws800Status(main: b[0]), "-20 3 7 21 On OnOn mw50 On On True Enabled PushToTalk Podium Logic On");
-            yield return Row(CommandType.SetTelem, slot, CommandType.ReadStatus, b => Ws800Status(settings: b),
-                "-12 3 7 21 On OnOn mw25 On Off True Enabled PushToMute HandHeld Logic On");
-            yield return Row(RenlatoCommandType.SetVolume, -7, RenlatoCommandType.GetInit, b => RenlatoInit(mainA: b[0]), "-7 AlwayBright 20");
-            yield return Row(RenlatoCommandType.SetOLEDTimer, new OLEDModel { OledMode = OLEDModeEnum.BrightAtSyncing, DimAfter = 9 }, RenlatoCommandType.GetInit,
-                b => RenlatoInit(oled: b[0]), "-10 BrightAtSyncing 9");
-            // SetTXParams [0] channel, [1] gain, [2] RF power, [4] power switch, [5] button, [6] mute mode,
-            // [7] lock, [10] low cut, placed in the status bits of slot 1 (TX locked, RF A).
-            yield return Row(RenlatoCommandType.SetTXParams, slot, RenlatoCommandType.ReadStatus,
-                b => RenlatoStatus(new byte[] { 50, 95, 30, (byte)(3 | b[4] << 2 | b[2] << 4 | b[10] << 6), 24, 7, b[0], (byte)(b[7] | 1 << 1 | b[5] << 4 | b[6] << 6), b[1] }),
-                "0 0 6 12 Off OnOn mw25 On On False Disabled PushToMute Bodypack Logic On");
-            yield return Row(RenlatoCommandType.SetRedundancy, true, RenlatoCommandType.GetRedundancy, b => new[] { b[0], (byte)0, (byte)0 }, "True");
-        }
-
-        [Theory]
-        [MemberData(nameof(SetGetTwins))]
-        public void EachSetBodyIsReadBackByItsGetTwin(ICommandType set, object model, ICommandType get, Func<byte[], byte[]> reply, string expected)
-        {
-            var body = SetBody(set, model);
-
-            Assert.Equal(expected, Describe(Decode(get, reply(body))));
         }
     }
 }

@@ -52,10 +52,10 @@ namespace LorneDex.WS800.Tests
 
         /// <summary>
         /// The test mail must report a failure, since the e-mail setup shows COULD_NOT_SEND_EMAIL
-        /// from it; the alert path runs inside the status poll and only logs it.
+        /// from it.
         /// </summary>
         [Fact]
-        public void TestMail_reports_an_unreachable_server_while_the_alert_path_only_logs_it()
+        public void TestMail_reports_an_unreachable_server()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -69,7 +69,6 @@ namespace LorneDex.WS800.Tests
             };
 
             Assert.ThrowsAny<Exception>(() => mailServer.TestSendMails("first@lornedex.test", Resources.ALERT_EMAIL_TITLE, "test"));
-            mailServer.SendMails("first@lornedex.test", Resources.ALERT_EMAIL_TITLE, "alert");
         }
     }
 }

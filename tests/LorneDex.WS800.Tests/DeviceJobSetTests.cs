@@ -216,11 +216,10 @@ namespace LorneDex.WS800.Tests
             Assert.Equal((SyncStatus.NeedToSync, SyncStatus.SyncOK), (sync.TxTourModeSync[0], sync.TxTourModeSync[1]));
         }
 
-        [Theory]
-        [InlineData(Family.Dialog20)]
-        public async Task TourModeAndAesKey_Dialog_IsSetAndReadBack(Family family)
+        [Fact]
+        public async Task TourModeAndAesKey_Dialog_IsSetAndReadBack()
         {
-            var rx = Open(family);
+            var rx = Open(Family.Dialog20);
 
             Queue(Cmd(RenlatoCommandType.SetTourMode, 0, new List<int> { 1, 0 }.Take(rx.SlotCount).ToList()),
                 Cmd(RenlatoCommandType.SetAESKey, 0, "secret7"));
@@ -277,11 +276,10 @@ namespace LorneDex.WS800.Tests
             Assert.True(outputs.IsRS232 && outputs.Pins.All(p => p.PinConfig == PinConfigEnum.output));
         }
 
-        [Theory]
-        [InlineData(Family.Dialog20)]
-        public async Task Gpio_Dialog_InputAndOutputFlags(Family family)
+        [Fact]
+        public async Task Gpio_Dialog_InputAndOutputFlags()
         {
-            Open(family);
+            Open(Family.Dialog20);
 
             Queue(Cmd(RenlatoCommandType.SetGPIOConfig, 0, new[] { true, false, false, true }));
 

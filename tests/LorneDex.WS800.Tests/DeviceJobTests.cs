@@ -321,11 +321,10 @@ namespace LorneDex.WS800.Tests
             Assert.Equal(77.0, temperature);
         }
 
-        [Theory]
-        [InlineData(Family.Dialog20)]
-        public async Task About_Dialog_ReadsTemperatureAndTransmitters(Family family)
+        [Fact]
+        public async Task About_Dialog_ReadsTemperatureAndTransmitters()
         {
-            Open(family);
+            Open(Family.Dialog20);
 
             var temperature = await Read<double>(RenlatoCommandType.GetTemp);
             var transmitters = new[] { await Read<TransmitterVO>(RenlatoCommandType.GetTXInfo), await Read<TransmitterVO>(RenlatoCommandType.GetTXInfo, 1) };

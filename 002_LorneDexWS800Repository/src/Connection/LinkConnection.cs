@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using LorneDex.WS800.Model;
 using log4net;
 
@@ -12,7 +13,7 @@ namespace LorneDex.WS800.Repository.Connection
     /// </summary>
     public abstract class LinkConnection : AbstractConnection
     {
-        private readonly ILog _logger;
+        private static readonly ILog logger = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private readonly string _address;
         private readonly object _lock = new object();
         private volatile bool _connectable;
@@ -21,7 +22,6 @@ namespace LorneDex.WS800.Repository.Connection
 
         protected LinkConnection(string address, ReceiverMode mode, bool isTX)
         {
-            _logger = LogManager.GetLogger(GetType());
             _address = address;
             Mode = mode;
             IsTX = isTX;
@@ -68,12 +68,12 @@ namespace LorneDex.WS800.Repository.Connection
                 {
                     OpenLink();
                     _connectable = true;
-                    _logger.Info($"Opened {_address}");
+                    logger.Info($"Opened {_address}");
                     return true;
                 }
                 catch (Exception ex) when (IsFailure(ex))
                 {
-                    _logger.Error($"Cannot open {_address}", ex);
+                    logger.Error($"Cannot open {_address}", ex);
                     Lost();
                     if (breakable)
                         throw;
@@ -110,7 +110,7 @@ namespace LorneDex.WS800.Repository.Connection
             }
             catch (Exception ex) when (IsFailure(ex))
             {
-                _logger.Error($"Cannot read from {_address}", ex);
+                logger.Error($"Cannot read from {_address}", ex);
                 Lost();
                 return null;
             }
@@ -136,7 +136,7 @@ namespace LorneDex.WS800.Repository.Connection
             }
             catch (Exception ex) when (IsFailure(ex))
             {
-                _logger.Error($"Cannot write to {_address}", ex);
+                logger.Error($"Cannot write to {_address}", ex);
                 Lost();
                 if (!breakable)
                     return false;
@@ -159,7 +159,7 @@ namespace LorneDex.WS800.Repository.Connection
             }
             catch (Exception ex)
             {
-                _logger.Debug($"Closing {_address}", ex);
+                logger.Debug($"Closing {_address}", ex);
             }
             if (wasConnectable)
                 OnDisconnect?.Invoke(this, _address);
