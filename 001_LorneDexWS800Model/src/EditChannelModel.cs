@@ -6,8 +6,11 @@ namespace LorneDex.WS800.Model
     /// The values the edit-channel dialogs work on before they are written back to the slot.
     /// AppliedSlots has one entry per slot of the largest receiver (8), indexed SlotNumber - 1.
     /// </summary>
-    public class EditChannelModel
+    public class EditChannelModel : ModelBase
     {
+        private bool _rfStandby;
+        private bool _muteMode;
+
         public int SlotNumber { get; set; }
 
         public string Name { get; set; }
@@ -26,9 +29,17 @@ namespace LorneDex.WS800.Model
 
         public PowerSwitchMode PowerButtonMode { get; set; }
 
-        public bool RfStandby { get; set; }
+        public bool RfStandby
+        {
+            get { return _rfStandby; }
+            set { Set(ref _rfStandby, value); }
+        }
 
-        public bool MuteMode { get; set; }
+        public bool MuteMode
+        {
+            get { return _muteMode; }
+            set { Set(ref _muteMode, value); }
+        }
 
         public bool TxLock { get; set; }
 

@@ -13,8 +13,11 @@ namespace LorneDex.WS800.Model
     /// One receiver and its slots, as read from the device or a settings file. Written to files
     /// with XmlSerializer, so every stored member is a public get/set property.
     /// </summary>
-    public class Receiver
+    public class Receiver : ModelBase
     {
+        private string _name;
+        private ReceiverSystemStatus _systemStatus;
+
         /// <summary>
         /// Mute bits of the last status reply, one entry per slot (up to 8), shared by all
         /// receivers.
@@ -25,7 +28,11 @@ namespace LorneDex.WS800.Model
 
         public int Id { get; set; }
 
-        public string Name { get; set; }
+        public string Name
+        {
+            get { return _name; }
+            set { Set(ref _name, value); }
+        }
 
         public string Address { get; set; }
 
@@ -37,7 +44,11 @@ namespace LorneDex.WS800.Model
 
         public ConnectionType ConType { get; set; }
 
-        public ReceiverSystemStatus SystemStatus { get; set; }
+        public ReceiverSystemStatus SystemStatus
+        {
+            get { return _systemStatus; }
+            set { Set(ref _systemStatus, value); }
+        }
 
         /// <summary>
         /// An offline receiver (made up or loaded from a file) has no connection type.

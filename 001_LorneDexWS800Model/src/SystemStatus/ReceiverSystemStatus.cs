@@ -1,11 +1,27 @@
 namespace LorneDex.WS800.Model.SystemStatus
 {
-    public class ReceiverSystemStatus
+    public class ReceiverSystemStatus : ModelBase
     {
-        public CommLink CommLink { get; set; }
+        private CommLink _commLink;
+        private string _alert;
+        private ConnectionType _connection;
 
-        public string Alert { get; set; }
+        public CommLink CommLink
+        {
+            get { return _commLink; }
+            set { Set(ref _commLink, value); }
+        }
 
-        public ConnectionType Connection { get; set; }
+        public string Alert
+        {
+            get { return _alert; }
+            set { Set(ref _alert, value); }
+        }
+
+        public ConnectionType Connection
+        {
+            get { return _connection; }
+            set { Set(ref _connection, value); }
+        }
     }
 }
