@@ -62,6 +62,7 @@ namespace LorneDex.WS800.Common.Controls.VolumnControl
 
 		private void Slider_StartDrag(object sender, RoutedEventArgs e)
 		{
+			this.RaiseEvent(new RoutedEventArgs(StartDragHandler));
 		}
 
 		/// <summary>
