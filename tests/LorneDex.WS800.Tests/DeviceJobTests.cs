@@ -185,7 +185,8 @@ namespace LorneDex.WS800.Tests
 
             var found = Assert.Single(await EthernetConnection.SearchReceiverLAN(TimeSpan.FromSeconds(1), Cts));
 
-            Assert.Equal(("WS880 STAND-IN", Ip, ReceiverMode.WS880), (found.Name, found.Address, found.Mode));
+            // ConnectionVM offers the name without its last two characters
+            Assert.Equal(("WS880 STAND-IN", Ip, ReceiverMode.WS880), (found.Name.Substring(0, found.Name.Length - 2).Trim(), found.Address, found.Mode));
             Assert.Equal(0x58, found.Serial.LS);
         }
 

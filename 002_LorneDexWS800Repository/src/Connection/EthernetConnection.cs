@@ -4,6 +4,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using LorneDex.WS800.Model;
@@ -125,7 +126,7 @@ namespace LorneDex.WS800.Repository.Connection
         /// Sends a GetInit and a GetRcvrName probe by UDP to DiscoveryAddress:DiscoveryPort and
         /// collects the FD..FE replies until the timeout passes or cts is cancelled. Each address
         /// that answered both gives one receiver: serial and mode from GetInit, name from
-        /// GetRcvrName.
+        /// GetRcvrName with its padding, which ConnectionVM cuts.
         /// </summary>
         public static async Task<List<Receiver>> SearchReceiverLAN(TimeSpan timeout, CancellationTokenSource cts)
         {
@@ -171,7 +172,7 @@ namespace LorneDex.WS800.Repository.Connection
                             if (command.Id.GetValue() == CommandType.GetInit.GetValue())
                                 receivers[address] = (Receiver)command.ToModel();
                             else if (command.Id.GetValue() == CommandType.GetRcvrName.GetValue())
-                                names[address] = (string)command.ToModel();
+                                names[address] = Encoding.ASCII.GetString(command.Body);
                         }
                         catch (Exception ex)
                         {
