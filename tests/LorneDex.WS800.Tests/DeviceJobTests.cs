@@ -178,16 +178,18 @@ namespace LorneDex.WS800.Tests
             }
         }
 
-        [Fact]
-        public async Task SearchReceiverLAN_FindsTheReceiver()
+        [Theory]
+        [InlineData(Family.WS880, "WS880 STAND-IN", ReceiverMode.WS880, 0x58)]
+        [InlineData(Family.Dialog20, "DIALOG20 STAND-IN", ReceiverMode.Renlato, 0x32)]
+        public async Task SearchReceiverLAN_FindsTheReceiver(Family family, string name, ReceiverMode mode, int serialLS)
         {
-            Start(Family.WS880);
+            Start(family);
 
             var found = Assert.Single(await EthernetConnection.SearchReceiverLAN(TimeSpan.FromSeconds(1), Cts));
 
-            // ConnectionVM offers the name without its last two characters
-            Assert.Equal(("WS880 STAND-IN", Ip, ReceiverMode.WS880), (found.Name.Substring(0, found.Name.Length - 2).Trim(), found.Address, found.Mode));
-            Assert.Equal(0x58, found.Serial.LS);
+            // ConnectionVM offers the name without its last two characters and opens the window of the mode
+            Assert.Equal((name, Ip, mode), (found.Name.Substring(0, found.Name.Length - 2).Trim(), found.Address, found.Mode));
+            Assert.Equal(serialLS, found.Serial.LS);
         }
 
         [Theory]

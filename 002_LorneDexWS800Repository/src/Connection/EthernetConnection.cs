@@ -123,22 +123,25 @@ namespace LorneDex.WS800.Repository.Connection
         }
 
         /// <summary>
-        /// Sends a GetInit and a GetRcvrName probe by UDP to DiscoveryAddress:DiscoveryPort and
-        /// collects the FD..FE replies until the timeout passes or cts is cancelled. Each address
-        /// that answered both gives one receiver: serial and mode from GetInit, name from
-        /// GetRcvrName with its padding, which ConnectionVM cuts.
+        /// Sends a ReadStatus, a GetInit and a GetRcvrName probe by UDP to DiscoveryAddress:
+        /// DiscoveryPort and collects the FD..FE replies until the timeout passes or cts is
+        /// cancelled. Each address that answered GetInit and GetRcvrName gives one receiver: serial
+        /// and mode from GetInit, read in the Renlato protocol after a 25-byte ReadStatus reply (a
+        /// Dialog, as ConnectionVM tells an address), name from GetRcvrName with its padding, which
+        /// ConnectionVM cuts.
         /// </summary>
         public static async Task<List<Receiver>> SearchReceiverLAN(TimeSpan timeout, CancellationTokenSource cts)
         {
             var receivers = new Dictionary<string, Receiver>();
             var names = new Dictionary<string, string>();
+            var dialogs = new HashSet<string>();
             using (var udp = new UdpClient(new IPEndPoint(IPAddress.Any, 0)))
             using (var window = CancellationTokenSource.CreateLinkedTokenSource(cts.Token))
             {
                 udp.EnableBroadcast = true;
                 window.CancelAfter(timeout);
                 var target = new IPEndPoint(IPAddress.Parse(DiscoveryAddress), DiscoveryPort);
-                foreach (var id in new ICommandType[] { CommandType.GetInit, CommandType.GetRcvrName })
+                foreach (var id in new ICommandType[] { CommandType.ReadStatus, CommandType.GetInit, CommandType.GetRcvrName })
                 {
                     var probe = new Model.Command.Command { Id = id }.Build();
                     logger.Info($"Search receivers: {id} to {target}");
@@ -168,8 +171,10 @@ namespace LorneDex.WS800.Repository.Connection
                     {
                         try
                         {
-                            var command = GenericCommandBuilder.Parse(frame, ReceiverMode.Undefined);
-                            if (command.Id.GetValue() == CommandType.GetInit.GetValue())
+                            var command = GenericCommandBuilder.Parse(frame, dialogs.Contains(address) ? ReceiverMode.Renlato : ReceiverMode.Undefined);
+                            if (command.Id.GetValue() == CommandType.ReadStatus.GetValue() && command.Length == 25)
+                                dialogs.Add(address);
+                            else if (command.Id.GetValue() == CommandType.GetInit.GetValue())
                                 receivers[address] = (Receiver)command.ToModel();
                             else if (command.Id.GetValue() == CommandType.GetRcvrName.GetValue())
                                 names[address] = Encoding.ASCII.GetString(command.Body);
