@@ -1859,7 +1859,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 return new RelayCommand(p =>
                 {
                     Channel item = (Channel)((RoutedEventArgs)p).Source;
-                    Receiver receiver = Receivers.Single(r => r.Address.Equals(item.Slot.ReceiverAddress));
+                    Receiver receiver = Receivers.Single(r => r.Slots.Contains(item.Slot));
                     receiver.SystemStatus.Alert = ConverterHelper.GetUIString("SLOTALERT_NOALERT");
                 });
             }
