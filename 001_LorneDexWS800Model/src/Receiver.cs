@@ -63,7 +63,10 @@ namespace LorneDex.WS800.Model
 
         public OLEDModel OLEDTimeout { get; set; }
 
-        public EthernetModel Ethernet { get; set; }
+        /// <summary>
+        /// A Dialog never reads GetEnet and keeps this, which the Ethernet settings dialog shows and saves.
+        /// </summary>
+        public EthernetModel Ethernet { get; set; } = new EthernetModel { IdAddress = "0.0.0.0", SubnetMask = "0.0.0.0", Gateway = "0.0.0.0" };
 
         public SerialModel Serial { get; set; }
 
