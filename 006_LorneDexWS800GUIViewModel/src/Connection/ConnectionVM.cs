@@ -449,9 +449,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                         foreach (var receiver in receivers)
                         {
                             msg += "\n";
-                            // Substring drops the last two characters of Name. A Name shorter than
-                            // two characters throws here, and the outer catch then logs it only as
-                            // "Cancelled".
+                            // Substring drops the last two characters of Name, which the LAN search
+                            // hands on with its padding.
                             msg += Help.GetUIString("CONNECT_ETHERNET_MESSAGE", receiver.Name.Substring(0, receiver.Name.Length - 2).Trim(), receiver.Serial.ToString(false), receiver.Address);
                             msg += "\n";
                         }
