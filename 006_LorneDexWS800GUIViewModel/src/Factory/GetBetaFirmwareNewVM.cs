@@ -63,7 +63,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
         private const string RXMBLVER = "RXMBLVER";
 
         private const string MONDOVER = "MONDOVER";
-        private const string MONDO_FILE = "cp2_dialog-v{0}.mdo";
+        public const string MONDO_FILE = "cp2_dialog-v{0}.mdo";
 
         private const string D10MASTER = "RXMD10VER";
         private const string STUSBM = "STUSBVER";

@@ -8,10 +8,16 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using System.Xml.Serialization;
+using LorneDex.WS800.CommandVersioning;
 using LorneDex.WS800.Common.MVVM;
 using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
+using LorneDex.WS800.GUI.View.UpdateWizard.Dialog20.UpgradeFirmware;
+using LorneDex.WS800.GUI.View.UpdateWizard.UpgradeFirmware;
 using LorneDex.WS800.GUI.View.UpdateWizardRenlato.UpgradeFirmware;
+using LorneDex.WS800.GUI.ViewModel.Factory;
+using LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog20.UpdateFirmware;
+using LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware.Dialog20;
 using LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
@@ -26,9 +32,10 @@ using Version = LorneDex.WS800.GUI.ViewModel.UpdateWizard.Version;
 namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
 {
     /// <summary>
-    /// Receiver update wizard for Dialog20 receivers: compares the master, slave and FPGA firmware
-    /// on the receiver with the downloaded ones in version.set and runs the upgrade windows for
-    /// the parts that are behind. The Dialog10 wizard derives from it.
+    /// Receiver update wizard for Dialog20 receivers: compares the master, slave and FPGA firmware,
+    /// the master and slave bootloaders and the Mondo module on the receiver with the downloaded
+    /// ones in version.set and runs the upgrade windows for the parts that are behind. The Dialog10
+    /// wizard derives from it.
     /// </summary>
     public class UpdateRenlatoRXVM : ViewModelBase
     {
@@ -40,6 +47,9 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
         private const int MASTER = 0;
         private const int SLAVE = 1;
         private const int FPGA = 2;
+        private const int BL_MASTER = 3;
+        private const int BL_SLAVE = 4;
+        private const int MONDO = 5;
 
         protected readonly Window _currentWindow;
         protected readonly CancellationTokenSource _cancellation;
@@ -50,6 +60,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
         private bool _inProgress;
         private bool _updatable;
         private string _approximate;
+        private byte _rxCount;
 
         public UpdateRenlatoRXVM(Window current)
         {
@@ -107,10 +118,13 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
         }
 
         /// <summary>
-        /// Master, slave and FPGA, in that order.
+        /// Master, slave, FPGA, master bootloader, slave bootloader and Mondo, in that order.
         /// </summary>
         protected virtual void LoadFirmwaresRV()
         {
+            Firmwares.Add(new DownloadFWInfo());
+            Firmwares.Add(new DownloadFWInfo());
+            Firmwares.Add(new DownloadFWInfo());
             Firmwares.Add(new DownloadFWInfo());
             Firmwares.Add(new DownloadFWInfo());
             Firmwares.Add(new DownloadFWInfo());
@@ -163,7 +177,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
 
         /// <summary>
         /// Reads the receiver on the Dialog20 master USB interface: the card firmware of the master
-        /// and the slave, and the FPGA version.
+        /// and the slave, and the FPGA version; then, as the Renlato window does, the bootloader and
+        /// Mondo versions and the receiver count, each where the card firmware answers it.
         /// </summary>
         protected virtual async Task CheckCurrentRXVersion()
         {
@@ -180,6 +195,29 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
             Firmwares[MASTER].OldVersion = _receiver.RXCards[0].FrFirmwareVersion;
             Firmwares[SLAVE].OldVersion = _receiver.RXCards[1].FrFirmwareVersion;
             Firmwares[FPGA].OldVersion = _receiver.MUX.ToString("0.0", CultureInfo.InvariantCulture);
+
+            if (VersioningHelper.IsSupport(RenlatoCommandType.BootloaderVersion, Firmwares[MASTER].OldVersion, Firmwares[SLAVE].OldVersion))
+            {
+                var bootloader = (BootloaderVersion)(await ThreadingUtils.ExecuteAsync(new Command { Id = RenlatoCommandType.BootloaderVersion },
+                    _port, ConnectionType.Com, TimeSpan.FromSeconds(5), _cancellation)).ToModel();
+                Firmwares[BL_MASTER].OldVersion = bootloader.Master;
+                Firmwares[BL_SLAVE].OldVersion = bootloader.Slave;
+            }
+
+            if (VersioningHelper.IsSupport(RenlatoCommandType.GetMondoVersion, Firmwares[MASTER].OldVersion, Firmwares[SLAVE].OldVersion))
+            {
+                var mondo = await CommandExecutor.Execute(new Command { Id = RenlatoCommandType.GetMondoVersion }, _port, ConnectionType.Com, TimeSpan.FromSeconds(5), _cancellation);
+                if (mondo.IsSucceed)
+                {
+                    Firmwares[MONDO].OldVersion = (string)mondo.Command.ToModel();
+                }
+            }
+
+            if (VersioningHelper.IsSupport(RenlatoCommandType.GetRXCount, Firmwares[MASTER].OldVersion, Firmwares[SLAVE].OldVersion))
+            {
+                _rxCount = (byte)(await ThreadingUtils.ExecuteAsync(new Command { Id = RenlatoCommandType.GetRXCount },
+                    _port, ConnectionType.Com, TimeSpan.FromSeconds(5), _cancellation)).ToModel();
+            }
         }
 
         /// <summary>
@@ -204,6 +242,9 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
             Firmwares[MASTER].NewVersion = version.DayMaster;
             Firmwares[SLAVE].NewVersion = version.DaySlave;
             Firmwares[FPGA].NewVersion = version.DayFPGA;
+            Firmwares[BL_MASTER].NewVersion = version.DayBLMaster;
+            Firmwares[BL_SLAVE].NewVersion = version.DayBLSlave;
+            Firmwares[MONDO].NewVersion = version.Mondo;
             return version;
         }
 
@@ -236,8 +277,9 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
         }
 
         /// <summary>
-        /// Upgrades master, slave and FPGA in that order. A failed step stops the run; after any
-        /// upgrade the wizard closes and is opened again (ReOpen).
+        /// Upgrades master, slave, FPGA, master bootloader, slave bootloader and Mondo in that order,
+        /// through the windows the factory menu opens (Mondo with the downloaded module file). A
+        /// failed step stops the run; after any upgrade the wizard closes and is opened again (ReOpen).
         /// </summary>
         public virtual ICommand UpdateRXFirmware
         {
@@ -269,6 +311,28 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
                             }
                         }
 
+                        if (Firmwares[BL_MASTER].UptoDated == true && !UpdateBootloader(_port))
+                        {
+                            return;
+                        }
+
+                        if (Firmwares[BL_SLAVE].UptoDated == true && !UpdateBootloader(UpgradeHubVM.FindCOMPort(UpgradeHubVM.SLAVE_REG)))
+                        {
+                            return;
+                        }
+
+                        if (Firmwares[MONDO].UptoDated == true)
+                        {
+                            var window = new UpdateMondo { Owner = _currentWindow };
+                            var viewModel = new UpdateMondoVM(_port, _rxCount == 1, false, string.Format(GetBetaFirmwareNewVM.MONDO_FILE, Firmwares[MONDO].NewVersion), window);
+                            window.DataContext = viewModel;
+                            window.ShowDialog();
+                            if (!StepDone(viewModel.IsSuccess))
+                            {
+                                return;
+                            }
+                        }
+
                         if (ReOpen)
                         {
                             MessageDialog.ShowInfo("NOTIFICATION", "UPGRADE_RX_HUB_REBOOT", _currentWindow);
@@ -289,6 +353,18 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato
         {
             var window = new UpgradeHub { Owner = _currentWindow };
             var viewModel = new UpgradeHubVM(window, type, false);
+            window.DataContext = viewModel;
+            window.ShowDialog();
+            return StepDone(viewModel.IsSuccess);
+        }
+
+        /// <summary>
+        /// The master bootloader is flashed on the master port itself, the slave's through its own port.
+        /// </summary>
+        private bool UpdateBootloader(string updatePort)
+        {
+            var window = new UpdateFirmwareProgress { Owner = _currentWindow };
+            var viewModel = new UpdateBootloaderVM(window, _port, updatePort);
             window.DataContext = viewModel;
             window.ShowDialog();
             return StepDone(viewModel.IsSuccess);
