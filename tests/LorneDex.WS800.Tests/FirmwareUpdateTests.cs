@@ -70,28 +70,38 @@ namespace LorneDex.WS800.Tests
             }
         }
 
+        /// <summary>
+        /// As the factory menu and the receiver wizard call it: the master bootloader on the master
+        /// port alone; the slave's told on the master port and sent over the slave's own port.
+        /// </summary>
         [Fact]
         public void Bootloader_SendsThePackageImageOverDfu()
         {
-            var image = Bytes(1300, 3);
-            var crc = Crc16Ccitt.ComputeChecksum(image, Crc16Ccitt.InitialCrcValue.NonZero1, 0, image.Length);
-            Package("DRXMBL", image, crc);
-            using (var device = new FirmwareDevice())
+            foreach (var slave in new[] { false, true })
             {
-                try
+                var image = Bytes(1300, slave ? 9 : 3);
+                var crc = Crc16Ccitt.ComputeChecksum(image, Crc16Ccitt.InitialCrcValue.NonZero1, 0, image.Length);
+                Package(slave ? "DRXSBL" : "DRXMBL", image, crc);
+                using (var master = new FirmwareDevice())
+                using (var slaveDevice = new FirmwareDevice())
                 {
-                    var events = Run(new UpdateBootloader(device.PortName, device.PortName) { RENLATO_FW_ROOT = _dir }, 30);
-                    Assert.Equal(UpdateEventType.Done, events.Last());
-                    Assert.True(device.Received(RenlatoCommandType.FlashHub));
-                    Assert.Equal(2, device.DfuImageType);
-                    Assert.Equal(image.Length, device.DfuImageSize);
-                    Assert.Equal(crc, device.DfuInitCrc);
-                    Assert.Equal(image, device.DfuImage.ToArray());
-                    Assert.True(device.DfuStopped);
-                }
-                finally
-                {
-                    ConnectionManager.Instance.Remove(device.PortName);
+                    var device = slave ? slaveDevice : master;
+                    try
+                    {
+                        var events = Run(new UpdateBootloader(master.PortName, device.PortName) { RENLATO_FW_ROOT = _dir }, 30);
+                        Assert.Equal(UpdateEventType.Done, events.Last());
+                        Assert.True(master.Received(slave ? RenlatoCommandType.FlashHubSlave : RenlatoCommandType.FlashHub));
+                        Assert.Equal(2, device.DfuImageType);
+                        Assert.Equal(image.Length, device.DfuImageSize);
+                        Assert.Equal(crc, device.DfuInitCrc);
+                        Assert.Equal(image, device.DfuImage.ToArray());
+                        Assert.True(device.DfuStopped);
+                    }
+                    finally
+                    {
+                        ConnectionManager.Instance.Remove(master.PortName);
+                        ConnectionManager.Instance.Remove(slaveDevice.PortName);
+                    }
                 }
             }
         }
