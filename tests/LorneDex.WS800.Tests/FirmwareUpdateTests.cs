@@ -11,6 +11,7 @@ using FirmwareDeviceStandIn;
 using FslWinusb;
 using LorneDex.WS800.Common.Utilities;
 using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Model.TX;
 using LorneDex.WS800.Model.Update;
 using LorneDex.WS800.Repository;
 using LorneDex.WS800.Repository.Connection;
@@ -221,6 +222,17 @@ namespace LorneDex.WS800.Tests
                 DownloadManager.BaseAddress = null;
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void TxUpdate_OffersOnlyPartsWithADownloadedNewerVersion()
+        {
+            // UpdateTXVM: Latest from the downloaded catalogue ("N/A" when it names no version),
+            // Current as read from the transmitter.
+            var part = new FirmwareModel.Version { Current = "5.1", Latest = StringUtils.GetVersion("TXHUBVER 1.9,\r\n", "TXFPGAVER") };
+            Assert.True(part.Updated);
+            part.Latest = StringUtils.GetVersion("TXFPGAVER 5.2,\r\n", "TXFPGAVER");
+            Assert.False(part.Updated);
         }
 
         /// <summary>Runs an update until its last event (Done, Error or Timedout) and returns the events.</summary>

@@ -59,7 +59,7 @@ namespace LorneDex.WS800.Model.TX
             {
                 get
                 {
-                    if (string.IsNullOrEmpty(Latest))
+                    if (string.IsNullOrEmpty(Latest) || Latest == "N/A")
                     {
                         return true;
                     }
