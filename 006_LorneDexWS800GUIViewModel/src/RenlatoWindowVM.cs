@@ -2406,7 +2406,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                 return new RelayCommand(e => {
                     var view = new GUI.View.UpdateWizardRenlato.UpgradeFirmware.UpgradeRenlatoMux { Owner = _currentWindow };
                     // Uses the first COM port found under the MI_00 interface key.
-                    var vm = new UpgradeRenlatoMuxVM(view, Utilities.Help.FindCOMPort("SYSTEM\\CurrentControlSet\\Enum\\USB\\VID_10C4&PID_EA70&MI_00")?[0]);
+                    var vm = new UpgradeRenlatoMuxVM(view, Utilities.Help.FindCOMPort("SYSTEM\\CurrentControlSet\\Enum\\USB\\VID_10C4&PID_EA70&MI_00").FirstOrDefault());
                     view.DataContext = vm;
                     e = view.ShowDialog();
                 });
