@@ -7,7 +7,8 @@ namespace ReceiverStandIn
 {
     /// <summary>
     /// The Dialog reply bodies, laid out as the Repository's Command/RenlatoCommand adapters read
-    /// them. Slot 2 of Mute and SetVolume is the shared headphone output.
+    /// them. The slot after the last of Mute and SetVolume (2 on a Dialog20, 1 on a Dialog10) is
+    /// the shared headphone output.
     /// </summary>
     public sealed class DialogDevice : Device
     {
@@ -73,11 +74,11 @@ namespace ReceiverStandIn
         public byte[] Serial { get; set; }
 
         /// <summary>
-        /// Slot 0 and 1 are the slots' main outputs, slot 2 the headphone output they share.
+        /// The slots' main outputs, then the headphone output they share (slot SlotCount).
         /// </summary>
         private void Output(int slot, System.Action<SlotState> main, System.Action<SlotState> headphone)
         {
-            if (slot < 2)
+            if (slot < SlotCount)
                 main(Slots[slot]);
             else
                 Slots.ToList().ForEach(headphone);

@@ -85,11 +85,12 @@ namespace LorneDex.WS800.Tests
         [InlineData(Family.Dialog10)]
         public async Task VolumeAndMute_Dialog_MainAndHeadphone(Family family)
         {
-            Open(family);
+            // RenlatoWindowVM sends the headphone on the slot after the last: 2 on a Dialog20, 1 on a Dialog10.
+            var headphone = Open(family).SlotCount;
 
-            Queue(Cmd(RenlatoCommandType.SetVolume, 0, -12), Cmd(RenlatoCommandType.Mute, 0, 1), Cmd(RenlatoCommandType.Mute, 2, 1));
-            Write(Cmd(RenlatoCommandType.SetVolume, 2, -30));
-            WaitFor(RenlatoCommandType.SetVolume, 2);
+            Queue(Cmd(RenlatoCommandType.SetVolume, 0, -12), Cmd(RenlatoCommandType.Mute, 0, 1), Cmd(RenlatoCommandType.Mute, headphone, 1));
+            Write(Cmd(RenlatoCommandType.SetVolume, headphone, -30));
+            WaitFor(RenlatoCommandType.SetVolume, headphone);
             var levels = (await Read<Receiver>(RenlatoCommandType.GetInit)).Slots[0];
             var mutes = (await Read<List<Slot>>(RenlatoCommandType.ReadStatus))[0];
 
