@@ -174,12 +174,20 @@ namespace ReceiverStandIn
         }
 
         /// <summary>
-        /// The level of a channel at the antennas during a scan, 0 (quiet) to 255: loud where a
-        /// transmitter of another slot sits.
+        /// Whether a transmitter of a slot other than the scanning one sits on what is scanned.
         /// </summary>
-        protected int ScanLevel(int channel, int scanningSlot)
+        protected bool Occupied(int scanningSlot, Func<SlotState, bool> sitsOn)
         {
-            return Slots.Take(SlotCount).Where((s, i) => i != scanningSlot).Any(s => s.Channel == channel) ? 200 : 20 + channel % 7;
+            return Slots.Take(SlotCount).Where((s, i) => i != scanningSlot).Any(sitsOn);
+        }
+
+        /// <summary>
+        /// The level of a channel at the antennas during a scan, 0 (quiet) to 255: loud where a
+        /// transmitter sits. The AGC the scans report is 250 minus it: low (strong) there.
+        /// </summary>
+        protected static int ScanLevel(int channel, bool occupied)
+        {
+            return occupied ? 200 : 20 + channel % 7;
         }
 
         protected static byte[] Text(string text, int length, byte pad = 0x20)

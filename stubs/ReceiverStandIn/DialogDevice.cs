@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Model.Slot;
 
 namespace ReceiverStandIn
 {
@@ -44,7 +45,8 @@ namespace ReceiverStandIn
             Get(RenlatoCommandType.BootloaderVersion, r => new byte[] { 13, 0xFF });
             Get(RenlatoCommandType.GetMondoVersion, r => new byte[] { 1, 2, 3, 4 });
             Get(RenlatoCommandType.GetRXCount, r => new byte[] { 0 });
-            Get(RenlatoCommandType.ScanChannel, r => new byte[] { 0 }.Concat(Enumerable.Range(0, 83).Select(c => (byte)ScanLevel(c, -1))).ToArray(),
+            // The AGC of 2400 to 2482 MHz, low (strong) on the frequencies the slots' channels use
+            Get(RenlatoCommandType.ScanChannel, r => new byte[] { 0 }.Concat(Enumerable.Range(0, 83).Select(f => (byte)(250 - ScanLevel(f, Occupied(-1, s => Uses(s, f)))))).ToArray(),
                 RenlatoCommandType.GetRSSI);
 
             Set(RenlatoCommandType.SetTXParams, r => Parameters(Slots[r.Slot & 1], r));
@@ -82,6 +84,17 @@ namespace ReceiverStandIn
                 main(Slots[slot]);
             else
                 Slots.ToList().ForEach(headphone);
+        }
+
+        /// <summary>
+        /// Whether the slot's channel uses 2400 + offset MHz. As RenlatoRFReferences lays them out, a
+        /// channel uses one frequency in each 20 MHz block from 2402 MHz, 2 MHz apart from channel to
+        /// channel in Wide mode and 1 MHz in Narrow; channel 0 (auto scan) uses none.
+        /// </summary>
+        private static bool Uses(SlotState s, int offset)
+        {
+            var first = 2 + (s.Channel - 1) * (s.SlotMode == (int)RenlatoChannelMode.Narrow ? 1 : 2);
+            return s.Channel > 0 && offset >= first && offset < first + 80 && (offset - first) % 20 == 0;
         }
 
         /// <summary>

@@ -200,15 +200,17 @@ namespace ReceiverStandIn
 
         /// <summary>
         /// The scanning slot tunes to the channel: [channel, RSSI A, RSSI B, AGC A, AGC B, status,
-        /// attenuators A/B/2A/2B on].
+        /// attenuators A/B/2A/2B on]. Status 1: a slot's transmitter is on the channel (RFScanVM
+        /// shows the slot name there); 0: none (Interference).
         /// </summary>
         private byte[] Scan(int slot, int channel)
         {
             Slots[slot].Channel = channel;
-            var level = ScanLevel(channel, slot);
+            var occupied = Occupied(slot, s => s.Channel == channel);
+            var level = ScanLevel(channel, occupied);
             var agc = (byte)(250 - level);
             var attenuators = (byte)(AttenReading != 0 && AttenReading < 229 ? 3 : 0);
-            return new[] { (byte)channel, (byte)level, (byte)level, agc, agc, (byte)0, attenuators };
+            return new[] { (byte)channel, (byte)level, (byte)level, agc, agc, Bit(occupied, 0), attenuators };
         }
     }
 }

@@ -294,19 +294,23 @@ namespace LorneDex.WS800.Tests
 
             Assert.Equal((1, 3), (quiet.ChannelNumber, loud.ChannelNumber));
             Assert.True(loud.AGCA <= 121 && quiet.AGCA > 121);
+            // RFScanVM.OnlineScan shows the slot name where the status is not 0, Interference where it is.
+            Assert.True(loud.ChannelStatus != 0 && quiet.ChannelStatus == 0);
             Assert.Equal(1, (await Read<List<Slot>>(CommandType.ReadStatus))[0].RfChannel.ChannelNumber);
         }
 
-        [Theory]
-        [InlineData(Family.Dialog20)]
-        public async Task RfScan_Dialog_ScanChannelAnsweredWithGetRssi(Family family)
+        [Fact]
+        public async Task RfScan_Dialog_ScanChannelAnsweredWithGetRssi()
         {
-            var rx = Open(family);
+            var rx = Open(Family.Dialog20);
 
             var scan = (List<RFDataModel>)(await Ask(RenlatoCommandType.ScanChannel, 0, RenlatoCommandType.GetRSSI, 1)).ToModel();
 
+            // Wide mode: channel c uses 2402 + 2 (c - 1) MHz and the same 20, 40 and 60 MHz up.
+            var used = rx.Slots.Take(rx.SlotCount).SelectMany(s => new[] { 0, 20, 40, 60 }.Select(b => 2 + 2 * (s.Channel - 1) + b)).ToList();
             Assert.Equal(Enumerable.Range(0, 83), scan.Select(c => c.ChannelNumber));
-            Assert.True(scan[rx.Slots[0].Channel].AGCA > scan[rx.Slots[0].Channel + 5].AGCA);
+            // RFScanVM reads the AGC as full signal under 187 and none over 220.
+            Assert.All(scan, c => Assert.True(used.Contains(c.ChannelNumber) ? c.AGCA < 187 : c.AGCA > 220));
         }
 
         [Fact]
