@@ -27,6 +27,12 @@ namespace ReceiverStandIn
             Slots[0].Name = Text("  LECTERN", TxNameLength);
             Slots[1].Name = Text("  AUDIENCE", TxNameLength);
             Slots[1].Channel = twoSlots ? 2 : 0;
+            // Good reception as the Dialog windows read RF: RenlatoWindowVM alerts LOW RF under 195.
+            foreach (var s in Slots)
+            {
+                s.RfA = 210;
+                s.RfB = 220;
+            }
             StoreFactoryPreset();
 
             Get(RenlatoCommandType.ReadStatus, r => Status());

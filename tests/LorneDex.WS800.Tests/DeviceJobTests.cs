@@ -281,6 +281,9 @@ namespace LorneDex.WS800.Tests
 
             Assert.Equal(rx.Slots[0].Channel, status[0].RfChannel.ChannelNumber);
             Assert.Equal(IsDialog(family) ? "AUDIENCE" : "SLOT 5", name);
+            // The windows' LOW RF alerts: a Dialog's weaker antenna under 195, a WS800's over 195.
+            var rf = Math.Min(status[0].RfChannel.RfSignalA, status[0].RfChannel.RfSignalB);
+            Assert.False(IsDialog(family) ? rf < 195 : rf > 195);
         }
 
         [Fact]
