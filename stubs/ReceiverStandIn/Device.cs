@@ -174,6 +174,21 @@ namespace ReceiverStandIn
         }
 
         /// <summary>
+        /// Bit i of the first byte: a transmitter is synced to slot i; of the second: it also holds
+        /// the slot's tour-mode key.
+        /// </summary>
+        protected byte[] Sync()
+        {
+            int synced = 0, keys = 0;
+            for (var i = 0; i < SlotCount; i++)
+            {
+                synced |= 1 << i;
+                keys |= Bit(Slots[i].TourMode && Slots[i].AesKey.Length > 0, i);
+            }
+            return new[] { (byte)synced, (byte)keys };
+        }
+
+        /// <summary>
         /// Whether a transmitter of a slot other than the scanning one sits on what is scanned.
         /// </summary>
         protected bool Occupied(int scanningSlot, Func<SlotState, bool> sitsOn)

@@ -45,7 +45,7 @@ namespace ReceiverStandIn
             Get(RenlatoCommandType.GetAESKey, r => Slots[r.Slot & 1].AesKey);
             Get(RenlatoCommandType.ReadGPIOConfig, r => Gpio);
             Get(RenlatoCommandType.GetRedundancy, r => new[] { Bit(Redundancy, 0), (byte)Slots[0].LedMode, (byte)Slots[1].LedMode });
-            Get(RenlatoCommandType.GetSync, r => new[] { (byte)((1 << SlotCount) - 1), (byte)0 });
+            Get(RenlatoCommandType.GetSync, r => Sync());
             Get(RenlatoCommandType.GetTemp, r => new[] { (byte)TemperatureQuarterC });
             Get(RenlatoCommandType.GetTXInfo, r => new byte[] { 0, 0, 0x30, r.Slot, 0, 0, 0x40, r.Slot, (byte)Slots[r.Slot & 1].TxType, 21, 15, 4, 9 });
             Get(RenlatoCommandType.BootloaderVersion, r => new byte[] { 13, 0xFF });

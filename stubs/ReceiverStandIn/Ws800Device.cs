@@ -162,21 +162,6 @@ namespace ReceiverStandIn
         }
 
         /// <summary>
-        /// Bit i of the first byte: a transmitter is synced to slot i; of the second: it also holds
-        /// the slot's tour-mode key.
-        /// </summary>
-        private byte[] Sync()
-        {
-            int synced = 0, keys = 0;
-            for (var i = 0; i < SlotCount; i++)
-            {
-                synced |= 1 << i;
-                keys |= Bit(Slots[i].TourMode && Slots[i].AesKey.Length > 0, i);
-            }
-            return new[] { (byte)synced, (byte)keys };
-        }
-
-        /// <summary>
         /// One 13-byte record per RF card of the group: RF firmware, EEPROM, PCC and bootloader
         /// versions (tenths), serial [4..6], total hours [7..9], date (years since 2011, month),
         /// day, model code.

@@ -227,6 +227,8 @@ namespace LorneDex.WS800.Tests
 
             Assert.True((await Read<List<bool>>(RenlatoCommandType.GetTourMode))[0]);
             Assert.Equal("secret7", await Read<string>(RenlatoCommandType.GetAESKey));
+            var sync = await Read<TxSyncModel>(RenlatoCommandType.GetSync);
+            Assert.Equal((SyncStatus.SyncOK, SyncStatus.NeedToSync), (sync.TxTourModeSync[0], sync.TxTourModeSync[1]));
         }
 
         [Fact]
