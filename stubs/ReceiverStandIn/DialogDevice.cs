@@ -51,6 +51,12 @@ namespace ReceiverStandIn
             Get(RenlatoCommandType.BootloaderVersion, r => new byte[] { 13, 0xFF });
             Get(RenlatoCommandType.GetMondoVersion, r => new byte[] { 1, 2, 3, 4 });
             Get(RenlatoCommandType.GetRXCount, r => new byte[] { 0 });
+            // Factory tests: the buttons read inverted (a cleared bit is a pressed button); a loop cable
+            // brings the GPIO outputs back inverted and closes the PLink loop (1), without one the
+            // GPIO inputs stay high and the PLink reads 0.
+            Get(RenlatoCommandType.OLEDTest, r => new[] { (byte)~PressedButtons });
+            Get(RenlatoCommandType.GPIOTest, r => new[] { (byte)(LoopCables ? ~r[0] & 3 : 3) });
+            Get(RenlatoCommandType.PLinkTest, r => new[] { Bit(LoopCables, 0) });
             // The AGC of 2400 to 2482 MHz, low (strong) on the frequencies the slots' channels use
             Get(RenlatoCommandType.ScanChannel, r => new byte[] { 0 }.Concat(Enumerable.Range(0, 83).Select(f => (byte)(250 - ScanLevel(f, Occupied(-1, s => Uses(s, f)))))).ToArray(),
                 RenlatoCommandType.GetRSSI);
@@ -75,6 +81,16 @@ namespace ReceiverStandIn
         public byte[] Gpio { get; set; } = new byte[8];
 
         public bool Redundancy { get; set; }
+
+        /// <summary>
+        /// Front-panel buttons held down, bit per button (master 1-4, then slave 1-4); none.
+        /// </summary>
+        public int PressedButtons { get; set; }
+
+        /// <summary>
+        /// Whether the GPIO and PLink loop-back test cables are fitted; they are not.
+        /// </summary>
+        public bool LoopCables { get; set; }
 
         /// <summary>
         /// The four serial bytes GetInit starts with, most significant first; SetSN writes them.

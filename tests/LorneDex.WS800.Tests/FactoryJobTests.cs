@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.Command;
+using LorneDex.WS800.Repository.Command.Extension;
 using ReceiverStandIn;
 using Xunit;
 
@@ -28,6 +29,23 @@ namespace LorneDex.WS800.Tests
 
             Assert.Equal(serial.ToString(), init.Serial.ToString(true));
             Assert.StartsWith(serial + "-", init.DaySN);
+        }
+
+        [Fact]
+        public async Task Diagnostics_ButtonGpioAndPLinkTestsReadNoButtonAndNoCable()
+        {
+            Start(Family.Dialog20);
+
+            // RenlatoDiagnosticsVM: SendOLEDTest(led), SendGPIOTest(0) then (3), SendPlinkTest.
+            var buttons = (byte)~(byte)(await Ask(RenlatoCommandType.OLEDTest, model: 5)).ToModel();
+            var high = (byte)(await Ask(RenlatoCommandType.GPIOTest, model: 0)).ToModel();
+            var low = (byte)(await Ask(RenlatoCommandType.GPIOTest, model: 3)).ToModel();
+            var pLink = (await Ask(RenlatoCommandType.PLinkTest)).Body[0];
+
+            // The window: no button latched, GPIO and PLink failed (no cable is fitted).
+            Assert.Equal(0, buttons);
+            Assert.False((high & 3) == 3 && (low & 3) == 0);
+            Assert.Equal(0, pLink);
         }
     }
 }
