@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using LorneDex.WS800.Model.Command;
+using ReceiverStandIn;
 
 namespace FirmwareDeviceStandIn
 {
@@ -23,10 +24,11 @@ namespace FirmwareDeviceStandIn
     /// C0 ack&lt;&lt;3 00 00 chk C0 with ack = seq + 1; Start (3), Init (1), Data (4) and Stop (5) are kept.</item>
     /// <item>Mondo: SendMondoStart gives the size (BE32); each SendMondoData1/2 (128 bytes) is answered
     /// with an empty frame, and the SendMondoData2 after which more than the size is held with
-    /// GetMondoStatus 1 (master done). A second later the device is up again and says so with
-    /// GetMondoStatus 0. A slave module is not played.</item>
+    /// GetMondoStatus 1 (master done). The device then restarts as a Dialog20 receiver
+    /// (<see cref="DialogDevice"/>) and answers the background threads' polls. A slave module is
+    /// not played.</item>
     /// </list>
-    /// Any other frame (the background threads' polls) is only kept.
+    /// Any other frame (the background threads' polls) is only kept while no Mondo update is done.
     /// </summary>
     public sealed class FirmwareDevice : IDisposable
     {
@@ -35,7 +37,7 @@ namespace FirmwareDeviceStandIn
         private readonly List<byte> _input = new List<byte>();
         private volatile bool _stop;
         private long _decoderRoundSum;
-        private Timer _restart;
+        private DialogDevice _receiver;
 
         public string PortName => _pty.PortName;
 
@@ -75,7 +77,6 @@ namespace FirmwareDeviceStandIn
         {
             _stop = true;
             _thread.Join(2000);
-            _restart?.Dispose();
             _pty.Dispose();
         }
 
@@ -179,12 +180,14 @@ namespace FirmwareDeviceStandIn
                 if (id == RenlatoCommandType.SendMondoData2.GetValue() && MondoReceived.Count > MondoSize)
                 {
                     Reply(device, slot, RenlatoCommandType.GetMondoStatus, 1);
-                    // The device restarts on the new module firmware and reports when it is up.
-                    _restart = new Timer(_ => Reply(device, slot, RenlatoCommandType.GetMondoStatus, 0), null, 1000, Timeout.Infinite);
+                    // The device restarts on the new module firmware; up again, it answers what it is asked.
+                    _receiver = new DialogDevice(true);
                 }
                 else
                     Reply(device, slot, new RenlatoCommandType(id));
             }
+            else if (_receiver != null)
+                _pty.Write(_receiver.Answer(f));
         }
 
         private void Reply(byte device, byte slot, ICommandType id, params byte[] body)

@@ -21,6 +21,7 @@ using LorneDex.WS800.UpdateFirmware;
 using LorneDex.WS800.UpdateFirmware.Dialog20;
 using LorneDex.WS800.UpdateFirmware.Dialog20.RX;
 using LorneDex.WS800.UpdateFirmware.WS800.RX;
+using ReceiverStandIn;
 using Xunit;
 
 namespace LorneDex.WS800.Tests
@@ -147,11 +148,15 @@ namespace LorneDex.WS800.Tests
                 try
                 {
                     var update = new UpdateMondo(device.PortName, false) { MondoFile = "cp2_dialog-v2.1.mdo", RENLATO_FW_ROOT = _dir };
+                    // "Firmware started on device" counts only once the device up again has been polled.
+                    var polledFirst = false;
+                    update.UpdateEventHandler += (type, parameters) =>
+                        polledFirst |= type == UpdateEventType.MondoUpdateFirmwareStartOnDeviceDone && device.Received(RenlatoCommandType.ReadStatus);
                     var events = Run(update, 40);
                     Assert.Equal(UpdateEventType.Done, events.Last());
                     Assert.Contains(UpdateEventType.MondoUpdateMasterDone, events);
                     Assert.Contains(UpdateEventType.SlaveDoesNotExisted, events);
-                    Assert.Contains(UpdateEventType.MondoUpdateFirmwareStartOnDeviceDone, events);
+                    Assert.True(polledFirst);
                     Assert.Equal(module.Length, device.MondoSize);
                     Assert.Equal(0, device.MondoReceived.Count % 128);
                     Assert.Equal(module, device.MondoReceived.Take(module.Length));

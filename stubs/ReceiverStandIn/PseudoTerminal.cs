@@ -4,7 +4,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace FirmwareDeviceStandIn
+namespace ReceiverStandIn
 {
     /// <summary>
     /// A pty pair from libc. The program opens <see cref="PortName"/> like a COM port; the device
