@@ -9,7 +9,7 @@ namespace FslWinusb
     /// <list type="bullet">
     /// <item>OUT 0x82 erase: Index = first address, Value = last address (inclusive); the range becomes 0xFF.</item>
     /// <item>OUT 0x81 program: Value = first address, Index = last address (inclusive), Length = byte count,
-    /// data = the first Length bytes of the buffer, written at their addresses.</item>
+    /// data = the first Length bytes of the buffer, written at their addresses; refused unless the range is erased (0xFF).</item>
     /// <item>IN 0x8F status, 1 byte: 1 when the last erase/program was done, 0xFF when it was refused, 0 before any.</item>
     /// </list>
     /// One device is present from the start; it keeps its memory across opens.
@@ -107,6 +107,9 @@ namespace FslWinusb
         private static bool Program(ushort first, ushort last, ushort count, byte[] data, int dataLength)
         {
             if (last < first || last - first + 1 != count || dataLength < count || data == null || data.Length < count)
+                return false;
+            // Flash is written only where it was erased.
+            if (Array.FindIndex(Memory, first, count, b => b != 0xFF) >= 0)
                 return false;
             Array.Copy(data, 0, Memory, first, count);
             return true;

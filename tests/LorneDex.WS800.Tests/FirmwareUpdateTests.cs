@@ -174,7 +174,8 @@ namespace LorneDex.WS800.Tests
         {
             byte[] low = Bytes(20, 6), high = Bytes(8, 7);
             File.WriteAllLines(_dir + "txhubNEWBL.dat", new[] { "S0030000FC", SRecord(0x2000, low), SRecord(0x3000, high), "S9030000FC" });
-            BootloaderDevice.Memory[0x4000] = 0x00;
+            // Flash takes a program only where it was erased: the update must erase first.
+            BootloaderDevice.Memory[0x2000] = BootloaderDevice.Memory[0x4000] = 0x00;
             var reports = new Reporter();
             Bootloader.TXHubFile = _dir + "txhubNEWBL.dat";
             Assert.True(WinUSB.fnWinusb_OpenConfig_DeviceB());
