@@ -26,7 +26,7 @@ namespace ReceiverStandIn
             ReceiverName = Text(twoSlots ? "DIALOG20 STAND-IN" : "DIALOG10 STAND-IN", 26);
             Slots[0].Name = Text("  LECTERN", TxNameLength);
             Slots[1].Name = Text("  AUDIENCE", TxNameLength);
-            Slots[1].Channel = twoSlots ? 2 : 0;
+            Slots[1].Channel = 0;
             // Good reception as the Dialog windows read RF: RenlatoWindowVM alerts LOW RF under 195.
             foreach (var s in Slots)
             {

@@ -250,7 +250,7 @@ namespace LorneDex.WS800.Tests
             Assert.Equal((-10, -20), (receiver.Slots[0].MainOutput.Level, receiver.Slots[0].Headphone.Level));
             Assert.StartsWith(family == Family.Dialog20 ? "DIALOG20 STAND-IN" : "DIALOG10 STAND-IN", receiver.Name);
             Assert.Equal(Enumerable.Range(0, 10), receiver.Presets.Select(p => p.PresetNumber));
-            Assert.Equal(rx.Slots[0].Channel, slots[0].RfChannel.ChannelNumber);
+            Assert.Equal(rx.Slots.Take(rx.SlotCount).Select(s => s.Channel), slots.Select(s => s.RfChannel.ChannelNumber));
             Assert.Equal("LECTERN", name);
             Assert.False(redundancy.Enabled);
             Assert.Equal(("1.3", "0.0", (byte)0), (bootloader.Master, bootloader.Slave, others));

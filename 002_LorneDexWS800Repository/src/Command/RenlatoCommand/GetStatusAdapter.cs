@@ -26,8 +26,8 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             var cmd = (commandData as Model.Command.Command);
             var bytes = cmd.Body;
             var slot = cmd.Slot;
-            // A byte 13 at or above the TX1 value takes the two-slot path.
-            if (bytes[13] >= (int)ReceiverMode.Dialog10)
+            // A Dialog10 leaves slot 2 at 0; a slot 2 RF signal takes the two-slot path on any channel.
+            if (bytes[SlotDataRenlatoOffset.RfSignalCA] != 0)
             {
                 var slot1 = new Model.Slot.Slot
                 {
