@@ -256,8 +256,8 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 
                                     line = sr.ReadLine();
                                     // Saved volume levels are offset by 100, so a file value of 85
-                                    // becomes level -15. The command below is built from the raw
-                                    // file value (85), not from the offset level.
+                                    // becomes level -15. The command below sends the level (-15);
+                                    // SetVolumeAdapter adds the 100 back.
                                     if (slot.Headphone.Level != (int.Parse(line) - 100))
                                     {
                                         slot.Headphone.Level = (int.Parse(line) - 100);
@@ -270,7 +270,7 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
                                                     Device = _activeReceiver.Id,
                                                     Id = CommandType.SetHpVolume,
                                                     Slot = (slot.SlotNumber - 1)
-                                                }).ToCommand(int.Parse(line));
+                                                }).ToCommand(slot.Headphone.Level);
 
                                             BackgroundWriteThread.Instance.Queue(new ThreadingData
                                             {
@@ -293,7 +293,7 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
                                                     Device = _activeReceiver.Id,
                                                     Id = CommandType.SetMainVolume,
                                                     Slot = (slot.SlotNumber - 1)
-                                                }).ToCommand(int.Parse(line));
+                                                }).ToCommand(slot.MainOutput.Level);
 
                                             BackgroundWriteThread.Instance.Queue(new ThreadingData
                                             {
