@@ -70,6 +70,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
                         var slot = (Slot)_rx.Slots[0].Clone();
                         slot.ChannelMode = Mode;
                         slot.RfChannel.ChannelNumber = 0; // Update Mode must make the channel is 0
+                        slot.Redundancy = _rx.Slots[_rx.Slots.Count - 1].Redundancy; // Keep previous redundancy, kept on the last slot
                         BackgroundWriteThread.Instance.Queue(_rx.Address, new Command
                         {
                             Device = _rx.Id,
