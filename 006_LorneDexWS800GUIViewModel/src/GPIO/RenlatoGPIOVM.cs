@@ -186,6 +186,7 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
         {
             _currentReceiver.GPIO.Pins[0].Enabled = Slot1Input;
             _currentReceiver.GPIO.Pins[1].Enabled = Slot2Input;
+            if (_currentReceiver.GPIO.Pins.Count < 4) return; // a Dialog10 built offline has two pins
             _currentReceiver.GPIO.Pins[2].Enabled = Slot1Output;
             _currentReceiver.GPIO.Pins[3].Enabled = Slot2Output;
         }
