@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using LorneDex.WS800.Common.Mail;
+using LorneDex.WS800.Model.ModelVO;
 using LorneDex.WS800.Translation.Properties;
 using netDumbster.smtp;
 using Xunit;
@@ -69,6 +70,19 @@ namespace LorneDex.WS800.Tests
             };
 
             Assert.ThrowsAny<Exception>(() => mailServer.TestSendMails("first@lornedex.test", Resources.ALERT_EMAIL_TITLE, "test"));
+        }
+
+        /// <summary>
+        /// The e-mail setup lists NONE, SSL and TLS and selects the option it builds from the
+        /// file's "SSL:2525" line; the combo box finds it among the listed ones by Equals.
+        /// </summary>
+        [Fact]
+        public void SecurityOption_read_from_the_settings_file_is_one_of_the_listed_options()
+        {
+            var listed = new[] { "NONE", "SSL", "TLS" }.Select(v => new AlertSettingOptionVO { OptionValue = v, PortNumber = "25" }).ToList();
+            var saved = "SSL:2525".Split(':');
+
+            Assert.Equal(1, listed.IndexOf(new AlertSettingOptionVO { OptionValue = saved[0], PortNumber = saved[1] }));
         }
     }
 }

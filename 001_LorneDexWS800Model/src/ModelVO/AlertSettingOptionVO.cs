@@ -11,5 +11,19 @@ namespace LorneDex.WS800.Model.ModelVO
         public string OptionValue { get; set; }
 
         public string PortNumber { get; set; }
+
+        /// <summary>
+        /// The same choice whatever its port, so the option read from the settings file selects
+        /// its listed one.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is AlertSettingOptionVO other && other.OptionValue == OptionValue;
+        }
+
+        public override int GetHashCode()
+        {
+            return OptionValue?.GetHashCode() ?? 0;
+        }
     }
 }
