@@ -109,14 +109,14 @@ namespace ReceiverStandIn
         }
 
         /// <summary>
-        /// Whether the slot's channel uses 2400 + offset MHz. As RenlatoRFReferences lays them out, a
-        /// channel uses one frequency in each 20 MHz block from 2402 MHz, 2 MHz apart from channel to
-        /// channel in Wide mode and 1 MHz in Narrow; channel 0 (auto scan) uses none.
+        /// Whether the slot's channel (counted from 0, as the frames carry it) uses 2400 + offset MHz.
+        /// As RenlatoRFReferences lays them out, a channel uses one frequency in each 20 MHz block
+        /// from 2402 MHz, 2 MHz apart from channel to channel in Wide mode and 1 MHz in Narrow.
         /// </summary>
         private static bool Uses(SlotState s, int offset)
         {
-            var first = 2 + (s.Channel - 1) * (s.SlotMode == (int)RenlatoChannelMode.Narrow ? 1 : 2);
-            return s.Channel > 0 && offset >= first && offset < first + 80 && (offset - first) % 20 == 0;
+            var first = 2 + s.Channel * (s.SlotMode == (int)RenlatoChannelMode.Narrow ? 1 : 2);
+            return offset >= first && offset < first + 80 && (offset - first) % 20 == 0;
         }
 
         /// <summary>

@@ -309,8 +309,8 @@ namespace LorneDex.WS800.Tests
 
             var scan = (List<RFDataModel>)(await Ask(RenlatoCommandType.ScanChannel, 0, RenlatoCommandType.GetRSSI, 1)).ToModel();
 
-            // Wide mode: channel c uses 2402 + 2 (c - 1) MHz and the same 20, 40 and 60 MHz up.
-            var used = rx.Slots.Take(rx.SlotCount).SelectMany(s => new[] { 0, 20, 40, 60 }.Select(b => 2 + 2 * (s.Channel - 1) + b)).ToList();
+            // Wide mode: channel c (0 shown as 1) uses 2402 + 2c MHz and the same 20, 40 and 60 MHz up.
+            var used = rx.Slots.Take(rx.SlotCount).SelectMany(s => new[] { 0, 20, 40, 60 }.Select(b => 2 + 2 * s.Channel + b)).ToList();
             Assert.Equal(Enumerable.Range(0, 83), scan.Select(c => c.ChannelNumber));
             // RFScanVM reads the AGC as full signal under 187 and none over 220.
             Assert.All(scan, c => Assert.True(used.Contains(c.ChannelNumber) ? c.AGCA < 187 : c.AGCA > 220));
