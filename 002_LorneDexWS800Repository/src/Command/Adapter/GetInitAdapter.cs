@@ -51,12 +51,13 @@ namespace LorneDex.WS800.Repository.Command.Adapter
             model.Model = GetModelText(body[4]);
             // Byte 4 selects 16 channels in the low eight values of each sixteen-value block (1 to
             // 8, 17 to 24 and so on) and 32 channels in the high eight. Operators here are
-            // non-short-circuit, and & binds tighter than |, so each pair forms one range. Values
-            // 0 and 128 and above also fall into the 16-channel case.
-            model.ChannelCount = ((body[4] < 9 | body[4] > 0x10 & body[4] < 25 | body[4] > 32 & body[4] < 41 |
-                                   body[4] > 48 & body[4] < 57 | body[4] > 64 & body[4] < 73 |
-                                   body[4] > 80 & body[4] < 89 | body[4] > 96 & body[4] < 105 | body[4] > 112 &
-                                   body[4] < 121)
+            // non-short-circuit, and & binds tighter than |, so each pair forms one range. The
+            // compression bit is masked off first, and value 0 also falls into the 16-channel case.
+            var channelCode = body[4] & 0x7F;
+            model.ChannelCount = ((channelCode < 9 | channelCode > 0x10 & channelCode < 25 | channelCode > 32 & channelCode < 41 |
+                                   channelCode > 48 & channelCode < 57 | channelCode > 64 & channelCode < 73 |
+                                   channelCode > 80 & channelCode < 89 | channelCode > 96 & channelCode < 105 | channelCode > 112 &
+                                   channelCode < 121)
                 ? ChannelMode.Stage
                 : ChannelMode.Conference);
             // Bit 7 of byte 4 is the compression flag; GetModelText reads the same bit again to
