@@ -26,14 +26,15 @@ public class SetCommandBuilder : GenericCommandBuilder, ICommandBuilder
 
     public byte[] Build(Model.Command.Command command)
     {
-        _result[1] = (byte)command.Device;
-        _result[2] = (byte)command.Slot;
-        _result[3] = command.Id.GetValue();
+        var result = (byte[])_result.Clone();
+        result[1] = (byte)command.Device;
+        result[2] = (byte)command.Slot;
+        result[3] = command.Id.GetValue();
         // The body must be non-null with at least one byte, or this throws; any extra bytes are
         // dropped.
-        _result[5] = command.Body[0];
-        // The internal buffer is returned without a copy, so the next Build call overwrites a
-        // frame handed out earlier.
-        return _result;
+        result[5] = command.Body[0];
+        // Each call fills and returns its own copy of the template frame, so frames handed out
+        // earlier are not overwritten.
+        return result;
     }
 }
