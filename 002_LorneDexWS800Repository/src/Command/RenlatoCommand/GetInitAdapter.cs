@@ -29,7 +29,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
             logger.Info($"*** {MethodBase.GetCurrentMethod().Name} *** The byte that says what the device is = {bytes[RXCommandOffset.Model]} ***");
             // Model codes 1 and 3 are the two-slot units, matching the "Dialog 20" names in
             // GetModelText; any other code is treated as one slot.
-            if (bytes[RXCommandOffset.Model] == 1 || bytes[RXCommandOffset.Model] == 3)
+            if ((bytes[RXCommandOffset.Model] & 127) == 1 || (bytes[RXCommandOffset.Model] & 127) == 3)
             {
                 receiver.Mode = ReceiverMode.Renlato;
                 receiver.Slots = new System.Collections.ObjectModel.ObservableCollection<Model.Slot.Slot> {
