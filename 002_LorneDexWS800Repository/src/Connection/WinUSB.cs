@@ -249,7 +249,7 @@ namespace LorneDex.WS800.Repository.Connection
 
             uint nBytesWrite = 0;
             bWrite_Good = false;
-            FslWinusb.FslWinusb.usb_WritePipe(sWinusb_ep2.PipeId, ref Buffer, BufferLength, ref nBytesWrite);
+            FslWinusb.FslWinusb.usb_WritePipe(sWinusb_ep1.PipeId, ref Buffer, BufferLength, ref nBytesWrite);
 
             return (nBytesWrite == BufferLength);
         }
@@ -271,7 +271,7 @@ namespace LorneDex.WS800.Repository.Connection
 
             uint nBytesWrite = 0;
             bWrite_Good = false;
-            FslWinusb.FslWinusb.usb_WritePipe(sWinusb_ep2.PipeId, ref Buffer, BufferLength, ref nBytesWrite);
+            FslWinusb.FslWinusb.usb_WritePipe(sWinusb_ep3.PipeId, ref Buffer, BufferLength, ref nBytesWrite);
 
             return (nBytesWrite == BufferLength);
         }
