@@ -58,8 +58,8 @@ namespace LorneDex.WS800.Repository.Threading
         }
 
       _cts = new CancellationTokenSource();
-      // The token only keeps a task from starting if it is already cancelled. The loops check _cts
-      // themselves on each pass.
+      // The token only keeps a task from starting if it is already cancelled. The loops check the
+      // token of the source they started with on each pass.
       Task.Factory.StartNew(SyncStatusWorker, _cts.Token);
       Task.Factory.StartNew(SyncTxNameWorker, _cts.Token);
     }
@@ -79,13 +79,16 @@ namespace LorneDex.WS800.Repository.Threading
     private async void SyncStatusWorker()
     {
       logger.Info("SyncStatusWorker starting");
+      var token = _cts.Token;
       try
       {
-        while (!_cts.Token.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
           if (BackgroundWriteThread.Instance.QueueCount > 10)
           {
             logger.Debug("skipping due to queue count");
+            await Task.Delay(TimeSpan.FromMilliseconds(100));
+            continue;
           }
 
           // The delay comes before queueing, so the first read is queued about 100 ms after Start.
@@ -111,20 +114,23 @@ namespace LorneDex.WS800.Repository.Threading
         logger.Error("UNEXPECTED EXCEPTION!!", e);
       }
 
-      if (_cts.Token.IsCancellationRequested) logger.Debug("SyncStatusWorker cancelled");
+      if (token.IsCancellationRequested) logger.Debug("SyncStatusWorker cancelled");
       logger.Info("SyncStatusWorker exiting");
     }
 
     private async void SyncTxNameWorker()
     {
       logger.Info("SyncTxNameWorker starting");
+      var token = _cts.Token;
       try
       {
-        while (!_cts.Token.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
           if(BackgroundWriteThread.Instance.QueueCount > 10)
           {
             logger.Debug("skipping due to queue count");
+            await Task.Delay(TimeSpan.FromMilliseconds(2000));
+            continue;
           }
 
           await Task.Delay(TimeSpan.FromMilliseconds(2000));
@@ -156,7 +162,7 @@ namespace LorneDex.WS800.Repository.Threading
         logger.Error("UNEXPECTED EXCEPTION!!", e);
       }
 
-      if (_cts.Token.IsCancellationRequested) logger.Debug("SyncTxNameWorker cancelled");
+      if (token.IsCancellationRequested) logger.Debug("SyncTxNameWorker cancelled");
       logger.Info("SyncTxNameWorker exiting");
     }
   }
