@@ -119,9 +119,10 @@ namespace LorneDex.WS800.Repository.Threading
     private async void SyncStatusWorker()
     {
       logger.Info("SyncStatusWorker starting");
+      var token = _cts.Token;
       try
       {
-        while (!_cts.Token.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
           // Each 200 ms pass queues two requests, about ten status reads per second in total.
           await Task.Delay(TimeSpan.FromMilliseconds(200));
@@ -152,16 +153,17 @@ namespace LorneDex.WS800.Repository.Threading
         logger.Error("UNEXPECTED EXCEPTION!!", e);
       }
 
-      if (_cts.Token.IsCancellationRequested) logger.Debug("SyncStatusWorker cancelled");
+      if (token.IsCancellationRequested) logger.Debug("SyncStatusWorker cancelled");
       logger.Info("SyncStatusWorker exiting");
     }
 
     private async void SyncTxNameWorker()
     {
       logger.Info("SyncTxNameWorker starting");
+      var token = _cts.Token;
       try
       {
-        while (!_cts.Token.IsCancellationRequested)
+        while (!token.IsCancellationRequested)
         {
           // Each 500 ms pass queues slots 0 and 4, about four name requests per second.
           await Task.Delay(TimeSpan.FromMilliseconds(500));
@@ -190,7 +192,7 @@ namespace LorneDex.WS800.Repository.Threading
         logger.Error("UNEXPECTED EXCEPTION!!", e);
       }
 
-      if (_cts.Token.IsCancellationRequested) logger.Debug("SyncTxNameWorker cancelled");
+      if (token.IsCancellationRequested) logger.Debug("SyncTxNameWorker cancelled");
       logger.Info("SyncTxNameWorker exiting");
     }
   }
