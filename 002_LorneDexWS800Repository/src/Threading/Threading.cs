@@ -79,8 +79,9 @@ namespace LorneDex.WS800.Repository.Threading
                 // The cache persists across Receive calls, so a frame split over several reads is
                 // still assembled.
                 var cache = new List<byte>();
+                var token = _cts.Token;
 
-                while (!_cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     var connection = ConnectionManager.Instance.Get(ConnectionAddress);
                     if (connection == null)
@@ -151,8 +152,9 @@ namespace LorneDex.WS800.Repository.Threading
             try
             {
                 logger.Info("UpdateThread starting");
+                var token = _cts.Token;
 
-                while (!_cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     await Task.Delay(TimeSpan.FromMilliseconds(50));
                     var con = ConnectionManager.Instance.Get(ConnectionAddress);
@@ -274,10 +276,11 @@ namespace LorneDex.WS800.Repository.Threading
         private async void WriteWorker()
         {
             logger.Info("BackgroundWriteThread starting");
+            var token = _cts.Token;
 
             try
             {
-                while (!_cts.Token.IsCancellationRequested)
+                while (!token.IsCancellationRequested)
                 {
                     await Task.Delay(TimeSpan.FromMilliseconds(50));
                     // Only one command is taken per tick. A backlog of n commands takes about n ×
@@ -312,7 +315,7 @@ namespace LorneDex.WS800.Repository.Threading
             {
                 logger.Error("UNEXPECTED EXCEPTION!!", ex);
             }
-            if (_cts.Token.IsCancellationRequested)
+            if (token.IsCancellationRequested)
                 logger.Debug("BackgroundWriteThread cancelled");
             logger.Info("BackgroundWriteThread exiting");
         }
