@@ -37,6 +37,7 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
         /// to null.
         /// </summary>
         private int? _response = null;
+        private readonly object _responseLock = new object();
         /// <summary>
         /// Bytes gathered across DataReceived events until one whole frame is present.
         /// </summary>
@@ -288,7 +289,14 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
         private void ComPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
             Console.WriteLine($"ComPort_DataReceived");
-            _response = GetResponse();
+            var result = GetResponse();
+            if (result.HasValue)
+            {
+                lock (_responseLock)
+                {
+                    _response = result;
+                }
+            }
         }
 
         /// <summary>
@@ -313,11 +321,16 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
                 {
                     throw new TimeoutException();
                 }
-            } while (!this._response.HasValue);
-
-            var ret = _response.Value;
-            this._response = null;
-            return ret;
+                lock (_responseLock)
+                {
+                    if (this._response.HasValue)
+                    {
+                        var ret = _response.Value;
+                        this._response = null;
+                        return ret;
+                    }
+                }
+            } while (true);
         }
 
         /// <summary>
