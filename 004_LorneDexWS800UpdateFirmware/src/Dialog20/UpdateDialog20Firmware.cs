@@ -278,6 +278,8 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20
 			lastPacket.Add(0x00);
 
 			var next = new List<byte>(lastPacket);
+			lastPacket.RemoveRange(1, lastPacket.Count - 1);
+			AddBytesToList(ref lastPacket, next.Skip(1).ToArray());
 
 			var blockData = GetDataToSend(firmware.ByteDatos, address, packetSize);
 			next.AddRange(blockData);
