@@ -48,7 +48,7 @@ namespace LorneDex.WS800.UpdateFirmware
 
         protected virtual void EventHandler(UpdateEventType type, params object[] parameters)
         {
-            UpdateEventHandler(type, parameters);
+            UpdateEventHandler?.Invoke(type, parameters);
         }
 
         public abstract void Update();
