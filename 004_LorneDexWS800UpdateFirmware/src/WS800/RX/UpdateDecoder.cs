@@ -153,6 +153,8 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 					}
 					else if (commandByte == CommandType.DecoderSuccess.GetValue())
 						break;
+					else
+						_responseCache.Clear();
 				}
 
 				Console.WriteLine("done");
