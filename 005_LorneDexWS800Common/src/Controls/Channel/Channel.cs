@@ -229,7 +229,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
 		private static object SlotDataValidator(DependencyObject d, object baseValue)
 		{
 			LorneDex.WS800.Model.Slot.Slot slot = (LorneDex.WS800.Model.Slot.Slot)baseValue;
-			if (slot.TxStatus == TxStatus.Off)
+			if (slot != null && slot.TxStatus == TxStatus.Off)
 			{
 				slot.RfChannel.RfSignalAX = 0;
 				slot.RfChannel.RfSignalBX = 0;
