@@ -45,11 +45,11 @@ namespace LorneDex.WS800.Common.Controls.Channel
             }
 
             // Tick count spans Minimum to Maximum in TickFrequency steps. For 0 to 100 at 20 that
-            // is 6 ticks, reduced to 5 because the range divides evenly and the loop below is
-            // inclusive.
+            // is 6 ticks, reduced to 5 because the loop below is inclusive and no label may pass
+            // Maximum.
             var tickCount = (int) ((Maximum - Minimum) / TickFrequency) + 1;
 
-            if ((Maximum - Minimum) % TickFrequency == 0) tickCount--;
+            if (Minimum + TickFrequency * tickCount > Maximum) tickCount--;
 
             // Pixels between adjacent labels, using the height left after the thumb is removed, so
             // labels line up with thumb centres.
@@ -69,7 +69,7 @@ namespace LorneDex.WS800.Common.Controls.Channel
                         new Point(ActualWidth + 2, i * tickLength - ft.Height / 2 + halfThumbSizeOffset));
                 else
                     dc.DrawText(ft,
-                        new Point(ActualWidth + 2, (tickCount - i) * tickLength - ft.Height / 2 + halfThumbSizeOffset));
+                        new Point(ActualWidth + 2, actualSize.Height - i * tickLength - ft.Height / 2 + halfThumbSizeOffset));
             }
         }
     }
