@@ -24,14 +24,14 @@ namespace LorneDex.WS800.Common.Controls.IPAddress
 		private static void OnAddressChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var uc = (IPAddressUc)d;
-			// The split needs at least three dots, or the indexing below throws. With a limit of
+			// Boxes with no matching part are left empty. With a limit of
 			// 4, any extra dots stay in the last part.
 			uc.Address = (string)e.NewValue;
-			var splits = uc.Address.Split(new char[] { '.' }, 4);
+			var splits = (uc.Address ?? "").Split(new char[] { '.' }, 4);
 			uc.txtA.Text = splits[0];
-			uc.txtB.Text = splits[1];
-			uc.txtC.Text = splits[2];
-			uc.txtD.Text = splits[3];
+			uc.txtB.Text = splits.Length > 1 ? splits[1] : "";
+			uc.txtC.Text = splits.Length > 2 ? splits[2] : "";
+			uc.txtD.Text = splits.Length > 3 ? splits[3] : "";
 		}
 		
 		public IPAddressUc()
