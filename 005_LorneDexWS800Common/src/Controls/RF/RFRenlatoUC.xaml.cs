@@ -64,7 +64,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
     {
         var uc = d as RFRenlatoUC;
         var data = e.NewValue as RFDataModel;
-        uc.Color = FindColor(data.ChannelNumber);
+        uc.Color = data == null ? _transparent : FindColor(data.ChannelNumber);
     }
 
     /// <summary>
