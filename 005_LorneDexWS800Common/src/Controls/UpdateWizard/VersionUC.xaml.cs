@@ -95,10 +95,10 @@ public partial class VersionUC : UserControl
                 ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["OKFont"];
             }
         }
-        else if (currVersion.CompareTo(latVersion) < 0)
+        else if (CompareVersions(currVersion, latVersion) < 0)
         {
-            // Other values compare as strings: a current of "2.3" against a latest of "2.4" gives
-            // NOK.
+            // Other values compare as version numbers, or as strings when either does not parse:
+            // a current of "2.3" against a latest of "2.4" gives NOK.
             ellipseUS.current.Background = (Brush)ellipseUS.Resources["NOK"];
             ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["NOKFont"];
         }
@@ -107,5 +107,13 @@ public partial class VersionUC : UserControl
             ellipseUS.current.Background = (Brush)ellipseUS.Resources["OK"];
             ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["OKFont"];
         }
+    }
+
+    private static int CompareVersions(string a, string b)
+    {
+        Version va, vb;
+        if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+            return va.CompareTo(vb);
+        return a.CompareTo(b);
     }
 }
