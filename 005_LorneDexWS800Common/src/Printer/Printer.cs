@@ -49,11 +49,11 @@ namespace LorneDex.WS800.Common.Printer
                     screenWindow.MinWidth = 500;
                     PrintTicket pt = _prtDialog.PrintTicket;
                     PrintCapabilities capabilities = _prtDialog.PrintQueue.GetPrintCapabilities(_prtDialog.PrintTicket);
-                    // The larger of the width and height ratios is used. For example, a 1000×500
-                    // window on an 816×1056 page gives 0.816 and 2.112, so 2.112 is used.
+                    // The smaller of the width and height ratios is used. For example, a 1000×500
+                    // window on an 816×1056 page gives 0.816 and 2.112, so 0.816 is used.
                     double scale = pt.PageMediaSize.Width.Value / screenWindow.ActualWidth;
                     double scale2 = pt.PageMediaSize.Height.Value / screenWindow.ActualHeight;
-                    double scale3 = scale > scale2 ? scale : scale2;
+                    double scale3 = scale < scale2 ? scale : scale2;
                     // Keep the current transform so the window can be put back after printing.
                     Transform t = screenWindow.LayoutTransform;
                     screenWindow.LayoutTransform = new ScaleTransform(scale3, scale3);
@@ -101,7 +101,7 @@ namespace LorneDex.WS800.Common.Printer
                     PrintCapabilities capabilities = _prtDialog.PrintQueue.GetPrintCapabilities(_prtDialog.PrintTicket);
                     double scale = pt.PageMediaSize.Width.Value / screenWindow.ActualWidth;
                     double scale2 = pt.PageMediaSize.Height.Value / screenWindow.ActualHeight;
-                    double scale3 = scale > scale2 ? scale : scale2;
+                    double scale3 = scale < scale2 ? scale : scale2;
                     Transform t = screenWindow.LayoutTransform;
                     screenWindow.LayoutTransform = new ScaleTransform(scale3, scale3);
                     Size sz = new Size(screenWindow.ActualWidth, screenWindow.ActualHeight);
