@@ -37,8 +37,13 @@ namespace LorneDex.WS800.Common.Utilities
         // Preinstalls the driver package described by the given INF file path
         [SecurityCritical]
         [HandleProcessCorruptedStateExceptions]
-        [DllImport("DIFxAPI.dll", CharSet = CharSet.Auto)]
-        public static extern long DriverPackagePreinstall([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags);
+        public static long DriverPackagePreinstall([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags)
+        {
+            return DriverPackagePreinstallNative(DriverPackageInfPath, Flags);
+        }
+
+        [DllImport("DIFxAPI.dll", CharSet = CharSet.Auto, EntryPoint = "DriverPackagePreinstall")]
+        private static extern uint DriverPackagePreinstallNative([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags);
         #endregion
 
         #region Set driver install log
@@ -94,8 +99,13 @@ namespace LorneDex.WS800.Common.Utilities
         // and reports whether a reboot is needed
         [SecurityCritical]
         [HandleProcessCorruptedStateExceptions]
-        [DllImport("DIFxAPI.dll", CharSet = CharSet.Auto)]
-        public static extern long DriverPackageUninstall([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags, IntPtr pInstallerInfo, out bool pNeedReboot);
+        public static long DriverPackageUninstall([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags, IntPtr pInstallerInfo, out bool pNeedReboot)
+        {
+            return DriverPackageUninstallNative(DriverPackageInfPath, Flags, pInstallerInfo, out pNeedReboot);
+        }
+
+        [DllImport("DIFxAPI.dll", CharSet = CharSet.Auto, EntryPoint = "DriverPackageUninstall")]
+        private static extern uint DriverPackageUninstallNative([MarshalAs(UnmanagedType.LPTStr)] string DriverPackageInfPath, int Flags, IntPtr pInstallerInfo, out bool pNeedReboot);
 
 
         #endregion
