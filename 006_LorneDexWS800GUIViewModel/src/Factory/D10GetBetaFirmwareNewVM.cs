@@ -34,6 +34,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                         _cts = new System.Threading.CancellationTokenSource();
                         Downloading = true;
                         ProgressValue = 0;
+                        string lastError = null;
                         foreach (KeyValuePair<string, string> file in _files)
                         {
                             if (_cts.IsCancellationRequested) return;
@@ -53,12 +54,19 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                             catch (Exception e)
                             {
                                 Status = "Error: " + e.Message;
+                                lastError = e.Message;
                                 System.Threading.Thread.Sleep(1000);
                             }
                             // Progress advances even for a file that failed.
                             ProgressValue++;
                         }
-                        // This is reported even when some files failed.
+                        // When some files failed, the last error is reported instead.
+                        if (lastError != null)
+                        {
+                            Status = "Error: " + lastError;
+                            return;
+                        }
+                        if (!_isRenlato) UpdateVersionSetting();
                         Status = "Finished downloading";
                         var resultDialog = MessageDialog.ShowInfo("COMMON_INFO", "GET_BETA_FW_DONE", _currentWindow, MessageBoxButton.OK);
                     }
@@ -69,9 +77,6 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                     }
                     finally
                     {
-                        // The finally block also runs after cancellation or an early return, so
-                        // the version file is rebuilt from whatever dupdate.txt is on disk.
-                        if (!_isRenlato) UpdateVersionSetting();
                         Downloading = false;
                     }
                 });
