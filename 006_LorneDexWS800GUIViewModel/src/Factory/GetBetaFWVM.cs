@@ -239,6 +239,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                         }
                         finally
                         {
+                            Downloading = false;
                             DownloadStatus = Help.GetUIString("DOWNLOAD_SELECTED");
                         }
                     });
