@@ -233,6 +233,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
 
         public virtual ICommand Download => new RelayCommand(async _ =>
         {
+            var completed = false;
+            string lastError = null;
             try
             {
                 _cts = new CancellationTokenSource();
@@ -255,6 +257,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                     catch (Exception ex)
                     {
                         Status = "Error: " + ex.Message;
+                        lastError = ex.Message;
                         Thread.Sleep(1000);
                     }
                     ProgressValue++;
@@ -265,7 +268,14 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                     await DownloadMondoFile();
                 }
 
+                // When some files failed, the last error is reported instead.
+                if (lastError != null)
+                {
+                    Status = "Error: " + lastError;
+                    return;
+                }
                 Status = "Finished downloading";
+                completed = true;
                 _ = MessageDialog.ShowInfo("COMMON_INFO", "GET_BETA_FW_DONE", _currentWindow, MessageBoxButton.OK);
             }
             catch (Exception ex)
@@ -274,11 +284,11 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
             }
             finally
             {
-                if (!_isRenlato)
+                if (completed && !_isRenlato)
                 {
                     UpdateVersionSetting();
                 }
-                else
+                else if (completed)
                 {
                     UpdateVersionSettingDialog20();
                 }
