@@ -23,7 +23,7 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
 
         protected override void LoadPreset(string fileName)
         {
-            int perFields = 17;
+            int perFields = 16;
             int lineNumber = 0;
             int tempi;
 
