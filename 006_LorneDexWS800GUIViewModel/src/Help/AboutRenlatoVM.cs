@@ -1,3 +1,4 @@
+using LorneDex.WS800.CommandVersioning;
 using LorneDex.WS800.Model;
 using LorneDex.WS800.Model.ModelVO;
 using System.Collections.ObjectModel;
@@ -227,15 +228,14 @@ namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
             this.SoftwareVersion = Module.AppVersion;
             this.MondoVersion = rx.MondoVersion;
 
-            // Ordinal string comparison. "1.7.1".CompareTo(null) is positive, so a missing card
-            // firmware skips the block and ShowBL stays Hidden. Bootloaders are shown only when
-            // card 0 is at least "1.7.1" and card 1 at least "1.4.3".
-            if ("1.7.1".CompareTo(CurrentReceiver.RXCards[0]?.FrFirmwareVersion) <= 0)  { // Renlato versions with bootloaders
-                if ("1.4.3".CompareTo(CurrentReceiver.RXCards[1]?.FrFirmwareVersion) <= 0) {
-                    ShowBL = Visibility.Visible;
-                    MasterBL = CurrentReceiver.RXCards[0].Bootloader;
-                    SlaveBL = CurrentReceiver.RXCards[1].Bootloader;
-                }
+            // Numeric version comparison, the gate of the bootloader read. A missing card
+            // firmware fails the check, so the block is skipped and ShowBL stays Hidden. Bootloaders
+            // are shown only when card 0 is at least "1.7.1" and card 1 at least "1.4.3".
+            if (VersioningHelper.IsSupport(RenlatoCommandType.BootloaderVersion,
+                CurrentReceiver.RXCards[0]?.FrFirmwareVersion, CurrentReceiver.RXCards[1]?.FrFirmwareVersion))  { // Renlato versions with bootloaders
+                ShowBL = Visibility.Visible;
+                MasterBL = CurrentReceiver.RXCards[0].Bootloader;
+                SlaveBL = CurrentReceiver.RXCards[1].Bootloader;
             }
 
             // TXs is created only when online. Offline it stays null, which is why Refresh uses
