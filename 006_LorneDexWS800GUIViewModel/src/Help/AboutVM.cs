@@ -235,7 +235,7 @@ namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
 
         private void Window_Closed()
         {
-            if (!IsInitiating)
+            if (IsInitiating)
             {
                 _cts?.Cancel();
             }
@@ -261,111 +261,118 @@ namespace LorneDex.WS800.GUI.ViewModel.HelpMenu
                     ? TimeSpan.FromSeconds(1)
                     : TimeSpan.FromSeconds(5);
 
-                // Slot 0 and slot 4 each return a batch of cards. The slot 4 batch is only
-                // requested when the receiver has exactly 8 slots.
-                var rsp = await ThreadingUtils.ExecuteAsync(new Command
+                try
                 {
-                    Id = CommandType.SendRxInfo,
-                    Slot = 0,
-                    Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
-
-                if (rsp != null)
-                {
-                    var m = rsp.ToModel() as List<ReceiverCardVO>;
-                    foreach (var card in m)
-                    {
-                        ReceiverCards.Add(card);
-                    }
-                }
-
-                if (CurrentReceiver.Slots.Count == 8)
-                {
-                    var nextSlot = await ThreadingUtils.ExecuteAsync(new Command
+                    // Slot 0 and slot 4 each return a batch of cards. The slot 4 batch is only
+                    // requested when the receiver has exactly 8 slots.
+                    var rsp = await ThreadingUtils.ExecuteAsync(new Command
                     {
                         Id = CommandType.SendRxInfo,
-                        Slot = 4,
+                        Slot = 0,
                         Device = CurrentReceiver.Id
                     }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
 
-                    if (nextSlot != null)
+                    if (rsp != null)
                     {
-                        var m = nextSlot.ToModel() as List<ReceiverCardVO>;
+                        var m = rsp.ToModel() as List<ReceiverCardVO>;
                         foreach (var card in m)
                         {
                             ReceiverCards.Add(card);
                         }
                     }
-                }
 
-                // Transmitter info is read for slot 0 and then slot 4. Unlike the card query, the
-                // slot 4 request is sent for every slot count.
-                var tx = await ThreadingUtils.ExecuteAsync(new Command
-                {
-                    Id = CommandType.SendTxInfo,
-                    Slot = 0,
-                    Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
-
-                if (tx != null)
-                {
-                    var m = tx.ToModel() as List<TransmitterVO>;
-                    foreach (var transmitter in m)
+                    if (CurrentReceiver.Slots.Count == 8)
                     {
-                        // A transmitter reporting hub firmware "0.0" is replaced by an empty
-                        // TransmitterVO rather than skipped, so the row count still matches the
-                        // reply.
-                        if (transmitter.HubFirmwareVersion == "0.0")
+                        var nextSlot = await ThreadingUtils.ExecuteAsync(new Command
                         {
-                            var temp = new TransmitterVO();
-                            Transmitters.Add(temp);
-                        }
-                        else
+                            Id = CommandType.SendRxInfo,
+                            Slot = 4,
+                            Device = CurrentReceiver.Id
+                        }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
+
+                        if (nextSlot != null)
                         {
-                            Transmitters.Add(transmitter);
+                            var m = nextSlot.ToModel() as List<ReceiverCardVO>;
+                            foreach (var card in m)
+                            {
+                                ReceiverCards.Add(card);
+                            }
                         }
                     }
-                }
 
-                var next = await ThreadingUtils.ExecuteAsync(new Command
-                {
-                    Id = CommandType.SendTxInfo,
-                    Slot = 4,
-                    Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
-
-                if (next != null)
-                {
-                    var m = next.ToModel() as List<TransmitterVO>;
-                    foreach (var transmitter in m)
+                    // Transmitter info is read for slot 0 and then slot 4. Unlike the card query, the
+                    // slot 4 request is sent for every slot count.
+                    var tx = await ThreadingUtils.ExecuteAsync(new Command
                     {
-                        if (transmitter.HubFirmwareVersion == "0.0")
+                        Id = CommandType.SendTxInfo,
+                        Slot = 0,
+                        Device = CurrentReceiver.Id
+                    }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
+
+                    if (tx != null)
+                    {
+                        var m = tx.ToModel() as List<TransmitterVO>;
+                        foreach (var transmitter in m)
                         {
-                            var temp = new TransmitterVO();
-                            Transmitters.Add(temp);
+                            // A transmitter reporting hub firmware "0.0" is replaced by an empty
+                            // TransmitterVO rather than skipped, so the row count still matches the
+                            // reply.
+                            if (transmitter.HubFirmwareVersion == "0.0")
+                            {
+                                var temp = new TransmitterVO();
+                                Transmitters.Add(temp);
+                            }
+                            else
+                            {
+                                Transmitters.Add(transmitter);
+                            }
                         }
-                        else
+                    }
+
+                    var next = await ThreadingUtils.ExecuteAsync(new Command
+                    {
+                        Id = CommandType.SendTxInfo,
+                        Slot = 4,
+                        Device = CurrentReceiver.Id
+                    }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
+
+                    if (next != null)
+                    {
+                        var m = next.ToModel() as List<TransmitterVO>;
+                        foreach (var transmitter in m)
                         {
-                            Transmitters.Add(transmitter);
-                        }
+                            if (transmitter.HubFirmwareVersion == "0.0")
+                            {
+                                var temp = new TransmitterVO();
+                                Transmitters.Add(temp);
+                            }
+                            else
+                            {
+                                Transmitters.Add(transmitter);
+                            }
                         
+                        }
+                    }
+
+                    var temperature = await ThreadingUtils.ExecuteAsync(new Command
+                    {
+                        Id = CommandType.GetTemp,
+                        Slot = 0,
+                        Device = CurrentReceiver.Id
+                    }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
+
+                    if (temperature != null)
+                    {
+                        // The cast throws InvalidCastException unless ToModel returns a boxed double.
+                        // ToString uses the current culture, e.g. 72.5 shows as "72,5" under a
+                        // comma-decimal locale.
+                        var value = (double)temperature.ToModel();
+                        TempF = value.ToString();
                     }
                 }
-
-                var temperature = await ThreadingUtils.ExecuteAsync(new Command
+                catch (OperationCanceledException)
                 {
-                    Id = CommandType.GetTemp,
-                    Slot = 0,
-                    Device = CurrentReceiver.Id
-                }, CurrentReceiver.Address, CurrentReceiver.ConType, duration, _cts, retryTimes: 10);
-
-                if (temperature != null)
-                {
-                    // The cast throws InvalidCastException unless ToModel returns a boxed double.
-                    // ToString uses the current culture, e.g. 72.5 shows as "72,5" under a
-                    // comma-decimal locale.
-                    var value = (double)temperature.ToModel();
-                    TempF = value.ToString();
+                    // The window was closed while the queries ran.
                 }
             }
             // This is reached both after all queries finish and when there is no comm link.
