@@ -678,7 +678,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                         {
                             await Task.Run(async () =>
                             {
-                                while (!_stopSent)
+                                while (!_stopSent && IsScanning)
                                 {
                                     await Task.Delay(50);
                                 }
@@ -898,7 +898,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                                     {
                                         logger.Info($"Write {RenlatoCommandType.StopScan} to {_receiver.Address}");
                                         // Renlato and Dialog10 receivers are sent StopScan.
-                                        // _stopSent is set only after the write succeeds, and the
+                                        // _stopSent is set once the write has been attempted, and the
                                         // restart code below and WindowClosed wait for it.
                                         ConnectionManager.Instance.Get(_receiver.Address)?.Write(
                                             new Command { Id = RenlatoCommandType.StopScan }.ToCommand(ScanSlot)
@@ -909,6 +909,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                                     catch (Exception e)
                                     {
                                         logger.Error(e);
+                                        _stopSent = true;
                                     }
                                 }
                                 else
@@ -937,8 +938,7 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                         if (_receiver.Mode == ReceiverMode.Renlato || _receiver.Mode == ReceiverMode.Dialog10)
                         {
                             // Polls every 50 ms until StopScan has been written, then waits 2 s
-                            // more before Renlato polling resumes. The wait never ends if the
-                            // write threw.
+                            // more before Renlato polling resumes.
                             await Task.Run(async () =>
                             {
                                 while (!_stopSent)
@@ -1466,6 +1466,8 @@ namespace LorneDex.WS800.GUI.ViewModel.RFScan
                     catch (Exception e)
                     {
                         logger.Error("Error when saving scan result", e);
+                        MessageDialog.ShowError("COMMON_ERROR", e.Message, _currentWindow, MessageBoxButton.OK,
+                            MessageBoxImage.Hand);
                     }
 
                 });
