@@ -155,6 +155,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 					}
 					// A 1 here means automatic, so the limiter flag is set and the fixed value
 					// shows as 0.
+					IsRFLimmeterEnable = AntennaValue == 1;
 					if (AntennaValue == 1)
 					{
 						IsRFLimmeterEnable = true;
