@@ -163,7 +163,18 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
 
                     // The current version must be read first, because it sets _compressed, which
                     // decides which latest versions apply.
-                    await CheckCurrentTXVersion();
+                    try
+                    {
+                        await CheckCurrentTXVersion();
+                    }
+                    catch (Exception e)
+                    {
+                        logger.Error(e);
+                        MessageDialog.ShowError("COMMON_ERROR", Help.GetUIString("UPDATE_TX_ERROR_CONNECTION", e.Message), _currentWindow,
+                            MessageBoxButton.OK, MessageBoxImage.Hand);
+                        _currentWindow.Close();
+                        return;
+                    }
                     CheckingLatestVersion();
 
                     if (Version.TXEECp.Updated && Version.TXHub.Updated && Version.TXRFCp.Updated)
