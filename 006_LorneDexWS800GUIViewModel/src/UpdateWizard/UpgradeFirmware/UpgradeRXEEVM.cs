@@ -309,6 +309,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                         };
                                     }
                                     dataToSend = null;
+                                    _cancellation.Token.ThrowIfCancellationRequested();
                                 }
                                 ProgramingState = Help.GetUIString("UPGRADE_RX_EEPROM_COMPLETE");
                                 _done = true;
@@ -393,15 +394,15 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
         string GetEEUpdateFile(int slot)
         {
             string file;
-            // Versions are compared as strings with CompareTo, not as numbers.
-            if (_rxInfo.RXCards[slot - 1].FrFirmwareVersion.CompareTo("1.5") > 0)  //Case CMTS1, TYPE1,TYPE2
+            // Versions are compared as numbers when they parse, otherwise as strings.
+            if (CompareVersion(_rxInfo.RXCards[slot - 1].FrFirmwareVersion, "1.5") > 0)  //Case CMTS1, TYPE1,TYPE2
             {
                 string pccVersion = _rxInfo.RXCards[slot - 1].PCCVersion;
                 if (pccVersion.Equals("0.0"))
                 {
                     file = (_rxInfo.Band) ? RX_EE1_PCC00 : RX_EE2_PCC00;
                 }
-                else if (pccVersion.CompareTo("2.1") > 0)
+                else if (CompareVersion(pccVersion, "2.1") > 0)
                 {
                     file = (_rxInfo.Band) ? RX_EE1 : RX_EE2;
                 }
@@ -417,6 +418,14 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 
             // The file name is appended to CommonApplicationData with no separator added.
             return Help.CommonApplicationData + file;
+        }
+
+        private static int CompareVersion(string a, string b)
+        {
+            System.Version va, vb;
+            if (System.Version.TryParse(a, out va) && System.Version.TryParse(b, out vb))
+                return va.CompareTo(vb);
+            return a.CompareTo(b);
         }
 
         /// <summary>
