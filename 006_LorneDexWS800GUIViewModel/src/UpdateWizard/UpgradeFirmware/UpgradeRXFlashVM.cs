@@ -147,8 +147,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             _rxInfo = rxInfo;
             _cards = cards;
             _port = port;
-            // On closing, all connections are removed and any running update is cancelled.
-            _currentWindow.Closing += (s, e) =>
+            // Once the window has closed, all connections are removed and any running update is cancelled.
+            _currentWindow.Closed += (s, e) =>
             {
                 ConnectionManager.Instance.RemoveAll();
                 _cancellation?.Cancel();
@@ -202,6 +202,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                 // Starts at 1 so an error raised before the first slot still has a slot number to
                 // show.
                 var slot = 1;
+                var failed = false;
                 try
                 {
                     BackgroundReadThread.Instance.Stop();
@@ -211,6 +212,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                     Programable = false;
                     foreach (var i in _cards)
                     {
+                        if (_cancellation.IsCancellationRequested)
+                            break;
                         slot = i;
                         logger.Info("Start programing on slot " + i);
 
@@ -292,13 +295,15 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                 receivedBytes.AddRange(rec);
                             // A frame is handled only once the buffered bytes end in 0xFE. Byte 3
                             // holds the command id and byte 4 the device stage.
-                            if (receivedBytes.Count == 0 || receivedBytes.Last() != 0xFE)
+                            if (receivedBytes.Count < 6 || receivedBytes.Last() != 0xFE)
                                 continue;
                             if (receivedBytes[3] == CommandType.FlashReceiver.GetValue())
                             {
                                 Console.WriteLine("FlashReceiver " + receivedBytes[4]);
                                 var done = 0;
                                 var programingState = receivedBytes[4];
+                                if ((programingState == 1 || programingState == 3 || programingState == 4) && receivedBytes.Count < 14)
+                                    continue;
                                 // Stage 0 clears the stage worked out from block addresses.
                                 if (programingState == 0)
                                 {
@@ -341,6 +346,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                 // the next one.
                                 if (programingState != 2 && programingState != 5)
                                 {
+                                    failed = true;
                                     break;
                                 }
 
@@ -349,6 +355,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                             }
                             if (receivedBytes[3] == CommandType.GetFlashBlock.GetValue())
                             {
+                                if (receivedBytes.Count < 9)
+                                    continue;
                                 Console.WriteLine("FlashReceiver " + receivedBytes[4]);
                                 // Big-endian 24-bit address from bytes 5 to 7. For example, 00 10
                                 // 00 gives 4096.
@@ -426,8 +434,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                         }
                     }
 
-                    // This is true only if every slot was handled without cancellation.
-                    IsSuccess = !_cancellation.IsCancellationRequested;
+                    // This is true only if every slot was handled without cancellation or a failed stage.
+                    IsSuccess = !_cancellation.IsCancellationRequested && !failed;
                 }
                 catch (Exception e)
                 {
