@@ -63,7 +63,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             {
                 if (InProgress)
                 {
-                    if (MessageDialog.ShowWarning("COMMON_WARNING", "UPGRADE_RX_HUB_WARNING", _currentWindow)
+                    if (MessageDialog.ShowWarning("COMMON_WARNING", "UPGRADE_RX_HUB_WARNING", _currentWindow, MessageBoxButton.OKCancel)
                     == MessageBoxResult.OK)
                     {
                         e.Cancel = false;
@@ -105,6 +105,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             {
                 case UpdateRXHubService.ProgramingState.Erase:
                     Programable = false;
+                    InProgress = true;
                     // The ProgramingState setter appends each value plus a newline, so these
                     // consecutive assignments add three lines rather than overwriting each other.
                     ProgramingState = Help.GetUIString("UPGRADE_RX_HUB_ERASING_TIME");
@@ -124,6 +125,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                     break;
                 case UpdateRXHubService.ProgramingState.FlashProg:
                     Programable = false;
+                    InProgress = true;
                     ProgramingState = Help.GetUIString("UPGRADE_RX_HUB_PROGRAMING_FLASH");
                     ProgramingState = Help.GetUIString("UPGRADE_RX_HUB_IGNORE");
                     break;
@@ -184,6 +186,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                     {
                         logger.Error("Cannot restore Search Service", ex);
                     }
+                    InProgress = false;
                     Application.Current.Dispatcher.Invoke(() =>
                     {
                         _currentWindow?.Close();
