@@ -229,6 +229,12 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                rs.AddRange(bs);
                            }
                            if (rs.Count > 0 && rs.Last() == 0xFE
+                               && (rs[1] != TXCommandType.TxEEReady.GetValue() || rs[2] != 0))
+                           {
+                               rs.Clear();
+                               continue;
+                           }
+                           if (rs.Count > 0 && rs.Last() == 0xFE
                                && rs[1] == TXCommandType.TxEEReady.GetValue()
                                && rs[2] == 0)
                            {
