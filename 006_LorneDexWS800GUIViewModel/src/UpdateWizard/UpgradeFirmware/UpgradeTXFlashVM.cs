@@ -192,6 +192,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                     // one.
                                     var bytes = new List<byte>();
                                     var programingState = 0;
+                                    var head = 1;
 
                                     while (!cancellation.IsCancellationRequested)
                                     {
@@ -205,18 +206,22 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                         // with the state in byte 2, or the command in byte 3 with
                                         // the state in byte 4.
                                         if (bytes.Count == 0 || bytes.Last() != 254) continue;
-                                        if (bytes[1] == TXCommandType.FlashTRX.GetValue())
+                                        if (bytes.Count > 2 && bytes[1] == TXCommandType.FlashTRX.GetValue())
                                         {
                                             Console.WriteLine("case 1");
                                             programingState = bytes[2];
+                                            if ((programingState == 1 || programingState == 3 || programingState == 4) && bytes.Count < head + 7) continue;
                                             break;
                                         }
-                                        else if (bytes[3] == TXCommandType.FlashTRX.GetValue())
+                                        else if (bytes.Count > 4 && bytes[3] == TXCommandType.FlashTRX.GetValue())
                                         {
                                             Console.WriteLine("case 3");
+                                            head = 3;
                                             programingState = bytes[4];
+                                            if ((programingState == 1 || programingState == 3 || programingState == 4) && bytes.Count < head + 7) continue;
                                             break;
                                         }
+                                        bytes.Clear();
                                     }
 
                                     // If cancellation ends the inner loop first, programingState
@@ -237,10 +242,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                         continue;
                                     }
                                     Console.WriteLine("programingState " + programingState);
-                                    // The offset is big-endian in bytes 3..6 and the length is the
-                                    // single byte 7, so one request asks for at most 255 bytes.
-                                    from = (uint)(bytes[3] * Math.Pow(2, 24) + bytes[4] * Math.Pow(2, 16) + bytes[5] * Math.Pow(2, 8) + bytes[6]);
-                                    var len = bytes[7];
+                                    // The offset is big-endian in the four bytes after the state and the
+                                    // length is the single byte after it, so one request asks for at most 255 bytes.
+                                    from = (uint)(bytes[head + 2] * Math.Pow(2, 24) + bytes[head + 3] * Math.Pow(2, 16) + bytes[head + 4] * Math.Pow(2, 8) + bytes[head + 5]);
+                                    var len = bytes[head + 6];
 
                                     dataToSend = GetDataToSend(dat, from, len);
                                     ProgressValue = (int)from;
