@@ -196,6 +196,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                     // Created on the UI thread, so UpdateStatus runs there while subExecute runs
                     // on a worker.
                     var reporter = new Progress<object[]>(UpdateStatus);
+                    this.InProgress = true;
                     // The token only prevents the start if already cancelled; it does not
                     // interrupt subExecute.
                     await Task.Run(() =>
@@ -210,6 +211,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                         this._done = true;
                         this.CommandName = Help.GetUIString("CLOSE");
                     }, cancelToken.Token);
+                    this.InProgress = false;
                 });
             }
         }
