@@ -264,8 +264,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                                 time = DateTime.Now;
                             }
                             var receiveBytes = connection.Receive();
-                            // No data yet: poll again, which also gives the watchdog its turn.
-                            if (receiveBytes == null)
+                            // No data yet and nothing buffered: poll again, which also gives the watchdog its turn.
+                            if (receiveBytes == null && tempBuffer.Count == 0)
                                 continue;
                             if (receiveBytes != null)
                             {
