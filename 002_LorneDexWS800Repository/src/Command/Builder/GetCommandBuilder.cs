@@ -29,11 +29,12 @@ public class GetCommandBuilder : GenericCommandBuilder, ICommandBuilder
 
     public byte[] Build(Model.Command.Command command)
     {
-        _result[1] = (byte)command.Device;
-        _result[2] = (byte)command.Slot;
-        _result[3] = command.Id.GetValue();
+        var result = _result.ToArray();
+        result[1] = (byte)command.Device;
+        result[2] = (byte)command.Slot;
+        result[3] = command.Id.GetValue();
         // Only the bytes changed per call are written; ToArray copies the buffer so callers get
         // their own frame.
-        return _result.ToArray();
+        return result;
     }
 }

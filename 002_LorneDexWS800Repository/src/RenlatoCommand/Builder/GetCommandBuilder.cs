@@ -38,10 +38,11 @@ namespace LorneDex.WS800.Repository.RenlatoCommand.Builder
         /// </summary>
         public byte[] Build(LorneDex.WS800.Model.Command.Command command)
         {
-            _result[1] = (byte)command.Device;
-            _result[2] = (byte)command.Slot;
-            _result[3] = command.Id.GetValue();
-            return _result.ToArray();
+            var result = _result.ToArray();
+            result[1] = (byte)command.Device;
+            result[2] = (byte)command.Slot;
+            result[3] = command.Id.GetValue();
+            return result;
         }
     }
 }

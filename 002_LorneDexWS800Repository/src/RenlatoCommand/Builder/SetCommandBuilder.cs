@@ -32,14 +32,14 @@ namespace LorneDex.WS800.Repository.RenlatoCommand.Builder
 
         public byte[] Build(LorneDex.WS800.Model.Command.Command command)
         {
-            _result[1] = (byte)command.Device;
-            _result[2] = (byte)command.Slot;
-            _result[3] = command.Id.GetValue();
+            var result = (byte[])_result.Clone();
+            result[1] = (byte)command.Device;
+            result[2] = (byte)command.Slot;
+            result[3] = command.Id.GetValue();
             // Only the first body byte is sent. An empty Body throws.
-            _result[5] = command.Body[0];
-            // The internal buffer itself is returned, so the next Build overwrites frames returned
-            // earlier.
-            return _result;
+            result[5] = command.Body[0];
+            // Each call fills its own copy of the template frame, so frames returned earlier stay.
+            return result;
         }
     }
 }
