@@ -171,11 +171,8 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
         /// </summary>
         private static Object SlotDataValidator(DependencyObject d, Object baseValue)
         {
-            // This is a direct cast with no null check. A null value reaches custom.TxStatus and
-            // throws from the coerce callback, and that path is not covered by the try in
-            // SlotDataChanged.
             LorneDex.WS800.Model.Slot.Slot custom = (LorneDex.WS800.Model.Slot.Slot)baseValue;
-            if (custom.TxStatus == LorneDex.WS800.Model.Slot.TxStatus.Off)
+            if (custom != null && custom.TxStatus == LorneDex.WS800.Model.Slot.TxStatus.Off)
             {
                 custom.RfChannel.RfSignalAX = 0;
                 custom.RfChannel.RfSignalBX = 0;

@@ -206,7 +206,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
 
         /// <summary>
         /// This is a coerce step. It changes the incoming slot object itself, so the caller's
-        /// instance is also zeroed. A null value would throw on the TxStatus check.
+        /// instance is also zeroed. A null value is passed through unchanged.
         /// </summary>
         private static object SlotDataValidator(DependencyObject d, object baseValue)
         {
@@ -214,7 +214,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
 
             // An unplugged transmitter has no signal and no audio. Readings left over from the
             // last poll are forced to 0 so the meters drop.
-            if (input.TxStatus == TxStatus.Off)
+            if (input != null && input.TxStatus == TxStatus.Off)
             {
                 input.RfChannel.RfSignalAX = 0;
                 input.RfChannel.RfSignalBX = 0;
