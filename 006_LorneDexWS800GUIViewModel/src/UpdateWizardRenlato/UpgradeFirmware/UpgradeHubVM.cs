@@ -632,6 +632,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
             block.Add(0x00);
 
             var block3 = new List<byte>(block);
+            block.RemoveRange(1, block.Count - 1);
+            AddBytesToList(ref block, block3.Skip(1).ToArray());
 
             byte[] data2 = GetDataToSend(fwInfo.ByteDatos, count, length2);
             block3.AddRange(data2);
