@@ -2446,8 +2446,18 @@ namespace LorneDex.WS800.GUI.ViewModel
 
                     // The transmitter's Compressed flag selects the flash view model's mode.
                     // ReadAll may take up to 100 seconds.
-                    bool isDatarom = ((TxInfoModel)(await ThreadingUtils.ExecuteAsyncTX(infoCmd, txPort, TimeSpan.FromSeconds(100), null,
-                        ConnectionType.Com))?.ToModel()).Compressed;
+                    bool isDatarom;
+                    try
+                    {
+                        isDatarom = ((TxInfoModel)(await ThreadingUtils.ExecuteAsyncTX(infoCmd, txPort, TimeSpan.FromSeconds(100), null,
+                            ConnectionType.Com))?.ToModel()).Compressed;
+                    }
+                    catch (Exception ex)
+                    {
+                        logger.Error(ex);
+                        _ = View.Help.MessageDialog.ShowError("COMMON_ERROR", Utilities.Help.GetUIString("UPDATE_TX_ERROR_CONNECTION", ex.Message), this._currentWindow);
+                        return;
+                    }
 
                     // The port is stored statically on UpdateTXVM for the update view models to
                     // use.
