@@ -1080,7 +1080,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         // Firmware from 1.2.2 on reports preset names in three reads, starting at
                         // presets 0, 4 and 8. Older firmware gets a fixed list: "System Default"
                         // as preset 0 and "Preset 1" to "Preset 9".
-                        if (receiver.RXCards[0].FrFirmwareVersion.CompareTo("1.2.2") > -1) {
+                        if (Version.Parse(receiver.RXCards[0].FrFirmwareVersion) >= Version.Parse("1.2.2")) {
                             var result1 = await ThreadingUtils.ExecuteAsync(
                                 new Command { Id = RenlatoCommandType.GetPresetNames, Slot = 0 }, address,
                                 Context.ConnectionType, timeout, _cts);
@@ -1138,7 +1138,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
 
                         //Get Redundancy
-                        if ("1.5.6".CompareTo(receiver.RXCards[0]?.FrFirmwareVersion) <= 0)
+                        if (CheckLedMode(receiver))
                         {
                             var redRs = await ThreadingUtils.ExecuteAsync(
                                 new Command() { Id = RenlatoCommandType.GetRedundancy, }, address, Context.ConnectionType, timeout, _cts);
@@ -1213,7 +1213,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                         new GPIOType()
                                     }
                                 };
-                                if (receiver2.RXCards[0].FrFirmwareVersion.CompareTo("1.2.2") > -1) {
+                                if (Version.Parse(receiver2.RXCards[0].FrFirmwareVersion) >= Version.Parse("1.2.2")) {
                                     var r1 = await ThreadingUtils.ExecuteAsync(
                                         new Command() { Id = RenlatoCommandType.GetPresetNames, Slot = 0, Device = 1 }, address,
                                         Context.ConnectionType, timeout, _cts);
@@ -1264,7 +1264,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 receiver2.Slots[1].Name = name22;
 
                                 //Get Redundancy
-                                if ("1.5.6".CompareTo(receiver.RXCards[0]?.FrFirmwareVersion) <= 0) {
+                                if (CheckLedMode(receiver)) {
                                     var redRs1 = await ThreadingUtils.ExecuteAsync(
                                                         new Command() { Id = RenlatoCommandType.GetRedundancy, }, address, Context.ConnectionType, timeout, _cts);
                                     var red1 = redRs1.ToModel() as RedundancySetting;
@@ -1284,8 +1284,8 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 // The bootloader read for the second receiver requires the first
                                 // receiver's cards at 1.7.1 or later (card 0) and 1.4.3 or later
                                 // (card 1).
-                                if ("1.7.1".CompareTo(receiver.RXCards[0]?.FrFirmwareVersion) <= 0
-                                    && "1.4.3".CompareTo(receiver.RXCards[1]?.FrFirmwareVersion) <= 0) {
+                                if (VersioningHelper.IsSupport(RenlatoCommandType.BootloaderVersion,
+                                    receiver.RXCards[0]?.FrFirmwareVersion, receiver.RXCards[1]?.FrFirmwareVersion)) {
                                     var rsult1 = await ThreadingUtils.ExecuteAsync(
                                         new Command { Id = RenlatoCommandType.BootloaderVersion }, address,
                                         Context.ConnectionType, timeout, _cts);
@@ -1323,7 +1323,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 new GPIOType()
                             }
                         };
-                        if (receiver.RXCards[0].FrFirmwareVersion.CompareTo("1.2.2") > -1) {
+                        if (Version.Parse(receiver.RXCards[0].FrFirmwareVersion) >= Version.Parse("1.2.2")) {
                             var result1 = await ThreadingUtils.ExecuteAsync(
                                 new Command { Id = RenlatoCommandType.GetPresetNames, Slot = 0 }, address,
                                 Context.ConnectionType, timeout, _cts);
@@ -1365,7 +1365,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                         receiver.Slots[0].Name = nameResult.ToModel() as string;
 
                         //Get Redundancy
-                        if ("1.5.6".CompareTo(receiver.RXCards[0]?.FrFirmwareVersion) <= 0)
+                        if (CheckLedMode(receiver))
                         {
                             var redRs = await ThreadingUtils.ExecuteAsync(
                                 new Command() { Id = RenlatoCommandType.GetRedundancy, }, address, Context.ConnectionType, timeout, _cts);
@@ -1531,7 +1531,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             {
 
                 //Save preset
-                if (Receivers[_currentIndexTab].RXCards[0].FrFirmwareVersion.CompareTo("1.2.2") > -1)
+                if (Version.Parse(Receivers[_currentIndexTab].RXCards[0].FrFirmwareVersion) >= Version.Parse("1.2.2"))
                 {
                     var window = new SavePreset();
                     var vm = new SavePresetRenlatoVM(preset, Receivers[CurrentIndexTab]);
