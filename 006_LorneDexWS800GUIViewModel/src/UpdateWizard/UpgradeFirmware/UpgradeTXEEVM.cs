@@ -57,7 +57,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             _currentWindow.Closing += (s, e) =>
             {
                 if (Programable) return;
-                if (MessageDialog.ShowWarning("COMMON_WARNING", "UPGRADE_TX_EEPROM_WARNING", _currentWindow)
+                if (MessageDialog.ShowWarning("COMMON_WARNING", "UPGRADE_TX_EEPROM_WARNING", _currentWindow, MessageBoxButton.OKCancel)
                     == MessageBoxResult.OK)
                 {
                     if (_cancellation != null)
