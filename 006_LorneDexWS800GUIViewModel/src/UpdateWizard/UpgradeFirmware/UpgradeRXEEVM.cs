@@ -288,8 +288,14 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                             // A reply may arrive in pieces, so bytes pile up until
                                             // the last one is EndChar (254). It counts as a ready
                                             // signal only when byte 3 carries the RxEeReady code
-                                            // and byte 2 is 0. Any other frame keeps the wait
-                                            // going until the 10-second limit.
+                                            // and byte 2 is 0. Any other frame is dropped and
+                                            // the wait goes on until the 10-second limit.
+                                            if (buffer.Count != 0 && buffer.Last() == EndChar
+                                                && (buffer.Count < 4 || buffer[3] != CommandType.RxEeReady.GetValue() || buffer[2] != 0))
+                                            {
+                                                buffer.Clear();
+                                                continue;
+                                            }
                                             if (buffer.Count != 0 && buffer.Last() == EndChar && buffer[3] == CommandType.RxEeReady.GetValue() && buffer[2] == 0)
                                             {
                                                 // Each chunk is two big-endian address bytes plus 32

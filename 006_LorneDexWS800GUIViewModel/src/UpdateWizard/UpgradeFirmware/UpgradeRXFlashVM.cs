@@ -431,6 +431,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                 checkSumWrite = 0;
                                 receivedBytes.RemoveRange(0, 9);
                             }
+                            else
+                            {
+                                receivedBytes.Clear();
+                            }
                         }
                     }
 

@@ -281,15 +281,16 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                 // complete. The command is read from byte 3, at a fixed offset
                                 // from the start of the buffer.
                                 var result = conn.Receive();
-                                if (result == null) continue;
+                                if (result == null && bytes.Count == 0) continue;
 
-                                bytes.AddRange(result);
-                                if (bytes.Count == 0 || bytes.Last() != 254) continue;
+                                if (result != null) bytes.AddRange(result);
+                                if (bytes.Count < 6 || bytes.Last() != 254) continue;
                                 byte progamingState = 0;
                                 if (bytes[3] == CommandType.FlashFpga.GetValue())
                                 {
                                     // In a FlashFpga reply the device state is in byte 4.
                                     progamingState = bytes[4];
+                                    if ((progamingState == 1 || progamingState == 3 || progamingState == 4) && bytes.Count < 14) continue;
 
                                     UpdateProgrammingState(progamingState);
 
@@ -344,6 +345,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                 }
                                 else if (bytes[3] == CommandType.GetFlashBlock.GetValue())
                                 {
+                                    if (bytes.Count < 9) continue;
                                     // GetFlashBlock carries a 24-bit big-endian offset in bytes
                                     // 5..7. For example, 01 00 37 gives 65536 + 55 = 65591.
                                     from = (int) (bytes[5]*Math.Pow(2, 16) + bytes[6]*Math.Pow(2, 8) + bytes[7]);
@@ -417,6 +419,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                     int nextLen = 0;
 
                                     progamingState = bytes[4];
+                                    if ((progamingState == 1 || progamingState == 3 || progamingState == 4) && bytes.Count < 14) continue;
                                     // A FlashReceiver state of 0 also resets the local
                                     // GetFlashBlock phase to 0.
                                     if (progamingState == 0)
@@ -482,6 +485,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                                             break;
                                         }
                                     }
+                                }
+                                else
+                                {
+                                    bytes.Clear();
                                 }
                             }
                         }

@@ -276,13 +276,14 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             // A reply counts as complete only when the buffered bytes end in 0xFE;
                             // until then bytes keep accumulating. Byte 3 holds the command id and
                             // byte 4 the device state.
-                            if (tempBuffer.Count == 0 || tempBuffer.Last() != 0xFE)
+                            if (tempBuffer.Count < 6 || tempBuffer.Last() != 0xFE)
                                 continue;
 
                             var programingState = 0;
                             if (tempBuffer[3] == CommandType.FlashFpga.GetValue())
                             {
                                 programingState = tempBuffer[4];
+                                if ((programingState == 1 || programingState == 3 || programingState == 4) && tempBuffer.Count < 14) continue;
                                 UpdateProgrammingState(programingState);
                                 // IsSuccess is set true only here, when the FPGA branch reports
                                 // state 5.
@@ -332,6 +333,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             }
                             else if (tempBuffer[3] == CommandType.GetFlashBlock.GetValue())
                             {
+                                if (tempBuffer.Count < 9) continue;
                                 pos = (int)(tempBuffer[5] * Math.Pow(2, 16) + tempBuffer[6] * Math.Pow(2, 8) +
                                             tempBuffer[7]);
 
@@ -396,6 +398,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                             {
                                 int len = 0;
                                 programingState = tempBuffer[4];
+                                if ((programingState == 1 || programingState == 3 || programingState == 4) && tempBuffer.Count < 14) continue;
                                 // The device reporting state 0 also resets the offset-driven stage
                                 // used by GetFlashBlock.
                                 if (programingState == 0)
@@ -437,6 +440,10 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizardRenlato.UpgradeFirmware
                                     else
                                         break;
                                 }
+                            }
+                            else
+                            {
+                                tempBuffer.Clear();
                             }
                         }
 
