@@ -232,9 +232,9 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                                                 resultRenlatoInit.ToModel();
 
                                                 logger.Info($"*** {MethodBase.GetCurrentMethod().Name} *** The byte that says what the device is = {resultRenlatoInit.Body[8]} ***");
-                                                // A value of 1 maps to "Renlato". Every other value
+                                                // A value of 1, top bit aside, maps to "Renlato". Every other value
                                                 // maps to "Dialog10".
-                                                if (resultRenlatoInit.Body[8] == 1)
+                                                if ((resultRenlatoInit.Body[8] & 127) == 1)
                                                 {
                                                     return "Renlato";
                                                 }
