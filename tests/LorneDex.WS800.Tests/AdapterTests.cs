@@ -100,6 +100,17 @@ namespace LorneDex.WS800.Tests
         }
 
         [Fact]
+        public void Ws800InitReadsTheChannelCountOfACompressedModelFromItsModelCode()
+        {
+            var body = Ws800Init();
+            body[4] = 0x81;
+
+            var r = (Receiver)Decode(CommandType.GetInit, body);
+
+            Assert.Equal((ChannelMode.Stage, true), (r.ChannelCount, r.Compressed));
+        }
+
+        [Fact]
         public void RenlatoStatusSplitsTheInterleavedSlotsAndReadsOptionAndAlertBits()
         {
             var slots = (List<SlotModel>)Decode(RenlatoCommandType.ReadStatus, RenlatoStatus());

@@ -53,6 +53,18 @@ namespace LorneDex.WS800.Tests
             Assert.Equal(expected, frame);
         }
 
+        [Fact]
+        public void SetFramesBuiltInARowKeepTheirOwnBytes()
+        {
+            foreach (var id in new ICommandType[] { CommandType.SetChannel, RenlatoCommandType.SetVolume })
+            {
+                var first = new Command { Id = id, Slot = 1, Body = new byte[] { 7 } }.Build(Device);
+                new Command { Id = id, Slot = 2, Body = new byte[] { 9 } }.Build(Device + 1);
+
+                Assert.Equal(new byte[] { 0xFD, Device, 1, V(id), 1, 7, 0xFE }, first);
+            }
+        }
+
         [Theory]
         [InlineData(ReceiverMode.Undefined, false, typeof(CommandType))]
         [InlineData(ReceiverMode.Undefined, true, typeof(TXCommandType))]

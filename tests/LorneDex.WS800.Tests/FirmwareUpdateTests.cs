@@ -72,6 +72,33 @@ namespace LorneDex.WS800.Tests
             }
         }
 
+        /// <summary>A frame of another command on the line, such as a status reply, is passed over.</summary>
+        [Fact]
+        public void Decoder_PassesOverAFrameOfAnotherCommand()
+        {
+            File.WriteAllBytes(_dir + "dc.dat", Bytes(4 + 100, 3));
+            using (var line = new PseudoTerminal())
+            {
+                var update = new UpdateDecoder(line.PortName) { UpdatingSlot = 1, Time = 0, WS800_FW_ROOT = _dir };
+                try
+                {
+                    var run = Task.Run(() => Run(update, 20));
+                    line.Read(2000);
+                    line.Write(new byte[] { 0xFD, 0, 1, CommandType.ReadStatus.GetValue(), 0, 0xFE });
+                    Thread.Sleep(300);
+                    line.Write(new byte[] { 0xFD, 0, 1, CommandType.DecoderSuccess.GetValue(), 0, 0xFE });
+
+                    Assert.True(run.Wait(TimeSpan.FromSeconds(20)), "the update did not end");
+                    Assert.Equal(UpdateEventType.Done, run.Result.Last());
+                }
+                finally
+                {
+                    update.Token?.Cancel();
+                    ConnectionManager.Instance.Remove(line.PortName);
+                }
+            }
+        }
+
         /// <summary>
         /// As the factory menu and the receiver wizard call it: the master bootloader on the master
         /// port alone; the slave's told on the master port and sent over the slave's own port.
@@ -79,9 +106,11 @@ namespace LorneDex.WS800.Tests
         [Fact]
         public void Bootloader_SendsThePackageImageOverDfu()
         {
-            foreach (var slave in new[] { false, true })
+            // The last block of a 2722-byte image goes at sequence 0 with 162 bytes, so its header
+            // check is C0, the frame delimiter, and must go escaped.
+            foreach (var (slave, length) in new[] { (false, 1300), (true, 1300), (false, 5 * 512 + 162) })
             {
-                var image = Bytes(1300, slave ? 9 : 3);
+                var image = Bytes(length, slave ? 9 : 3);
                 var crc = Crc16Ccitt.ComputeChecksum(image, Crc16Ccitt.InitialCrcValue.NonZero1, 0, image.Length);
                 Package(slave ? "DRXSBL" : "DRXMBL", image, crc);
                 using (var master = new FirmwareDevice())
@@ -268,6 +297,7 @@ namespace LorneDex.WS800.Tests
         /// <summary>A Dialog20 package: the image as name.bin and a manifest carrying its CRC.</summary>
         private void Package(string name, byte[] image, int crc)
         {
+            File.Delete(_dir + name + ".zip");
             using (var zip = ZipFile.Open(_dir + name + ".zip", ZipArchiveMode.Create))
             {
                 using (var bin = zip.CreateEntry(name + ".bin").Open())
