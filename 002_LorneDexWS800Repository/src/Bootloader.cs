@@ -101,11 +101,11 @@ namespace LorneDex.WS800.Repository
                 ushort iEstadoD = (ushort)(iEstado + 0x1FF);
                 // Two blocks start later than their boundary: 0x1000 begins at 0x10B0 and 0x1800
                 // at 0x1960. The bytes below those addresses are left unerased.
-                if ((int)iEstadoU == 4096)
+                if (iEstadoU == 4096)
                 {
                     iEstadoU = 0x10B0;
                 }
-                if ((int)iEstadoU == 6144)
+                if (iEstadoU == 6144)
                 {
                     iEstadoU = 0x1960;
                 }
@@ -126,7 +126,7 @@ namespace LorneDex.WS800.Repository
                     reporter.Report(new Object[] { 2, "0x" + Convert.ToString(iEstadoU, 16) });
                     // The erase request carries the end address first and the start address
                     // second. fnProgramar sends start first, so keep each order as it is.
-                    if (WinUSB.fnWinusb_ControlOut((Byte)iComandoOut2, iEstadoD, iEstadoU, 0, txtLista))
+                    if (WinUSB.fnWinusb_ControlOut(iComandoOut2, iEstadoD, iEstadoU, 0, txtLista))
                     {
                         while (t < 20 & !bEraseOK)
                         {
@@ -280,10 +280,10 @@ namespace LorneDex.WS800.Repository
                     // packet.
                     if (datcont > 0)
                     {
-                        int u40 = (int)(dirini / 256);
-                        int d41 = (int)(dirini % 256);
-                        int u53 = (int)((dircom - 1) / 256);
-                        int d54 = (int)((dircom - 1) % 256);
+                        int u40 = dirini / 256;
+                        int d41 = dirini % 256;
+                        int u53 = (dircom - 1) / 256;
+                        int d54 = (dircom - 1) % 256;
                         StringBuilder newLine = new StringBuilder();
                         newLine.Append(fnHexa(datcont.ToString("X")));
                         newLine.Append(fnHexa(u40.ToString("X")));

@@ -726,7 +726,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 slot.TxStatus = s.TxStatus;
                                 if (slot.TxStatus == TxStatus.Off)
                                 {
-                                    var txMessage = Utilities.Help.GetUIString("ALERT_TX_OFF_ON_SLOT", (int)slot.SlotNumber);
+                                    var txMessage = Utilities.Help.GetUIString("ALERT_TX_OFF_ON_SLOT", slot.SlotNumber);
                                     var subject = Utilities.Help.GetUIString("ALERT_EMAIL_TITLE") + txMessage;
                                     AlertManager.Instance.SendTxOffNotification(subject, txMessage);
                                     // The notification is sent first. The "GUI" entry of the
@@ -2278,7 +2278,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     // With Pad on, the gain is written negated: 12 becomes -12, and 0 becomes -20.
                     if (slot.Pad == AudioPad.On)
                     {
-                        tpg = slot.TxPreampGain == 0 ? -20 : 0 - (int)slot.TxPreampGain;
+                        tpg = slot.TxPreampGain == 0 ? -20 : 0 - slot.TxPreampGain;
                     }
                     stream.WriteLine(tpg);
 

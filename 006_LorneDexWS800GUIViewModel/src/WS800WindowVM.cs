@@ -2441,7 +2441,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     }
                     Model.Command.Command infoCmd = new Model.Command.Command
                     {
-                        Id = (ICommandType)TXCommandType.ReadAll
+                        Id = TXCommandType.ReadAll
                     };
 
                     // The transmitter's Compressed flag selects the flash view model's mode.

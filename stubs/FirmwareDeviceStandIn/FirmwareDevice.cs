@@ -117,7 +117,7 @@ namespace FirmwareDeviceStandIn
             }
             if (_input[0] == 0xC0)
             {
-                int end = _input.IndexOf((byte)0xC0, 1);
+                int end = _input.IndexOf(0xC0, 1);
                 if (end < 0)
                     return false;
                 var slip = _input.Skip(1).Take(end - 1).ToList();

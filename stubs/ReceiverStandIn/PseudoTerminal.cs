@@ -52,7 +52,7 @@ namespace ReceiverStandIn
             Check(grantpt(_master), "grantpt");
             Check(unlockpt(_master), "unlockpt");
             var name = new byte[128];
-            Check(ptsname_r(_master, name, (IntPtr)name.Length), "ptsname_r");
+            Check(ptsname_r(_master, name, name.Length), "ptsname_r");
             PortName = Encoding.ASCII.GetString(name, 0, Array.IndexOf(name, (byte)0));
             _slave = Check(open(PortName, O_RDWR | O_NOCTTY), "open " + PortName);
             // termios is 60 bytes on glibc; the buffer is larger to be safe.
@@ -69,7 +69,7 @@ namespace ReceiverStandIn
             if (poll(ref fd, 1, timeoutMs) <= 0 || (fd.Revents & POLLIN) == 0)
                 return new byte[0];
             var buffer = new byte[4096];
-            long n = (long)read(_master, buffer, (IntPtr)buffer.Length);
+            long n = read(_master, buffer, buffer.Length);
             if (n <= 0)
             {
                 int error = Marshal.GetLastWin32Error();
@@ -89,7 +89,7 @@ namespace ReceiverStandIn
             {
                 var part = new byte[data.Length - done];
                 Array.Copy(data, done, part, 0, part.Length);
-                long n = (long)write(_master, part, (IntPtr)part.Length);
+                long n = write(_master, part, part.Length);
                 if (n < 0)
                 {
                     int error = Marshal.GetLastWin32Error();

@@ -39,7 +39,7 @@ namespace ReceiverStandIn
         {
             Device = family == Family.WS840 || family == Family.WS880
                 ? new Ws800Device(family == Family.WS880 ? 8 : 4)
-                : (Device)new DialogDevice(family == Family.Dialog20);
+                : new DialogDevice(family == Family.Dialog20);
         }
 
         public Device Device { get; }

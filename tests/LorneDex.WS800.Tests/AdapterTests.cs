@@ -95,7 +95,7 @@ namespace LorneDex.WS800.Tests
             Assert.Equal(258, r.TotalHours.TotalHours);
             Assert.Equal(new[] { false, false, true, true, false, false, true, true }, r.Slots.Select(x => x.I2SMode));
             Assert.Equal((1.1, PhantomPowerModeEnum.On, HeadphoneModeEnum.BalancedMode), (r.PCBVersion, r.PhantomMode, r.HeadphoneJackMode));
-            Assert.Equal((15, 6, true), ((int)r.CardsPresent, r.PLLMode, r.DanteAvalaible));
+            Assert.Equal((15, 6, true), (r.CardsPresent, r.PLLMode, r.DanteAvalaible));
             Assert.Equal((OLEDModeEnum.BrightAtSyncing, 10), (r.OLEDTimeout.OledMode, r.OLEDTimeout.DimAfter));
         }
 

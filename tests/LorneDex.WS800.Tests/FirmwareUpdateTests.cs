@@ -241,15 +241,15 @@ namespace LorneDex.WS800.Tests
             try
             {
                 const string site = "https://firmware.example/SACOM/updates/test/";
-                await DownloadManager.Instance.DownloadFile(site + "hub.dat", _dir + "hub.dat", (ProxyConfig)null);
+                await DownloadManager.Instance.DownloadFile(site + "hub.dat", _dir + "hub.dat", null);
                 Assert.Equal(hub, File.ReadAllBytes(_dir + "hub.dat"));
 
-                var catalogue = await DownloadManager.Instance.DownloadString(site + "scupdate.txt", (ProxyConfig)null);
+                var catalogue = await DownloadManager.Instance.DownloadString(site + "scupdate.txt", null);
                 Assert.Equal("6.2", StringUtils.GetVersion(catalogue, "HUBVER"));
                 Assert.Equal("1.9", StringUtils.GetVersion(catalogue, "TXHUBVER"));
                 Assert.Equal("N/A", StringUtils.GetVersion(catalogue, "MONDOVER"));
 
-                await Assert.ThrowsAsync<WebException>(() => DownloadManager.Instance.DownloadFile(site + "rxC.dat", _dir + "rxC.dat", (ProxyConfig)null));
+                await Assert.ThrowsAsync<WebException>(() => DownloadManager.Instance.DownloadFile(site + "rxC.dat", _dir + "rxC.dat", null));
                 Assert.False(File.Exists(_dir + "rxC.dat"));
             }
             finally
@@ -311,7 +311,7 @@ namespace LorneDex.WS800.Tests
         {
             var record = new List<byte> { (byte)(data.Length + 3), (byte)(address >> 8), (byte)address };
             record.AddRange(data);
-            record.Add((byte)~record.Sum(b => (int)b));
+            record.Add((byte)~record.Sum(b => b));
             return "S1" + Convert.ToHexString(record.ToArray());
         }
 

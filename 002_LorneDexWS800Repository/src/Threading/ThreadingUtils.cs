@@ -274,8 +274,8 @@ namespace LorneDex.WS800.Repository.Threading
 							// The check runs before Receive so bytes gathered earlier are tested
 							// first.
 							if (readBytes.Count > 5 && readBytes.Last() == 254
-										&& readBytes.Count == (int)readBytes[4] + 6
-										&& matchedCmd.Id.GetValue() == (int)readBytes[3])
+										&& readBytes.Count == readBytes[4] + 6
+										&& matchedCmd.Id.GetValue() == readBytes[3])
 							{
 								return GenericCommandBuilder.Parse(readBytes.ToArray(), mode);
 							}
@@ -351,8 +351,8 @@ namespace LorneDex.WS800.Repository.Threading
 						privateCts.Token.ThrowIfCancellationRequested();
 
 						if (readBytes.Count > 5 && readBytes.Last() == 254
-											   && readBytes.Count == (int)readBytes[4] + 6
-											   && matchedCmd.Id.GetValue() == (int)readBytes[3])
+											   && readBytes.Count == readBytes[4] + 6
+											   && matchedCmd.Id.GetValue() == readBytes[3])
 						{
 							return GenericCommandBuilder.Parse(readBytes.ToArray(), mode, true);
 						}

@@ -168,7 +168,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                     // widens the value to int, but CheckOled reads only the low eight bits.
                     // Example: a reply of 0xFD has 0x02 as its inverted low byte, which latches
                     // master button 2.
-                    var oled = (int)~await SendOLEDTest(f, _rxPanelTestCts);
+                    var oled = ~await SendOLEDTest(f, _rxPanelTestCts);
                     // Only the lowest set bit is latched on each poll. While a lower button stays
                     // held, a higher one held with it is not seen until the lower one is released.
                     if (CheckOled(oled, 1))
@@ -258,7 +258,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
                     else if (ledCounter == 2)
                         ledVar = 3;
 
-                    var oled = (int)~await SendOLEDTest(ledVar, _frontPanelTestCts);
+                    var oled = ~await SendOLEDTest(ledVar, _frontPanelTestCts);
                     if (CheckOled(oled, 1))
                         FrontPanel.Btn1 = true;
                     else if (CheckOled(oled, 2))

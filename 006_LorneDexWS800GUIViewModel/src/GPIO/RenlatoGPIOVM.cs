@@ -108,7 +108,7 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                         var result = await ThreadingUtils.ExecuteAsync(_getGpioCommand, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts, retryTimes: 10);
                         // Any model type other than bool[] throws InvalidCastException. It is
                         // logged below, and the slots keep their current values.
-                        var finished = (bool[])(object)result.ToModel();
+                        var finished = (bool[])result.ToModel();
 
                         LoadGPIOData(_currentReceiver, finished);
                     }

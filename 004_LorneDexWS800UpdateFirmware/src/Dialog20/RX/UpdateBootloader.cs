@@ -45,8 +45,8 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
 			var prg = new Command
 			          {
 				          Id = _isMaster
-					               ? (ICommandType)RenlatoCommandType.FlashHub
-					               : (ICommandType)RenlatoCommandType.FlashHubSlave
+					               ? RenlatoCommandType.FlashHub
+					               : RenlatoCommandType.FlashHubSlave
 			          };
 
 			return CommandUtils.Build(prg);

@@ -17,7 +17,7 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 	/// </summary>
 	public class UpdateDecoder : UpdateWS800Firmware
 	{
-		private readonly Command startDecoderPrg = new Command { Id = (ICommandType)CommandType.DecoderFlashStart };
+		private readonly Command startDecoderPrg = new Command { Id = CommandType.DecoderFlashStart };
 
 		private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -69,7 +69,7 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 				ConnectionManager.Instance.Remove(_port);
 
 				var connection = new SystemRSConnection(_port, Model.ReceiverMode.Undefined);
-				ConnectionManager.Instance.Add((IConnection)connection);
+				ConnectionManager.Instance.Add(connection);
 
 				connection.Write(GetInitCommand());
 
@@ -121,7 +121,7 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 
 							responseByte.AddRange(lista);
 
-							var cmd = new Command { Id = (ICommandType)CommandType.DecoderBlockRequest};
+							var cmd = new Command { Id = CommandType.DecoderBlockRequest};
 							cmd.Body = responseByte.ToArray();
 
 							connection.Write(CommandUtils.Build(cmd));
@@ -140,7 +140,7 @@ namespace LorneDex.WS800.UpdateFirmware.WS800.RX
 						// Together with the 8195-byte advance, each round moves the offset forward
 						// 8192 bytes net.
 						packetNumber -= 3;
-						var cmdCheckSum = new Command { Id = (ICommandType)CommandType.DecoderBlockCheckSum};
+						var cmdCheckSum = new Command { Id = CommandType.DecoderBlockCheckSum};
 						cmdCheckSum.Body = ConvertToByte(checkSum, 3).ToArray();
 
 						connection.Write(CommandUtils.Build(cmdCheckSum));

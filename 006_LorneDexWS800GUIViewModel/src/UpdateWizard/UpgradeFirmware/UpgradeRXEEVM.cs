@@ -355,7 +355,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             // 0x5B. Each value must stay within 0-15 to fit its nibble.
             fileData[2] = (byte)((rx.DateCodeX.Year << 4) + rx.DateCodeX.Month);
             fileData[3] = (byte)rx.DateCodeX.Day;
-            fileData[4] = (byte)rx.ModelX.Data;
+            fileData[4] = rx.ModelX.Data;
             fileData[5] = rx.SerialNumberX.LS;
             fileData[6] = rx.SerialNumberX.MID;
             //Skip fileData[7]

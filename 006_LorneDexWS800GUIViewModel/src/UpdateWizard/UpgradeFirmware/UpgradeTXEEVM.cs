@@ -44,7 +44,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
         private int _progressMax = 100;
         private readonly Window _currentWindow;
         private TxInfoModel _txInfo;
-        private readonly Command readTXInfo = new Command { Id = (ICommandType)TXCommandType.ReadAll };
+        private readonly Command readTXInfo = new Command { Id = TXCommandType.ReadAll };
         private CancellationTokenSource _cancellation;
         private bool _done = false;
 
@@ -180,8 +180,8 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
                    byte[] firstMess = null;
                    var connection = ConnectionManager.Instance.Get(UpdateTXVM.TXPort);
 
-                   var init = new Command { Id = (ICommandType)TXCommandType.EEProgInit };
-                   var command = new Command { Id = (ICommandType)TXCommandType.EEProg };
+                   var init = new Command { Id = TXCommandType.EEProgInit };
+                   var command = new Command { Id = TXCommandType.EEProg };
 
                    // EEProgInit opens the session. No block is written until the unit has sent its
                    // first ready reply.
@@ -286,7 +286,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             // Year goes in the high nibble and month in the low one: Year 5 and Month 3 give 0x53.
             // The byte cast keeps only the low 8 bits, so Year must be 0 to 15.
             fileData[3] = (byte)((_txInfo.Year << 4) + _txInfo.Month);
-            fileData[4] = (byte)_txInfo.Day;
+            fileData[4] = _txInfo.Day;
             fileData[5] = (byte)(int)_txInfo.TxType;
             fileData[6] = _txInfo.SerialNumber.LS;
             fileData[7] = _txInfo.SerialNumber.MID;
