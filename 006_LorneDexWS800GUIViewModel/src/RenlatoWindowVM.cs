@@ -60,7 +60,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
 using System.Xml.Serialization;
-using Binding = LorneDex.WS800.GUI.ViewModel.Settings.RedundancyModel;
 using MessageBox = System.Windows.MessageBox;
 
 namespace LorneDex.WS800.GUI.ViewModel
@@ -346,9 +345,9 @@ namespace LorneDex.WS800.GUI.ViewModel
             WindowLoaded = new RelayCommand(param => Window_Loaded(param as Window));
             WindowClosing = new RelayCommand(param => Window_Closing());
             
-            // Every RedundancyModel message (aliased here as Binding) sent through the default
+            // Every RedundancyModel message sent through the default
             // messenger updates the I2S mode of the selected receiver's slots.
-            Messenger.Default.Register<Binding>(this, action => OnUpdateRedundancy(action));
+            Messenger.Default.Register<RedundancyModel>(this, action => OnUpdateRedundancy(action));
 
         }
         protected virtual void AboutHelpClickFunction()
@@ -2115,7 +2114,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         /// be in ascending order for both to be reached; for example, Slot2 = 2 updates slots 1 and
         /// 2.
         /// </summary>
-        object OnUpdateRedundancy(Binding redundancyModel) {
+        object OnUpdateRedundancy(RedundancyModel redundancyModel) {
             foreach (var slot in Receivers[CurrentIndexTab].Slots) {
                 if (slot.SlotNumber + 1 == redundancyModel.Slot2) {
                     slot.I2SMode = redundancyModel.Value;

@@ -10,7 +10,6 @@ using LorneDex.WS800.GUI.Utilities;
 using LorneDex.WS800.GUI.View.Help;
 using LorneDex.WS800.Repository;
 using LorneDex.WS800.Repository.Connection;
-using LocalizationResourceManager = WPFLocalizeExtension.Engine.LocalizeDictionary;
 
 namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 {

@@ -14,7 +14,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using LocalizationResourceManager = WPFLocalizeExtension.Engine.LocalizeDictionary;
 
 namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog20.UpdateFirmware
 {

@@ -7,7 +7,6 @@ using LorneDex.WS800.UpdateFirmware;
 using log4net;
 using System.Reflection;
 using LorneDex.WS800.UpdateFirmware.Dialog20.RX;
-using LocalizationResourceManager = WPFLocalizeExtension.Engine.LocalizeDictionary;
 
 namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware.Dialog20
 {
