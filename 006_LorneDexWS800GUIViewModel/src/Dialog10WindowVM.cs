@@ -211,28 +211,28 @@ namespace LorneDex.WS800.GUI.ViewModel
 							// Saved so the per-slot channel override below is undone before the
 							// next slot is handled.
 							var rfChannel = vm.Slot.RfChannel.ChannelNumber;
-							var slo = receiver.Slots[i].DeepCopy();
+							var slotCopy = receiver.Slots[i].DeepCopy();
 							// Matches the apply checkbox whose content is this slot's number;
 							// First throws if no checkbox matches.
-							var applySlot = vm.ApplyingSlots.Where(cb => cb.Content.Equals(slo.SlotNumber.ToString())).First();
+							var applySlot = vm.ApplyingSlots.Where(cb => cb.Content.Equals(slotCopy.SlotNumber.ToString())).First();
 
 							// Name
 							if (!applySlot.IsEnabled)
 							{
-								slo.Name = vm.Slot.Name;
+								slotCopy.Name = vm.Slot.Name;
 								// Device commands use a zero-based slot index, while SlotNumber is
 								// one-based.
-								BackgroundWriteThread.Instance.Queue(receiver.Address, new LorneDex.WS800.Model.Command.Command { Id = RenlatoCommandType.SetTXName, Device = receiver.Id, Slot = slo.SlotNumber - 1 }.ToCommand(vm.Slot.Name));
+								BackgroundWriteThread.Instance.Queue(receiver.Address, new LorneDex.WS800.Model.Command.Command { Id = RenlatoCommandType.SetTXName, Device = receiver.Id, Slot = slotCopy.SlotNumber - 1 }.ToCommand(vm.Slot.Name));
 							}
 							else
 							{
-								vm.Slot.RfChannel.ChannelNumber = slo.RfChannel.ChannelNumber;
+								vm.Slot.RfChannel.ChannelNumber = slotCopy.RfChannel.ChannelNumber;
 							}
 
 							// Parameters
 							if (applySlot.IsChecked)
 							{
-								BackgroundWriteThread.Instance.Queue(receiver.Address, new Command { Id = RenlatoCommandType.SetTXParams, Device = receiver.Id, Slot = slo.SlotNumber - 1 }.ToCommand(vm.Slot));
+								BackgroundWriteThread.Instance.Queue(receiver.Address, new Command { Id = RenlatoCommandType.SetTXParams, Device = receiver.Id, Slot = slotCopy.SlotNumber - 1 }.ToCommand(vm.Slot));
 
 								// When the LED mode check holds, each parameter write is followed
 								// by a queued GetRedundancy read.
@@ -242,26 +242,26 @@ namespace LorneDex.WS800.GUI.ViewModel
 								// Current local connection
 								if (Context.ConnectionType == ConnectionType.Offline)
 								{
-									slo.RfChannel.ChannelNumber = vm.Slot.RfChannel.ChannelNumber;
-									slo.TxRfPower = vm.Slot.TxRfPower;
-									slo.PowerSwitchMode = vm.Slot.PowerSwitchMode;
-									slo.TxPreampGain = vm.Slot.TxPreampGain;
-									slo.Pad = vm.Slot.Pad;
-									slo.TxGainLock = vm.Slot.TxGainLock;
-									slo.LowCut = vm.Slot.LowCut;
-									slo.StandbyMode = vm.Slot.StandbyMode;
-									slo.MuteMode = vm.Slot.MuteMode;
-									slo.TxLock = vm.Slot.TxLock;
-									slo.ButtonMode = vm.Slot.ButtonMode;
-									slo.TxType = vm.Slot.TxType;
-									slo.LEDMode = vm.Slot.LEDMode;
+									slotCopy.RfChannel.ChannelNumber = vm.Slot.RfChannel.ChannelNumber;
+									slotCopy.TxRfPower = vm.Slot.TxRfPower;
+									slotCopy.PowerSwitchMode = vm.Slot.PowerSwitchMode;
+									slotCopy.TxPreampGain = vm.Slot.TxPreampGain;
+									slotCopy.Pad = vm.Slot.Pad;
+									slotCopy.TxGainLock = vm.Slot.TxGainLock;
+									slotCopy.LowCut = vm.Slot.LowCut;
+									slotCopy.StandbyMode = vm.Slot.StandbyMode;
+									slotCopy.MuteMode = vm.Slot.MuteMode;
+									slotCopy.TxLock = vm.Slot.TxLock;
+									slotCopy.ButtonMode = vm.Slot.ButtonMode;
+									slotCopy.TxType = vm.Slot.TxType;
+									slotCopy.LEDMode = vm.Slot.LEDMode;
 								}
 
-								slo.IsEdited = true;
+								slotCopy.IsEdited = true;
 
 								// Replaces the collection entry with the copy instead of mutating
 								// the existing slot object.
-								receiver.Slots[i] = slo;
+								receiver.Slots[i] = slotCopy;
 							}
 
 							vm.Slot.RfChannel.ChannelNumber = rfChannel;

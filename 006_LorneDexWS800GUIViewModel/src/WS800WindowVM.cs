@@ -1871,10 +1871,10 @@ namespace LorneDex.WS800.GUI.ViewModel
             {
                 return new RelayCommand(async param =>
                 {
-                    bool mainplus = (bool)((RoutedEventArgs)param).OriginalSource;
+                    bool isMainOutput = (bool)((RoutedEventArgs)param).OriginalSource;
                     Channel item = (Channel)((RoutedEventArgs)param).Source;
 
-                    if (mainplus)
+                    if (isMainOutput)
                     {
                         Command.Command queueCommand = new Command.Command
                         {

@@ -86,13 +86,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                 OnPropertyChanged("UsbBootloader");
             }
         }
-        private UsbDriverStatus _usbDatona = UsbDriverStatus.Unknown;
+        private UsbDriverStatus _usbRenlato = UsbDriverStatus.Unknown;
         public UsbDriverStatus UsbRenlato
         {
-            get => _usbDatona;
+            get => _usbRenlato;
             set
             {
-                _usbDatona = value;
+                _usbRenlato = value;
                 OnPropertyChanged("UsbRenlato");
             }
         }

@@ -71,7 +71,7 @@ namespace ReceiverStandIn
             Set(CommandType.SaveGPIOPreset, r => _gpioPresets[4] = Gpio.ToArray());
             Set(CommandType.LoadGpioConfig, r => Gpio = (_gpioPresets[System.Math.Min(4, (int)r[0])] ?? Gpio).ToArray());
             Set(CommandType.SetTourMode, r => { for (var i = 0; i < SlotCount; i++) Slots[i].TourMode = r[i] != 0; });
-            Set(CommandType.SetAeSkey, r => Slots[r.Slot & 7].AesKey = r.Body);
+            Set(CommandType.SetAesKey, r => Slots[r.Slot & 7].AesKey = r.Body);
             // [limiter on, raw attenuator reading]; with the limiter on the reading is 0
             Set(CommandType.SetAtten, r => AttenReading = r[0] != 0 ? 0 : r[1]);
         }

@@ -207,7 +207,7 @@ namespace LorneDex.WS800.Tests
         {
             Open(Family.WS840);
 
-            Queue(Cmd(CommandType.SetTourMode, 0, new List<int> { 0, 1, 0, 0 }), Cmd(CommandType.SetAeSkey, 1, "KEY-0042"));
+            Queue(Cmd(CommandType.SetTourMode, 0, new List<int> { 0, 1, 0, 0 }), Cmd(CommandType.SetAesKey, 1, "KEY-0042"));
             var tourModes = await Read<List<bool>>(CommandType.GetTourMode);
             var key = (string)(await Ask(CommandType.GetAesKey, 1)).ToModel();
             var sync = await Read<TxSyncModel>(CommandType.GetSync);

@@ -23,7 +23,7 @@ namespace LorneDex.WS800.Model.Command
         public static readonly CommandType ScanChannel = new CommandType(0x0F, nameof(ScanChannel));
         public static readonly CommandType SetRcvrName = new CommandType(0x10, nameof(SetRcvrName));
         public static readonly CommandType GetAesKey = new CommandType(0x11, nameof(GetAesKey));
-        public static readonly CommandType SetAeSkey = new CommandType(0x12, nameof(SetAeSkey));
+        public static readonly CommandType SetAesKey = new CommandType(0x12, nameof(SetAesKey));
         public static readonly CommandType SetOledTimer = new CommandType(0x13, nameof(SetOledTimer));
         public static readonly CommandType GetTemp = new CommandType(0x14, nameof(GetTemp));
         public static readonly CommandType FactoryReset = new CommandType(0x15, nameof(FactoryReset));

@@ -63,7 +63,7 @@ namespace LorneDex.WS800.Repository.Connection
             bool retorno = false;
             // Check if device is present with GUID id.
 
-            FslWinusb.FslWinusb.GUID_APP gp = new FslWinusb.FslWinusb.GUID_APP()
+            FslWinusb.FslWinusb.GUID_APP guid = new FslWinusb.FslWinusb.GUID_APP()
             {
                 DataA = -1479300210,
                 DataB = 36689,
@@ -79,7 +79,7 @@ namespace LorneDex.WS800.Repository.Connection
             };
             try
             {
-                if (FslWinusb.FslWinusb.usb_open_device(gp)) // Try to open the device.
+                if (FslWinusb.FslWinusb.usb_open_device(guid)) // Try to open the device.
                 {
                     // The pipe IDs stored here are used by every later read and write, so pipes
                     // must be queried before any policy is set or data is sent.
@@ -120,7 +120,7 @@ namespace LorneDex.WS800.Repository.Connection
             bool retorno = false;
             // Check if device is present with GUID id.
 
-            FslWinusb.FslWinusb.GUID_APP gp = new FslWinusb.FslWinusb.GUID_APP()
+            FslWinusb.FslWinusb.GUID_APP guid = new FslWinusb.FslWinusb.GUID_APP()
             {
                 DataA = 1467615838,
                 DataB = 35218,
@@ -137,7 +137,7 @@ namespace LorneDex.WS800.Repository.Connection
 
             try
             {
-                if (FslWinusb.FslWinusb.usb_open_device(gp)) // Try to open the device.
+                if (FslWinusb.FslWinusb.usb_open_device(guid)) // Try to open the device.
                 {
                     fnWinusb_QueryPipe(0, 0, ref sWinusb_ep0);
                     fnWinusb_QueryPipe(0, 1, ref sWinusb_ep1);
@@ -177,7 +177,7 @@ namespace LorneDex.WS800.Repository.Connection
             bJM60_Working = false;
             // Check if device is present with GUID id.
 
-            FslWinusb.FslWinusb.GUID_APP gapp = new FslWinusb.FslWinusb.GUID_APP()
+            FslWinusb.FslWinusb.GUID_APP guid = new FslWinusb.FslWinusb.GUID_APP()
             {
                 DataA = -1521613651,
                 DataB = 57450,
@@ -193,7 +193,7 @@ namespace LorneDex.WS800.Repository.Connection
             };
             try
             {
-                if (FslWinusb.FslWinusb.usb_open_device(gapp)) // Try to open the device.
+                if (FslWinusb.FslWinusb.usb_open_device(guid)) // Try to open the device.
                 {
                     fnWinusb_QueryPipe(0, 0, ref sWinusb_ep0);
                     fnWinusb_QueryPipe(0, 1, ref sWinusb_ep1);

@@ -159,7 +159,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
             }
         }
 
-        CancellationTokenSource ComPortTask;
+        CancellationTokenSource _comPortCts;
 
         private string[] _comPorts = Help.GetPortNames();
         public string[] ComPorts
@@ -474,7 +474,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                         // WS800. Receivers is narrowed to the chosen mode, so receivers of other
                         // modes from the same search are not passed on.
                         var renlatos = _context.Receivers.Where(r => r.Mode == ReceiverMode.Renlato).ToList();
-                        var ones = _context.Receivers.Where(r => r.Mode == ReceiverMode.Dialog10).ToList();
+                        var dialog10s = _context.Receivers.Where(r => r.Mode == ReceiverMode.Dialog10).ToList();
                         if (renlatos.Any())
                         {
                             _context.Receivers = renlatos;
@@ -487,9 +487,9 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
 
                             renlato.Show();
                         }
-                        else if (ones.Any())
+                        else if (dialog10s.Any())
                         {
-                            _context.Receivers = ones;
+                            _context.Receivers = dialog10s;
                             var Dialog10 = new Dialog10Window();
                             var Dialog10VM = new Dialog10WindowVM(_context);
                             Dialog10.DataContext = Dialog10VM;
@@ -586,10 +586,10 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
 
                     // Polls ports every 3 s until the window closes. ComPorts is replaced only
                     // when the list differs, so the bound list is not reset on every pass.
-                    ComPortTask = new CancellationTokenSource();
+                    _comPortCts = new CancellationTokenSource();
                     Task.Factory.StartNew(() =>
                     {
-                        while (!ComPortTask.IsCancellationRequested)
+                        while (!_comPortCts.IsCancellationRequested)
                         {
                             Task.Delay(TimeSpan.FromSeconds(3)).Wait();
                             try
@@ -627,7 +627,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Connection
                     // Settings are saved first, then the port watcher and any running search are
                     // cancelled.
                     SaveSetupToCache();
-                    ComPortTask?.Cancel();
+                    _comPortCts?.Cancel();
                     _cts?.Cancel();
                 });
             }

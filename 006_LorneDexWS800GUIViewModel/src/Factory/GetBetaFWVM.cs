@@ -363,19 +363,19 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
         {
             var temp = new Version();
 
-            var wsu = await DownloadManager.Instance.DownloadString(WS800_UPDATE_FILE, _proxy);
-            temp.WS800Hub = StringUtils.GetVersion(wsu, HUBVER);
-            temp.WS800Mux = StringUtils.GetVersion(wsu, FRAMEFPGAVER);
-            temp.WS800TxHub = StringUtils.GetVersion(wsu, TXHUBVER);
-            temp.WS800TxRF = StringUtils.GetVersion(wsu, TXFPGAVER);
-            temp.WS800TxRFComp = StringUtils.GetVersion(wsu, TXFPGACOMPVER);
-            temp.WS800TxEE = StringUtils.GetVersion(wsu, TXEEVER);
-            temp.WS800TxEEComp = StringUtils.GetVersion(wsu, TXEECOMPVER);
-            temp.WS800CardRF = StringUtils.GetVersion(wsu, RXFPGAVER18);
-            temp.WS800CardRFComp = StringUtils.GetVersion(wsu, RXFPGACOMPVER);
-            temp.WS800CardEE = StringUtils.GetVersion(wsu, RXEEVER);
-            temp.WS800Software = StringUtils.GetVersion(wsu, GUIVER);
-            temp.WS800ReleaseDate = StringUtils.GetVersion(wsu, FILEDATE);
+            var updateText = await DownloadManager.Instance.DownloadString(WS800_UPDATE_FILE, _proxy);
+            temp.WS800Hub = StringUtils.GetVersion(updateText, HUBVER);
+            temp.WS800Mux = StringUtils.GetVersion(updateText, FRAMEFPGAVER);
+            temp.WS800TxHub = StringUtils.GetVersion(updateText, TXHUBVER);
+            temp.WS800TxRF = StringUtils.GetVersion(updateText, TXFPGAVER);
+            temp.WS800TxRFComp = StringUtils.GetVersion(updateText, TXFPGACOMPVER);
+            temp.WS800TxEE = StringUtils.GetVersion(updateText, TXEEVER);
+            temp.WS800TxEEComp = StringUtils.GetVersion(updateText, TXEECOMPVER);
+            temp.WS800CardRF = StringUtils.GetVersion(updateText, RXFPGAVER18);
+            temp.WS800CardRFComp = StringUtils.GetVersion(updateText, RXFPGACOMPVER);
+            temp.WS800CardEE = StringUtils.GetVersion(updateText, RXEEVER);
+            temp.WS800Software = StringUtils.GetVersion(updateText, GUIVER);
+            temp.WS800ReleaseDate = StringUtils.GetVersion(updateText, FILEDATE);
 
             return temp;
         }

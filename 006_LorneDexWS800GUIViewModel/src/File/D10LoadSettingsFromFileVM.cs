@@ -76,14 +76,12 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
                 //
                 // LowCut
                 //
-                var templc = (LowCut)Enum.Parse(typeof(LowCut), lines[5 + perFields * i]);
-                slot.LowCut = templc;
+                slot.LowCut = (LowCut)Enum.Parse(typeof(LowCut), lines[5 + perFields * i]);
 
                 //
                 // Key Assignment
                 //
-                var tempkm = (TxButtonMode)Enum.Parse(typeof(TxButtonMode), lines[6 + perFields * i]);
-                slot.ButtonMode = tempkm;
+                slot.ButtonMode = (TxButtonMode)Enum.Parse(typeof(TxButtonMode), lines[6 + perFields * i]);
 
                 //
                 // Headphone Volume
@@ -105,30 +103,25 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
                 }
                 // Auto Mute Mode
                 //
-                var tempma = (MuteModeEnum)Enum.Parse(typeof(MuteModeEnum), lines[9 + perFields * i]);
-                slot.MuteMode = tempma;
+                slot.MuteMode = (MuteModeEnum)Enum.Parse(typeof(MuteModeEnum), lines[9 + perFields * i]);
                 //
                 // Power Switch Menu
                 //
-                var tempps = (PowerSwitchMode)Enum.Parse(typeof(PowerSwitchMode), lines[10 + perFields * i]);
-                slot.PowerSwitchMode = tempps;
+                slot.PowerSwitchMode = (PowerSwitchMode)Enum.Parse(typeof(PowerSwitchMode), lines[10 + perFields * i]);
                 //
                 // TX Switch Lock Mode
                 //
-                var templm = (TxLock)Enum.Parse(typeof(TxLock), lines[11 + perFields * i]);
-                slot.TxLock = templm;
+                slot.TxLock = (TxLock)Enum.Parse(typeof(TxLock), lines[11 + perFields * i]);
 
                 //
                 // TX RF Power
                 //
-                var temptr = (TxRfPower)Enum.Parse(typeof(TxRfPower), lines[12 + perFields * i]);
-                slot.TxRfPower = temptr;
+                slot.TxRfPower = (TxRfPower)Enum.Parse(typeof(TxRfPower), lines[12 + perFields * i]);
 
                 //
                 // TX RF Off
                 //
-                var temp = (RFStandbyMode)Enum.Parse(typeof(RFStandbyMode), lines[13 + perFields * i]);
-                slot.StandbyMode = temp;
+                slot.StandbyMode = (RFStandbyMode)Enum.Parse(typeof(RFStandbyMode), lines[13 + perFields * i]);
 
                 // LED Meter
                 slot.LEDMode = (LEDMode)Enum.Parse(typeof(LEDMode), lines[17 + perFields * i]);
@@ -160,8 +153,7 @@ namespace LorneDex.WS800.GUI.ViewModel.FileMenu
                 //
                 // TX Type
                 //
-                var tempti = (TransmiterType)Enum.Parse(typeof(TransmiterType), lines[16 + perFields * i]);
-                slot.TxType = tempti;
+                slot.TxType = (TransmiterType)Enum.Parse(typeof(TransmiterType), lines[16 + perFields * i]);
 
                 ///////////////////////
                 //Reassign it all to the object, because we created a deep copy

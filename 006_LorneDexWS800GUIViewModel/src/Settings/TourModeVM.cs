@@ -469,7 +469,7 @@ namespace LorneDex.WS800.GUI.ViewModel.Settings
 
                 var command = new Command
                 {
-                    Id = CommandType.SetAeSkey,
+                    Id = CommandType.SetAesKey,
                     Device = _currentReceiver.Id,
                     Slot = tourmode.Slot - 1
                 }.ToCommand(tourmode.Key);

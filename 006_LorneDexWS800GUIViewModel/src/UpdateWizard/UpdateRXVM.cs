@@ -381,17 +381,17 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                                     var result = MessageDialog.ShowInfo("UPGRADE_RX_HUB_TITLE", Help.GetUIString("UPDATE_RX_TIME", 1), _currentWindow);
                                                     if (result == MessageBoxResult.OK)
                                                     {
-                                                        var wiret = new UpgradeRXHub
+                                                        var window = new UpgradeRXHub
                                                                      {
                                                                          Owner = _currentWindow
                                                                      };
-                                                        var wvmodel = new UpgradeRXHubVM(wiret, _port, false);
-                                                        wiret.DataContext = wvmodel;
-                                                        wiret.ShowDialog();
+                                                        var viewModel = new UpgradeRXHubVM(window, _port, false);
+                                                        window.DataContext = viewModel;
+                                                        window.ShowDialog();
                                                         updated = true;
                                                         // The application restarts after a hub upgrade
                                                         // whether it succeeded or not.
-                                                        if (!wvmodel.IsSuccess)
+                                                        if (!viewModel.IsSuccess)
                                                         {
                                                             MessageDialog.ShowError("COMMON_ERROR", "RESTART_WARNING", _currentWindow);
                                                             Help.Restart();
@@ -421,19 +421,19 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                                             Close();
                                                             return;
                                                         }
-                                                        var wiret = new UpgradeRXMux
+                                                        var window = new UpgradeRXMux
                                                                      {
                                                                          Owner = _currentWindow
                                                                      };
-                                                        var wvmodel = new UpgradeRXMuxVM(wiret, _port);
-                                                        wiret.DataContext = wvmodel;
-                                                        wiret.ShowDialog();
+                                                        var viewModel = new UpgradeRXMuxVM(window, _port);
+                                                        window.DataContext = viewModel;
+                                                        window.ShowDialog();
 
                                                         // Connections opened during the multiplexer upgrade
                                                         // are dropped before the versions are read again.
                                                         ConnectionManager.Instance.RemoveAll();
 
-                                                        if (!wvmodel.IsSuccess)
+                                                        if (!viewModel.IsSuccess)
                                                         {
                                                             MessageDialog.ShowError("COMMON_ERROR", "UPGRADE_RX_FAIL_REBOOT", _currentWindow);
                                                             return;
@@ -466,15 +466,15 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                                             Close();
                                                             return;
                                                         }
-                                                        var wiret = new UpgradeRXFlash
+                                                        var window = new UpgradeRXFlash
                                                                      {
                                                                          Owner = _currentWindow
                                                                      };
-                                                        var wvmodel = new UpgradeRXFlashSecondaryVM(wiret, _rfCardList, _receiver, _port);
-                                                        wiret.DataContext = wvmodel;
-                                                        wiret.ShowDialog();
+                                                        var viewModel = new UpgradeRXFlashSecondaryVM(window, _rfCardList, _receiver, _port);
+                                                        window.DataContext = viewModel;
+                                                        window.ShowDialog();
                                                         updated = true;
-                                                        if (!wvmodel.IsSuccess)
+                                                        if (!viewModel.IsSuccess)
                                                         {
                                                             MessageDialog.ShowError("COMMON_ERROR", "UPGRADE_RX_FAIL_REBOOT", _currentWindow);
                                                             return;
@@ -497,15 +497,15 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                                             Close();
                                                             return;
                                                         }
-                                                        var wiret = new UpgradeRXEE
+                                                        var window = new UpgradeRXEE
                                                                      {
                                                                          Owner = _currentWindow
                                                                      };
-                                                        var wvmodel = new UpgradeRXEEVM(wiret, _eeCardList, _receiver, _port);
-                                                        wiret.DataContext = wvmodel;
-                                                        wiret.ShowDialog();
+                                                        var viewModel = new UpgradeRXEEVM(window, _eeCardList, _receiver, _port);
+                                                        window.DataContext = viewModel;
+                                                        window.ShowDialog();
                                                         updated = true;
-                                                        if (!wvmodel.IsSuccess)
+                                                        if (!viewModel.IsSuccess)
                                                         {
                                                             MessageDialog.ShowError("COMMON_ERROR", "UPGRADE_RX_FAIL_REBOOT", _currentWindow);
                                                             return;
@@ -535,15 +535,15 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard
                                                             Close();
                                                             return;
                                                         }
-                                                        var wiret = new UpdateFirmwareProgress
+                                                        var window = new UpdateFirmwareProgress
                                                                      {
                                                                          Owner = _currentWindow
                                                                      };
-                                                        var wvmodel = new UpdateDecoderVM(wiret, _port, _decoderList);
-                                                        wiret.DataContext = wvmodel;
-                                                        wiret.ShowDialog();
+                                                        var viewModel = new UpdateDecoderVM(window, _port, _decoderList);
+                                                        window.DataContext = viewModel;
+                                                        window.ShowDialog();
 
-                                                        if (!wvmodel.IsSuccess)
+                                                        if (!viewModel.IsSuccess)
                                                         {
                                                             MessageDialog.ShowError("COMMON_ERROR", "UPGRADE_RX_FAIL_REBOOT", _currentWindow);
                                                             return;

@@ -49,7 +49,7 @@ public class CommandAdapterFactory
             { CommandType.SetEnet, new SetEnetAdapter() },
             { CommandType.SetGpioConfig, new SetGPIOConfigAdapter() },
             { CommandType.SetTourMode, new SetTourModeAdapter() },
-            { CommandType.SetAeSkey, new SetAESKeyAdapter() },
+            { CommandType.SetAesKey, new SetAESKeyAdapter() },
             { CommandType.SetAtten, new SetAttenAdapter() },
             { CommandType.GetScanChannel, new GetScanChannelAdapter() },
             { CommandType.SaveGPIOPreset, new SaveGPIOConfigAdapter() },

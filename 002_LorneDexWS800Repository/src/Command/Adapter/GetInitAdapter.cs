@@ -565,10 +565,10 @@ namespace LorneDex.WS800.Repository.Command.Adapter
             // "DS88-X-D-C-N-M915".
             if (compressionFlag && model.Length>=17)
             {
-                var temaTemp = model.Substring(12, 5);
+                var modelTail = model.Substring(12, 5);
                 model = model.Substring(0, 11);
                 model += ('C');
-                model += temaTemp;
+                model += modelTail;
             }
 
             return model;

@@ -121,16 +121,16 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
 
             switch (txStatus & SlotDataRenlatoOptionBit.OptionTXStatus)
             {
-                case SlotDataARenlatoOptionxStatus.None:
+                case SlotDataRenlatoOptionTxStatus.None:
                     slot.TxStatus = TxStatus.Off;
                     break;
-                case SlotDataARenlatoOptionxStatus.Sync:
+                case SlotDataRenlatoOptionTxStatus.Sync:
                     slot.TxStatus = TxStatus.On;
                     break;
-                case SlotDataARenlatoOptionxStatus.Scanning:
+                case SlotDataRenlatoOptionTxStatus.Scanning:
                     slot.TxStatus = TxStatus.Off;
                     break;
-                case SlotDataARenlatoOptionxStatus.LockOk:
+                case SlotDataRenlatoOptionTxStatus.LockOk:
                     slot.TxStatus = TxStatus.On;
                     break;
             }

@@ -45,7 +45,7 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
     }
 
     /// <summary>Status bits 1-0.</summary>
-    public static class SlotDataARenlatoOptionxStatus
+    public static class SlotDataRenlatoOptionTxStatus
     {
         public const int None = 0;
         public const int Sync = 1;

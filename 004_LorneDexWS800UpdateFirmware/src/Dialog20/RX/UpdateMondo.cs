@@ -305,19 +305,19 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
         /// </summary>
         private int WaitResponse(int time = TIME_OUT)
         {
-            CancellationTokenSource tokenSour = null;
+            CancellationTokenSource tokenSource = null;
             if (time == -1) {
                 // -1 selects the long wait: 6 × 10000 × 6 = 360000 ms, which is 6 minutes.
-                tokenSour = new CancellationTokenSource(6 * TIME_OUT * 6);
+                tokenSource = new CancellationTokenSource(6 * TIME_OUT * 6);
             }
             else {
-                tokenSour = new CancellationTokenSource(time);
+                tokenSource = new CancellationTokenSource(time);
             }
             do
             {
                 Token.Token.ThrowIfCancellationRequested();
                 //receive with demanded time
-                if (tokenSour.IsCancellationRequested)
+                if (tokenSource.IsCancellationRequested)
                 {
                     throw new TimeoutException();
                 }

@@ -124,7 +124,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             try
             {
 
-                var example = d as Dialog10Channel;
+                var channel = d as Dialog10Channel;
                 Model.Slot.Slot oldValue = e.OldValue as Model.Slot.Slot;
                 Model.Slot.Slot newValue = e.NewValue as Model.Slot.Slot;
 
@@ -134,19 +134,19 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                 bool isSynced = (newValue.Sync == LorneDex.WS800.Model.Slot.SyncStatus.SyncOK);
                 // The default is reset on each change. Only a changed channel number in offline
                 // mode sets the darker value again.
-                example.ChannelBackgroundColor = "#e3e3e3";
+                channel.ChannelBackgroundColor = "#e3e3e3";
                 if (!newValue.IsOnlineMode)
                 {
-                    example.UpdateSyncStatusOfflineMode(example, oldValue, newValue, needToSyncColor, needToSyncBackgroundColor, syncedColor, isSyncBackgroundColor, isSynced);
+                    channel.UpdateSyncStatusOfflineMode(channel, oldValue, newValue, needToSyncColor, needToSyncBackgroundColor, syncedColor, isSyncBackgroundColor, isSynced);
                 }
                 else
                 {
-                    example.UpdateSyncChannelNumber(example, oldValue, newValue, enumconverter, needToSyncColor, needToSyncBackgroundColor, syncedColor, isSyncBackgroundColorChannel);
+                    channel.UpdateSyncChannelNumber(channel, oldValue, newValue, enumconverter, needToSyncColor, needToSyncBackgroundColor, syncedColor, isSyncBackgroundColorChannel);
 
                     // Writes back into the Slot that was just assigned. This mutates the model
                     // object and does not set the dependency property again, so SlotDataChanged is
                     // not re-entered.
-                    example.Slot.Sync = example.Slot.NeedToSyncChannelNumber ? LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync : LorneDex.WS800.Model.Slot.SyncStatus.SyncOK;
+                    channel.Slot.Sync = channel.Slot.NeedToSyncChannelNumber ? LorneDex.WS800.Model.Slot.SyncStatus.NeedToSync : LorneDex.WS800.Model.Slot.SyncStatus.SyncOK;
                 }
 
             }

@@ -40,7 +40,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
     /// Fading copies of the bar, each keyed to its opacity animation, so a reset can remove every
     /// copy still on screen.
     /// </summary>
-    private readonly Dictionary<Grid, AnimationTimeline> _storiesboard = new();
+    private readonly Dictionary<Grid, AnimationTimeline> _fadingCopies = new();
 
     private Brush _color;
     /// <summary>
@@ -82,7 +82,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static void SignalAPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var timer = d as RFRenlatoUC;
+        var uc = d as RFRenlatoUC;
         var newValue = (double)e.NewValue;
 
         // The reset value must neither become a peak nor spawn a fade.
@@ -91,9 +91,9 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
             return;
         }
 
-        if (timer.PeekA < newValue)
+        if (uc.PeekA < newValue)
         {
-            timer.PeekA = newValue;
+            uc.PeekA = newValue;
         }
 
         try
@@ -101,7 +101,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
             // A clone is animated so the live animationGrid keeps following the current level.
             if ((double)e.NewValue < (double)e.OldValue)
             {
-                timer.StartAnimation(CloneGrid(timer.animationGrid), e.OldValue);
+                uc.StartAnimation(CloneGrid(uc.animationGrid), e.OldValue);
             }
         }
         catch (Exception ex)
@@ -133,7 +133,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
             mainGrid.Children.Remove(grid);
 
             Console.WriteLine(mainGrid.Children.Count);
-            _storiesboard.Remove(grid);
+            _fadingCopies.Remove(grid);
             grid = null;
             UpdateLayout();
         };
@@ -153,7 +153,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
         };
 
         grid.Opacity = 1;
-        _storiesboard.Add(grid, animation);
+        _fadingCopies.Add(grid, animation);
         mainGrid.Children.Insert(0, grid);
         // The copy's first child must be a Grid. Its background brush carries the colour run.
         Console.WriteLine("start");
@@ -166,26 +166,26 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static object SignalACoerceValue(DependencyObject d, object baseValue)
     {
-        var timer = d as RFRenlatoUC;
+        var uc = d as RFRenlatoUC;
         var value = (double)baseValue;
 
         if (value == -1000.0)
         {
             try
             {
-                foreach (var sb in timer._storiesboard)
+                foreach (var sb in uc._fadingCopies)
                 {
-                    timer.mainGrid.Children.Remove(sb.Key);
+                    uc.mainGrid.Children.Remove(sb.Key);
                 }
 
-                timer._storiesboard.Clear();
+                uc._fadingCopies.Clear();
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex);
             }
 
-            timer.PeekA = timer.PeekB = 0;
+            uc.PeekA = uc.PeekB = 0;
             return value;
         }
 
@@ -215,12 +215,12 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static void FadeTimeoutPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var stats = d as RFRenlatoUC;
+        var uc = d as RFRenlatoUC;
 
         var newValue = (int)e.NewValue;
         try
         {
-            stats.mainGrid.Children.RemoveRange(0, stats.mainGrid.Children.Count - 1);
+            uc.mainGrid.Children.RemoveRange(0, uc.mainGrid.Children.Count - 1);
         }
         catch (Exception ex)
         {

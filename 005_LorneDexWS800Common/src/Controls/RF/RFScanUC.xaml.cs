@@ -52,12 +52,12 @@ public partial class RFScanUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static void SignalAPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var timer = d as RFScanUC;
+        var uc = d as RFScanUC;
         var newValue = (double)e.NewValue;
 
-        if (newValue > timer.PeekA)
+        if (newValue > uc.PeekA)
         {
-            timer.PeekA = newValue;
+            uc.PeekA = newValue;
         }
     }
 
@@ -67,12 +67,12 @@ public partial class RFScanUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static object SignalACoerceValue(DependencyObject d, object baseValue)
     {
-        var timer = d as RFScanUC;
+        var uc = d as RFScanUC;
         var value = (double)baseValue;
 
         if (value == -1000.0)
         {
-            timer.PeekA = timer.PeekB = 0;
+            uc.PeekA = uc.PeekB = 0;
             return 0.0;
         }
 
@@ -93,12 +93,12 @@ public partial class RFScanUC : UserControl, INotifyPropertyChanged
 
     private static void SignalBPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        var timer = d as RFScanUC;
+        var uc = d as RFScanUC;
         var newValue = (double)e.NewValue;
 
-        if (newValue > timer.PeekB)
+        if (newValue > uc.PeekB)
         {
-            timer.PeekB = newValue;
+            uc.PeekB = newValue;
         }
     }
 
@@ -107,12 +107,12 @@ public partial class RFScanUC : UserControl, INotifyPropertyChanged
     /// </summary>
     private static object SignalBCoerceValue(DependencyObject d, object baseValue)
     {
-        var timer = d as RFScanUC;
+        var uc = d as RFScanUC;
         var value = (double)baseValue;
 
         if (value == -1000.0)
         {
-            timer.PeekA = timer.PeekB = 0;
+            uc.PeekA = uc.PeekB = 0;
             return 0.0;
         }
 

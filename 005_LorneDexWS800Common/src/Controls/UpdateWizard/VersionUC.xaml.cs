@@ -53,15 +53,15 @@ public partial class VersionUC : UserControl
         // Day-month-year in d-M-yyyy form. Only the current value is tested against it, and
         // IsMatch is not anchored.
         string regex = "\\d{1,2}-\\d{1,2}-\\d{4}";
-        VersionUC ellipseUS = d as VersionUC;
-        string currVersion = ellipseUS.CurrentVersion;
-        string latVersion = ellipseUS.LatestVersion;
+        VersionUC versionUC = d as VersionUC;
+        string currVersion = versionUC.CurrentVersion;
+        string latVersion = versionUC.LatestVersion;
 
         // "N/A" on either side uses its own brush with black text and skips every later check.
         if (currVersion == "N/A" || latVersion == "N/A")
         {
-            ellipseUS.current.Background = (Brush)ellipseUS.Resources["NA"];
-            ellipseUS.currentText.Foreground = new SolidColorBrush(Colors.Black);
+            versionUC.current.Background = (Brush)versionUC.Resources["NA"];
+            versionUC.currentText.Foreground = new SolidColorBrush(Colors.Black);
             return;
         }
         // Null on either side, a current of "0.0", or any letter in either value counts as needing
@@ -70,8 +70,8 @@ public partial class VersionUC : UserControl
             Regex.IsMatch(currVersion, "[a-zA-Z]") ||
             Regex.IsMatch(latVersion, "[a-zA-Z]"))
         {
-            ellipseUS.current.Background = (Brush)ellipseUS.Resources["NOK"];
-            ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["NOKFont"];
+            versionUC.current.Background = (Brush)versionUC.Resources["NOK"];
+            versionUC.currentText.Foreground = (Brush)versionUC.Resources["NOKFont"];
         }
         else if
           (Regex.IsMatch(currVersion, regex))
@@ -86,26 +86,26 @@ public partial class VersionUC : UserControl
             // sort by time.
             if (currDate.CompareTo(latDate) < 0)
             {
-                ellipseUS.current.Background = (Brush)ellipseUS.Resources["NOK"];
-                ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["NOKFont"];
+                versionUC.current.Background = (Brush)versionUC.Resources["NOK"];
+                versionUC.currentText.Foreground = (Brush)versionUC.Resources["NOKFont"];
             }
             else
             {
-                ellipseUS.current.Background = (Brush)ellipseUS.Resources["OK"];
-                ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["OKFont"];
+                versionUC.current.Background = (Brush)versionUC.Resources["OK"];
+                versionUC.currentText.Foreground = (Brush)versionUC.Resources["OKFont"];
             }
         }
         else if (CompareVersions(currVersion, latVersion) < 0)
         {
             // Other values compare as version numbers, or as strings when either does not parse:
             // a current of "2.3" against a latest of "2.4" gives NOK.
-            ellipseUS.current.Background = (Brush)ellipseUS.Resources["NOK"];
-            ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["NOKFont"];
+            versionUC.current.Background = (Brush)versionUC.Resources["NOK"];
+            versionUC.currentText.Foreground = (Brush)versionUC.Resources["NOKFont"];
         }
         else
         {
-            ellipseUS.current.Background = (Brush)ellipseUS.Resources["OK"];
-            ellipseUS.currentText.Foreground = (Brush)ellipseUS.Resources["OKFont"];
+            versionUC.current.Background = (Brush)versionUC.Resources["OK"];
+            versionUC.currentText.Foreground = (Brush)versionUC.Resources["OKFont"];
         }
     }
 
