@@ -238,7 +238,6 @@ namespace LorneDex.WS800.Repository
                     int dirini2 = Convert.ToInt32(txt.Substring(2, 2), 16);
                     int dircom = dirini;
                     String data = txt.Substring(8, txt.Length - 10);
-                    int datalong = data.Length / 2;
                     //Partir en grupos de 8 Hasta que se acaben...
                     string NuevaLinea = "";
                     int datcont = 0;

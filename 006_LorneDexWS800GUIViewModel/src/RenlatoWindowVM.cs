@@ -569,9 +569,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         private Receiver LoadReceiverFromXmlFile(string fileName)
         {
             var importUtil = new ImportUtil();
-            var document = new ReceiverDocument();
-            document = importUtil.ReadXmlFileForReceiver(fileName);
-            var receiver = new Receiver();
+            var document = importUtil.ReadXmlFileForReceiver(fileName);
             return importUtil.ConvertToReceiver(document);
         }
         #endregion "Function"

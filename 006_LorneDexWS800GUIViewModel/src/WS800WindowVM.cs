@@ -609,9 +609,7 @@ namespace LorneDex.WS800.GUI.ViewModel
         private Receiver LoadReceiverFromXmlFile(string fileName)
         {
             ImportUtil importer = new ImportUtil();
-            ReceiverDocument document = new ReceiverDocument();
-            document = importer.ReadXmlFileForReceiver(fileName);
-            Receiver receiveModel = new Receiver();
+            ReceiverDocument document = importer.ReadXmlFileForReceiver(fileName);
             return importer.ConvertToReceiver(document);
         }
 

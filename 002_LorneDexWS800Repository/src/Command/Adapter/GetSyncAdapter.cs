@@ -8,7 +8,6 @@ namespace LorneDex.WS800.Repository.Command.Adapter
         public object ToModel(object commandData)
         {
             var command = commandData as Model.Command.Command;
-            var body = command.Body;
             var sync1Bits = command.Body[0];
             var sync2Bits = command.Body[1];
 

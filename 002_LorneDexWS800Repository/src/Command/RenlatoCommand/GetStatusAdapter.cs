@@ -25,7 +25,6 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
         {
             var cmd = (commandData as Model.Command.Command);
             var bytes = cmd.Body;
-            var slot = cmd.Slot;
             // A Dialog10 leaves slot 2 at 0; a slot 2 RF signal takes the two-slot path on any channel.
             if (bytes[SlotDataRenlatoOffset.RfSignalCA] != 0)
             {

@@ -26,7 +26,6 @@ namespace LorneDex.WS800.Repository.Command.RenlatoCommand
                 (byte)slot.TxLock,
                 0, 0, 0, 0, 0, 0, 0, 0
             };
-            var standbyMode = slot.StandbyMode;
             data[8] = (byte)slot.StandbyMode;
             data[9] = (byte)(slot.TxGainLock? 1 : 0);
             data[10] = (byte)slot.LowCut;

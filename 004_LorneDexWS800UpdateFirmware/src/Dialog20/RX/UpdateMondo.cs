@@ -305,7 +305,7 @@ namespace LorneDex.WS800.UpdateFirmware.Dialog20.RX
         /// </summary>
         private int WaitResponse(int time = TIME_OUT)
         {
-            CancellationTokenSource tokenSource = null;
+            CancellationTokenSource tokenSource;
             if (time == -1) {
                 // -1 selects the long wait: 6 × 10000 × 6 = 360000 ms, which is 6 minutes.
                 tokenSource = new CancellationTokenSource(6 * TIME_OUT * 6);

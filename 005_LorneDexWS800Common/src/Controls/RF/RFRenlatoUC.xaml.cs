@@ -250,8 +250,7 @@ public partial class RFRenlatoUC : UserControl, INotifyPropertyChanged
         }
 
         var range = RenlatoRFReferences.GetTable()[channelNumber];
-        var color = (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[range]);
-        return color;
+        return (Brush)new BrushConverter().ConvertFromString(RenlatoRFReferences.ChannelColors[range]);
     }
 
     public bool IsSelected

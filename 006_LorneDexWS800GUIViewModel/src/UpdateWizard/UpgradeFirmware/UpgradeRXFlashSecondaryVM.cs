@@ -357,8 +357,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
 
         private byte[] ReadDataFromComPort()
         {
-            var data = _connection.Receive();
-            return data;
+            return _connection.Receive();
         }
 
         public ICommand ProgramingCommand

@@ -292,7 +292,6 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.UpgradeFirmware
             fileData[7] = _txInfo.SerialNumber.MID;
             fileData[12] = (byte)(_txInfo.Compressed ? 1 : 0);
             double pcb = (double)_txInfo.PCBVersion;
-            double hub = (double)_txInfo.TxHubVersion;
             // The PCB version byte sits at a different offset in the compressed and the
             // uncompressed layout.
             if (_txInfo.Compressed)
