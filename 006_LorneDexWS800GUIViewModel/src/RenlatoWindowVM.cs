@@ -288,7 +288,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 
             // Connection type 0 is offline. Any other type marks both this view model and the
             // shared Module as online.
-            if (dataContext.ConnectionType != 0 /*offline*/)
+            if (dataContext.ConnectionType != ConnectionType.Offline)
             {                
                 _isOnline = true;
                 Module.IsOnline = true;
@@ -2363,7 +2363,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     var view = new GUI.View.UpdateWizardRenlato.UpgradeFirmware.UpgradeHub() { Owner = _currentWindow };
                     // Target index 0 comes from this command, 1 from UpdateFirmwareSlave and 2
                     // from UpdateFirmwareTX.
-                    var vm = new UpgradeHubVM(view, 0, Receivers[CurrentIndexTab].IsOnline);
+                    var vm = new UpgradeHubVM(view, Const.MASTER, Receivers[CurrentIndexTab].IsOnline);
                     view.DataContext = vm;
                     e = view.ShowDialog();
                 });
@@ -2373,7 +2373,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             get {
                 return new RelayCommand(e => {
                     var view = new GUI.View.UpdateWizardRenlato.UpgradeFirmware.UpgradeHub() { Owner = _currentWindow };
-                    var vm = new UpgradeHubVM(view, 1, Receivers[CurrentIndexTab].IsOnline);
+                    var vm = new UpgradeHubVM(view, Const.SLAVE, Receivers[CurrentIndexTab].IsOnline);
                     view.DataContext = vm;
                     e = view.ShowDialog();
                 });
@@ -2388,7 +2388,7 @@ namespace LorneDex.WS800.GUI.ViewModel
                     if (txType != null) {
                         if (txType == "Renlato") {
                             var view = new GUI.View.UpdateWizardRenlato.UpgradeFirmware.UpgradeHub() { Owner = _currentWindow };
-                            var vm = new UpgradeHubVM(view, 2, Receivers[CurrentIndexTab].IsOnline);
+                            var vm = new UpgradeHubVM(view, Const.TRANSMITTER, Receivers[CurrentIndexTab].IsOnline);
                             view.DataContext = vm;
                             e = view.ShowDialog();
                         } else {

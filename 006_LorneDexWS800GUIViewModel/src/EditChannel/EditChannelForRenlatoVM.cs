@@ -208,7 +208,7 @@ namespace LorneDex.WS800.GUI.ViewModel.EditChannel
                     // Two slots means the Renlato view, and anything else is taken as the Dialog10
                     // view. The parameter must be the matching window, or the cast gives null and
                     // Close throws.
-                    if (TotalSlots != 2)
+                    if (TotalSlots != (int)ReceiverMode.Renlato)
                         (param as EditChannelForDialog10).Close();
                     else
                         (param as EditChannelForRenlato).Close();

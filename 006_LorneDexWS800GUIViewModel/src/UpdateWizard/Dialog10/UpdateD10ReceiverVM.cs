@@ -194,7 +194,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10
                         if (Firmwares[0].UptoDated == true)
                         {
                             UpgradeHub upgradeWindow = new UpgradeHub() { Owner = _currentWindow };
-                            var upgradeModel = new D10UpgradeHubVM(upgradeWindow, 0, false);
+                            var upgradeModel = new D10UpgradeHubVM(upgradeWindow, (int)D10FirmwareType.D10RXMSTER_FIRMWARE_TYPE, false);
                             upgradeWindow.DataContext = upgradeModel;
                             upgradeWindow.ShowDialog();
 
@@ -216,7 +216,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10
                         if (Firmwares[1].UptoDated == true)
                         {
                             UpgradeHub upgradeWindow = new UpgradeHub() { Owner = _currentWindow };
-                            var upgradeModel = new D10UpgradeHubVM(upgradeWindow, 1, false);
+                            var upgradeModel = new D10UpgradeHubVM(upgradeWindow, (int)D10FirmwareType.D10CONTROLLER_FIRMWARE_TYPE, false);
                             upgradeWindow.DataContext = upgradeModel;
                             upgradeWindow.ShowDialog();
 

@@ -58,7 +58,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                     // The MASTER_D10_REG_1 key is tried first; MASTER_D10_REG is used only when
                     // that lookup returns null or empty.
                     _portD10 = string.IsNullOrEmpty(UpgradeHubVM.FindCOMPort(MASTER_D10_REG_1)) ? UpgradeHubVM.FindCOMPort(MASTER_D10_REG) : UpgradeHubVM.FindCOMPort(MASTER_D10_REG_1);
-                    if (_type == 0)
+                    if (_type == (int)D10FirmwareType.D10RXMSTER_FIRMWARE_TYPE)
                     {
                         _fwFile = MASTER_FW;
                         _flashHubData = new Command
@@ -67,7 +67,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                         }.Build(-1);
                         UpgradeTitle = Help.GetUIString("UPGRADE_MASTER_RADIOS");
                     }
-                    else if (_type == 1)
+                    else if (_type == (int)D10FirmwareType.D10CONTROLLER_FIRMWARE_TYPE)
                     {
                         _fwFile = STUSB_FW;
                         _flashHubData = new byte[] { 0xfa, 0xBF, 0x69, 0x42 };
@@ -131,7 +131,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                             bool goodProcess = true;
                             // ************ MASTER ********************
 
-                            if (_type == 0)
+                            if (_type == (int)D10FirmwareType.D10RXMSTER_FIRMWARE_TYPE)
                             {
                                 // programming slave or master - Config DFU
                                 var fwInfo = FirmwareUltilities.ReadFirmwareFile(RENLATO_FW_ROOT, _fwFile);
@@ -163,7 +163,7 @@ namespace LorneDex.WS800.GUI.ViewModel.UpdateWizard.Dialog10.UpdateFirmware
                                 Working = true;
                                 SendStopPacket(conn);
                             }
-                            else if (_type == 1)
+                            else if (_type == (int)D10FirmwareType.D10CONTROLLER_FIRMWARE_TYPE)
                             {
                                 var conn = CreateConnectionD10(0x00);
                                 ProgramingState = Help.GetUIString("UPGRADE_HUB_DFU");
