@@ -1,4 +1,4 @@
-// Stand-in for a receiver while it takes new firmware over its serial port: the device side of the 004 update protocols (WS800 decoder, Dialog20 DFU, Mondo).
+// Stand-in for a receiver while it takes new firmware over its serial port: the device side of the UpdateFirmware protocols (WS800 decoder, Dialog20 DFU, Mondo).
 using System;
 using System.Collections.Generic;
 using System.IO;

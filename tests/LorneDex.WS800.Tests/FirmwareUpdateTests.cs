@@ -27,7 +27,7 @@ using Xunit;
 namespace LorneDex.WS800.Tests
 {
     /// <summary>
-    /// The firmware updates of 004, the TX-hub bootloader and the downloads, each run to its end
+    /// The firmware updates of UpdateFirmware, the TX-hub bootloader and the downloads, each run to its end
     /// against a stand-in: FirmwareDevice on a pseudo-terminal, FslWinusb's BootloaderDevice, and an
     /// HTTP server on 127.0.0.1. Firmware files are made here, in a temporary folder.
     /// </summary>

@@ -1,6 +1,6 @@
 // The enums of ReceiverDocument (the xsd-generated part). ImportUtil.ConvertToReceiver maps each onto
 // the Model enum of the same meaning by member name, so every member name equals the Model member.
-// They sit one namespace above OfflineMode, so 006 files that import both OfflineMode and the Model
+// They sit one namespace above OfflineMode, so GUI files that import both OfflineMode and the Model
 // namespaces see one ConnectionType, TransmiterType, ...
 namespace LorneDex.WS800.Repository.Repository {
     
