@@ -396,7 +396,8 @@ namespace LorneDex.WS800.GUI.ViewModel
 
 			try
 			{
-				// A write failure is only logged; no message reaches the user.
+				// A write failure is logged, with no message to the user, and passed on so that
+				// SavePresetToDisk reports no save.
 				System.IO.File.WriteAllLines(fileName, results);
 
 				MessageDialog.ShowInfo(
@@ -408,6 +409,7 @@ namespace LorneDex.WS800.GUI.ViewModel
 			catch (Exception ex)
 			{
 				logger.Error(ex);
+				throw;
 			}
 		}
 

@@ -2125,8 +2125,8 @@ namespace LorneDex.WS800.GUI.ViewModel
             return null;
         }
         /// <summary>
-        /// Returns the dialog result. Only true means a file was written; callers treat false or
-        /// null as a cancelled save. SetNameSaveFile overrides the default file name set above.
+        /// Returns the dialog result, or false when the file could not be written. Only true means
+        /// a file was written; callers treat false or null as a cancelled save. SetNameSaveFile overrides the default file name set above.
         /// </summary>
         public virtual bool? SavePresetToDisk()
         {
@@ -2140,7 +2140,16 @@ namespace LorneDex.WS800.GUI.ViewModel
             bool? result = dlg.ShowDialog();
             if (result == true)
             {
-                SaveFileInToDisk(Receivers[_currentIndexTab], dlg);
+                try
+                {
+                    SaveFileInToDisk(Receivers[_currentIndexTab], dlg);
+                }
+                catch (Exception ex)
+                {
+                    // The file was not written, so the caller keeps the unsaved changes.
+                    logger.Error(ex);
+                    result = false;
+                }
             }
             return result;
         }
@@ -2234,13 +2243,15 @@ namespace LorneDex.WS800.GUI.ViewModel
             for (int i = 0; i < Receivers[CurrentIndexTab].GPIO?.Pins.Count; i++) {
                 list.Add(Receivers[CurrentIndexTab].GPIO.Pins[i].Enabled.ToString());
             }
-            // Only the write is guarded. A failed write is logged, with no message to the user.
+            // Only the write is guarded. A failed write is logged, with no message to the user, and
+            // passed on so that SavePresetToDisk reports no save.
             try {
                 File.WriteAllLines(fileName, list);
                 View.Help.MessageDialog.ShowInfo("NOTIFICATION", Utilities.Help.GetUIString("FILE_SAVE_PRESET_TO_DISK_MESSSAGE", fileName),
                     _currentWindow);
             } catch (Exception e) {
                 logger.Error(e);
+                throw;
             }
         }
 

@@ -2141,8 +2141,9 @@ namespace LorneDex.WS800.GUI.ViewModel
         }
 
         /// <summary>
-        /// Returns the dialog result. Callers treat anything but true as a cancel. Small-mode
-        /// receivers get a different default file name and the Renlato format.
+        /// Returns the dialog result, or false when the file could not be written. Callers treat
+        /// anything but true as a cancel. Small-mode receivers get a different default file name
+        /// and the Renlato format.
         /// </summary>
         private bool? SavePresetToDisk()
         {
@@ -2160,13 +2161,22 @@ namespace LorneDex.WS800.GUI.ViewModel
             var result = dialog.ShowDialog();
             if (result == true)
             {
-                if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.Renlato)
+                try
                 {
-                    this.SavePresetForRenlato(dialog.FileName);
+                    if (this.Receivers[this._currentIndexTab].Mode == ReceiverMode.Renlato)
+                    {
+                        this.SavePresetForRenlato(dialog.FileName);
+                    }
+                    else
+                    {
+                        this.SavePresetForWS800(dialog.FileName);
+                    }
                 }
-                else
+                catch (Exception ex)
                 {
-                    this.SavePresetForWS800(dialog.FileName);
+                    // The file was not written, so the caller keeps the unsaved changes.
+                    logger.Error(ex);
+                    result = false;
                 }
             }
             return result;
@@ -2263,6 +2273,7 @@ namespace LorneDex.WS800.GUI.ViewModel
             catch (Exception ex)
             {
                 logger.Error(ex);
+                throw;
             }
         }
 
