@@ -378,8 +378,9 @@ namespace LorneDex.WS800.Repository
                     }
                     i++;
                 }
-            // A packet that fails all 3 attempts does not add to progress. The loop then moves on
-            // to the next packet, and the result reflects only the last packet.
+            // A packet that fails all 3 attempts ends the programming run with false.
+            if (!isCmdOk)
+                return false;
             if (i<3)
                 {
                     BlkCountIntentos++;

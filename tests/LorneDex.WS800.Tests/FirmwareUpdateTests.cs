@@ -226,6 +226,28 @@ namespace LorneDex.WS800.Tests
         }
 
         [Fact]
+        public void TxHub_APacketThatFailsEveryAttemptFailsTheProgramming()
+        {
+            // The erase leaves 0x1000 to 0x10AF alone, so the flash refuses the second packet of
+            // the first record; the packets after it are taken.
+            BootloaderDevice.Memory[0x1098] = 0x00;
+            File.WriteAllLines(_dir + "txhubNEWBL.dat", new[] { SRecord(0x1090, Bytes(16, 9)), SRecord(0x2000, Bytes(8, 10)) });
+            var reports = new Reporter();
+            Bootloader.TXHubFile = _dir + "txhubNEWBL.dat";
+            Assert.True(WinUSB.fnWinusb_OpenConfig_DeviceB());
+            WinUSB.bJM60_Working = true;
+            try
+            {
+                Assert.False(Bootloader.Instance.subExecute(reports));
+            }
+            finally
+            {
+                WinUSB.bJM60_Working = false;
+            }
+            Assert.Contains(reports.Items, r => "BOOTLOADER_PROGRAMMING_FAILED".Equals(r[1]));
+        }
+
+        [Fact]
         public async Task Download_FetchesFilesAndTheVersionCatalogueFromTheSetAddress()
         {
             var served = Path.Combine(_dir, "SACOM", "updates", "test");
