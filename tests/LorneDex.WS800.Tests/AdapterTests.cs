@@ -89,7 +89,7 @@ namespace LorneDex.WS800.Tests
 
             Assert.Equal((1, 2, 3), (r.Serial.MSB, r.Serial.MID, r.Serial.LS));
             Assert.Equal((ReceiverMode.WS880, 8, AudioConnectorType.Euroblock, false, true), (r.Mode, r.Slots.Count, r.AudioConnector, r.IsDante, r.Compressed));
-            Assert.Equal(("DS88-E-D-C-C-M915", ChannelMode.Conference, true), (r.Model, r.ChannelCount, r.Band));
+            Assert.Equal(("DS88-E-D-C-N-M915", ChannelMode.Conference, true), (r.Model, r.ChannelCount, r.Band));
             Assert.Equal((3.9, 3.1, false), (r.ReceiverVersion, r.MUX, r.VisibleTourMode));
             Assert.Equal(new DateTime(2016, 3, 14), r.DateCode);
             Assert.Equal(258, r.TotalHours.TotalHours);
@@ -100,14 +100,14 @@ namespace LorneDex.WS800.Tests
         }
 
         [Fact]
-        public void Ws800InitReadsTheChannelCountOfACompressedModelFromItsModelCode()
+        public void Ws800InitReadsTheChannelCountAndNameOfACompressedModelFromItsModelCode()
         {
             var body = Ws800Init();
             body[4] = 0x81;
 
             var r = (Receiver)Decode(CommandType.GetInit, body);
 
-            Assert.Equal((ChannelMode.Stage, true), (r.ChannelCount, r.Compressed));
+            Assert.Equal((ChannelMode.Stage, true, "DS88-X-D-C-N-M915"), (r.ChannelCount, r.Compressed, r.Model));
         }
 
         [Fact]

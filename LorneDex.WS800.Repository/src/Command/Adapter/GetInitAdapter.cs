@@ -145,7 +145,7 @@ namespace LorneDex.WS800.Repository.Command.Adapter
 
         /// <summary>
         /// Maps the low seven bits of the model byte to a model string. When bit 7 is set, the S in
-        /// the sixth field is replaced by C.
+        /// the fourth field is replaced by C.
         /// </summary>
         public string GetModelText(int temp)
         {
@@ -560,13 +560,13 @@ namespace LorneDex.WS800.Repository.Command.Adapter
                     // the compression bit is set.
                     return compressionFlag?"C" : model;
             }
-            // Index 11 is the sixth field's letter: the string is rebuilt from chars 0 to 10, then
-            // "C", then chars 12 to 16. For example, "DS88-X-D-S-N-M915" becomes
+            // Index 9 is the fourth field's letter: the string is rebuilt from chars 0 to 8, then
+            // "C", then chars 10 to 16. For example, "DS88-X-D-S-N-M915" becomes
             // "DS88-X-D-C-N-M915".
             if (compressionFlag && model.Length>=17)
             {
-                var modelTail = model.Substring(12, 5);
-                model = model.Substring(0, 11);
+                var modelTail = model.Substring(10, 7);
+                model = model.Substring(0, 9);
                 model += ('C');
                 model += modelTail;
             }
