@@ -388,6 +388,41 @@ namespace LorneDex.WS800.Tests
         }
 
         [Fact]
+        public async Task ReplyAfterAFrameOfAnotherCommand_IsTaken()
+        {
+            // Each request is answered with a GetPresetNames frame and then with its own frame.
+            var device = new TcpListener(IPAddress.Loopback, 0);
+            device.Start();
+            EthernetConnection.TcpPort = ((IPEndPoint)device.LocalEndpoint).Port;
+            _ = Task.Run(async () =>
+            {
+                using var client = await device.AcceptTcpClientAsync();
+                var stream = client.GetStream();
+                var request = new byte[64];
+                for (int n; (n = await stream.ReadAsync(request)) > 0;)
+                {
+                    await stream.WriteAsync(new Command { Id = CommandType.GetPresetNames }.Build());
+                    await Task.Delay(100);
+                    await stream.WriteAsync(request.AsMemory(0, n));
+                }
+            });
+            try
+            {
+                var status = await ThreadingUtils.FindLorneDexReceiver(Ip, Type, TimeSpan.FromSeconds(1), Cts, null, 1);
+                var init = await new Command { Id = CommandType.GetInit }.Execute(Ip, Type, TimeSpan.FromSeconds(1), Cts);
+                var sync = await ThreadingUtils.ExecuteSync(new Command { Id = CommandType.GetInit }, Ip, Type, Cts, TimeSpan.FromSeconds(1), retryTimes: 1);
+
+                Assert.Equal(CommandType.ReadStatus.GetValue(), status.Id.GetValue());
+                Assert.True(init.IsSucceed);
+                Assert.Equal(CommandType.GetInit.GetValue(), sync.Id.GetValue());
+            }
+            finally
+            {
+                device.Stop();
+            }
+        }
+
+        [Fact]
         public async Task ReplyWithAnotherId_IsIgnored()
         {
             Start(Family.Dialog20);

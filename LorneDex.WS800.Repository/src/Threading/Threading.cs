@@ -431,8 +431,7 @@ namespace LorneDex.WS800.Repository.Threading
                         }
 
                         // Validation runs before Receive, so bytes already buffered are checked
-                        // first. Bytes in front of the wanted frame stay in the buffer for the
-                        // rest of the call.
+                        // first.
                         if (GenericCommandBuilder.Validate(buffer, ReceiverMode.Undefined, false) &&
                             matchedCmd.Id.GetValue() == buffer[3])
                         {
@@ -440,6 +439,12 @@ namespace LorneDex.WS800.Repository.Threading
                             result.PacketStatus = PacketStatus.Succeed;
                             break;
                         }
+                        // Bytes in front of a start byte go one at a time and a whole frame that is
+                        // not the reply goes at once, so the next frame begins the buffer.
+                        if (buffer.Count > 0 && buffer[0] != 0xFD)
+                            buffer.RemoveAt(0);
+                        else if (buffer.Count > 5 && buffer.Count >= buffer[4] + 6)
+                            buffer.RemoveRange(0, buffer[4] + 6);
 
                         var receiveBuffer = connection.Receive();
                         if (receiveBuffer != null)
@@ -513,6 +518,10 @@ namespace LorneDex.WS800.Repository.Threading
                         result.PacketStatus = PacketStatus.Succeed;
                         return result;
                     }
+                    if (buffer.Count > 0 && buffer[0] != 0xFD)
+                        buffer.RemoveAt(0);
+                    else if (buffer.Count > 5 && buffer.Count >= buffer[4] + 6)
+                        buffer.RemoveRange(0, buffer[4] + 6);
 
                     var receiveBuffer = connection.Receive();
                     if (receiveBuffer != null)

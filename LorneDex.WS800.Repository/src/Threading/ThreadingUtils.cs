@@ -76,9 +76,10 @@ namespace LorneDex.WS800.Repository.Threading
 								}
 
 								// Only a ReadStatus reply is returned; a complete frame with
-								// another id is ignored and reading carries on in the same buffer.
+								// another id is dropped and reading carries on in an empty buffer.
 								if (readBytes[3] == CommandType.ReadStatus.GetValue())
 									return GenericCommandBuilder.Parse(readBytes.ToArray(), ReceiverMode.Undefined);
+								readBytes.Clear();
 							}
 						}
 						return null;
@@ -279,6 +280,10 @@ namespace LorneDex.WS800.Repository.Threading
 							{
 								return GenericCommandBuilder.Parse(readBytes.ToArray(), mode);
 							}
+							// A whole frame that is not the reply is dropped, so the next frame
+							// begins the buffer.
+							if (readBytes.Count > 5 && readBytes.Count >= readBytes[4] + 6)
+								readBytes.RemoveRange(0, readBytes[4] + 6);
 
 							var tmp = connection.Receive();
 							if (tmp != null)
