@@ -363,22 +363,30 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                 _cts = new CancellationTokenSource();
                 var timeout = _currentReceiver.ConType == ConnectionType.Com ? TimeSpan.FromSeconds(1) : TimeSpan.FromSeconds(5);
 
-                var gpio = (GPIOModel)(await ThreadingUtils.ExecuteAsync(new Model.Command.Command
+                // A read that times out or is cancelled leaves the grid empty, as with no link.
+                try
                 {
-                    Id = CommandType.ReadGpioConfig,
-                    Slot = 0,
-                    Device = _currentReceiver.Id,
-                }, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts)).ToModel();
-                _gpios = gpio;
-                // The grid and the stored pin 2 and 3 rows must exist before IsRS232 or IsGPIO is
-                // set, because both setters index rows 1 and 2 and read those stored rows.
-                LoadGridGPIO();
+                    var gpio = (GPIOModel)(await ThreadingUtils.ExecuteAsync(new Model.Command.Command
+                    {
+                        Id = CommandType.ReadGpioConfig,
+                        Slot = 0,
+                        Device = _currentReceiver.Id,
+                    }, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts)).ToModel();
+                    _gpios = gpio;
+                    // The grid and the stored pin 2 and 3 rows must exist before IsRS232 or IsGPIO is
+                    // set, because both setters index rows 1 and 2 and read those stored rows.
+                    LoadGridGPIO();
 
-                IsRS232 = _gpios.IsRS232;
-                IsGPIO = !_gpios.IsRS232;
-                // Raised explicitly because the setters raise these only when set to true.
-                OnPropertyChanged("IsRS232");
-                OnPropertyChanged("IsGPIO");
+                    IsRS232 = _gpios.IsRS232;
+                    IsGPIO = !_gpios.IsRS232;
+                    // Raised explicitly because the setters raise these only when set to true.
+                    OnPropertyChanged("IsRS232");
+                    OnPropertyChanged("IsGPIO");
+                }
+                catch (Exception ex)
+                {
+                    logger.Error(ex);
+                }
             }
             IsInitiating = false;
         }
@@ -425,30 +433,38 @@ namespace LorneDex.WS800.GUI.ViewModel.GPIO
                 logger.Debug(ex);
             }
 
-            var gpio = (GPIOModel)(await ThreadingUtils.ExecuteAsync(new Model.Command.Command
+            // A read-back that times out or is cancelled leaves the grid as it was.
+            try
             {
-                Id = CommandType.ReadGpioConfig,
-                Slot = 0,
-                Device = _currentReceiver.Id,
-            }, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts)).ToModel();
-            _gpios = gpio;
+                var gpio = (GPIOModel)(await ThreadingUtils.ExecuteAsync(new Model.Command.Command
+                {
+                    Id = CommandType.ReadGpioConfig,
+                    Slot = 0,
+                    Device = _currentReceiver.Id,
+                }, _currentReceiver.Address, _currentReceiver.ConType, timeout, _cts)).ToModel();
+                _gpios = gpio;
 
-            LoadGridGPIO();
-            // Presets 2 and 3 always show serial mode, whatever the device reports. No explicit
-            // notifications are needed here, because the IsRS232 setter raises both when set to
-            // true.
-            if (num == 2 || num == 3)
-            {
-                IsRS232 = true;
-                IsGPIO = false;
+                LoadGridGPIO();
+                // Presets 2 and 3 always show serial mode, whatever the device reports. No explicit
+                // notifications are needed here, because the IsRS232 setter raises both when set to
+                // true.
+                if (num == 2 || num == 3)
+                {
+                    IsRS232 = true;
+                    IsGPIO = false;
 
+                }
+                else
+                {
+                    IsRS232 = _gpios.IsRS232;
+                    IsGPIO = !_gpios.IsRS232;
+                    OnPropertyChanged("IsRS232");
+                    OnPropertyChanged("IsGPIO");
+                }
             }
-            else
+            catch (Exception ex)
             {
-                IsRS232 = _gpios.IsRS232;
-                IsGPIO = !_gpios.IsRS232;
-                OnPropertyChanged("IsRS232");
-                OnPropertyChanged("IsGPIO");
+                logger.Error(ex);
             }
 
             IsInitiating = false;
