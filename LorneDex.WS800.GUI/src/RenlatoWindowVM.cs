@@ -871,8 +871,9 @@ namespace LorneDex.WS800.GUI.ViewModel
                             // for this slot. SlotNumber must be 1 to 8 to index the lock list.
                             if (!_updateVolumnLocked[s.SlotNumber - 1])
                             {
+                                // A differing device level counts the countdown down and is taken
+                                // at 0; while the levels agree the countdown stays at 30.
                                 if (slot.MainOutput.Level != s.MainOutput.Level) {
-                                    _flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 30;
                                     if (_flashUpdateMainOutputLevel[slot.SlotNumber - 1] == 0) {
                                         _flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 0;
                                         slot.MainOutput.Level = s.MainOutput.Level;
@@ -881,9 +882,11 @@ namespace LorneDex.WS800.GUI.ViewModel
                                         _flashUpdateMainOutputLevel[slot.SlotNumber - 1]--;
                                     }
                                 }
+                                else {
+                                    _flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 30;
+                                }
 
                                 if (slot.Headphone.Level != s.Headphone.Level) {
-                                    _flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 30;
                                     if (_flashUpdateHeadphoneLevel[slot.SlotNumber - 1] == 0) {
                                         _flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 0;
                                         slot.Headphone.Level = s.Headphone.Level;
@@ -891,6 +894,9 @@ namespace LorneDex.WS800.GUI.ViewModel
                                     else {
                                         _flashUpdateHeadphoneLevel[slot.SlotNumber - 1]--;
                                     }
+                                }
+                                else {
+                                    _flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 30;
                                 }
                             }
                             slot.SlotNumber = s.SlotNumber;

@@ -903,13 +903,13 @@ namespace LorneDex.WS800.GUI.ViewModel
                             // unpaired, whatever level the device reports.
                             slot.AudioLevel = (s.TxStatus == TxStatus.Off ||s.TxStatus == TxStatus.Mute)? 0 : s.AudioLevel;
 
-                            // A device level that differs from the model sets the slot's countdown
-                            // to 30. If a preset load armed this slot, the device level is taken
-                            // at once and the arming flag is cleared, so it covers a single
-                            // update.
+                            // A device level that differs from the model counts the slot's
+                            // countdown down, and the device level is taken at 0; while the levels
+                            // agree the countdown stays at 30. If a preset load armed this slot,
+                            // the device level is taken at once and the arming flag is cleared, so
+                            // it covers a single update.
                             if (slot.MainOutput.Level != s.MainOutput.Level)
                             {
-                                this._flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 30;
                                 if (this._updateMainOuputWhenLoadPreset[s.SlotNumber - 1])
                                 {
                                     this._flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 0;
@@ -926,12 +926,15 @@ namespace LorneDex.WS800.GUI.ViewModel
                                     this._flashUpdateMainOutputLevel[slot.SlotNumber - 1]--;
                                 }
                             }
+                            else
+                            {
+                                this._flashUpdateMainOutputLevel[slot.SlotNumber - 1] = 30;
+                            }
 
                             // Same handling for the headphone level, using its own countdown and
                             // arming flag.
                             if (slot.Headphone.Level != s.Headphone.Level)
                             {
-                                this._flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 30;
                                 if (this.updateHeadphoneWhenLoadPreset[s.SlotNumber - 1])
                                 {
                                     this._flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 0;
@@ -947,6 +950,10 @@ namespace LorneDex.WS800.GUI.ViewModel
                                 {
                                     this._flashUpdateHeadphoneLevel[slot.SlotNumber - 1]--;
                                 }
+                            }
+                            else
+                            {
+                                this._flashUpdateHeadphoneLevel[slot.SlotNumber - 1] = 30;
                             }
 
                             slot.SlotNumber = s.SlotNumber;
