@@ -600,7 +600,8 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
             }
 
             // The channel number marks its background through a brush and ChannelBackgroundColor
-            // rather than a style, unlike the other fields.
+            // rather than a style, unlike the other fields. The brush outranks a style, so the
+            // synced branch clears it.
             if (oldValue.RfChannel.ChannelNumber != newValue.RfChannel.ChannelNumber)
             {
                 channel.channelNumber.Style = needToSyncColor;
@@ -614,6 +615,7 @@ namespace LorneDex.WS800.Common.Controls.Dialog10Channel
                 {
                     channel.ChannelBackgroundColor = "#e3e3e3";
                     channel.channelNumber.Style = syncedColor;
+                    channel.channelNumberParent.ClearValue(Border.BackgroundProperty);
                     channel.channelNumberParent.Style = isSyncBackgroundColor;
                 }
             }

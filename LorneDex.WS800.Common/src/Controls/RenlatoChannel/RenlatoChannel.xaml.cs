@@ -666,8 +666,8 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             }
 
             // The channel cell uses a direct Background brush instead of a Style. A brush set
-            // locally takes precedence over any background the style sets. Once it is set, the
-            // synced branch's Style cannot repaint it.
+            // locally takes precedence over any background the style sets, so the synced branch
+            // clears it before its Style repaints the cell.
             if (oldValue.RfChannel.ChannelNumber != newValue.RfChannel.ChannelNumber)
             {
                 channel.channelNumber.Style = needToSyncColor;
@@ -680,6 +680,7 @@ namespace LorneDex.WS800.Common.Controls.RenlatoChannel
             {
                 channel.ChannelBackgroundColor = "#e3e3e3";
                 channel.channelNumber.Style = syncedColor;
+                channel.channelNumberParent.ClearValue(Border.BackgroundProperty);
                 channel.channelNumberParent.Style = isSyncBackgroundColor;
             }
 
