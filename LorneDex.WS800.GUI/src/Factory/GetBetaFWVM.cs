@@ -26,8 +26,8 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
         public const string VERSION_FILE = "version.set";
         public Version LocalVersion { get; private set; } = new Version();
         readonly XmlSerializer serializer = new XmlSerializer(typeof(Version));
-        private const string BASE_UPDATE_FILE = "http://updates.example/fw/updates/test/";
-        private const string RENLATO_BASE_UPDATE_FILE = "http://updates.example/fw/updates/Renlato/beta/";
+        private const string BASE_UPDATE_FILE = "https://updates.example/fw/updates/test/";
+        private const string RENLATO_BASE_UPDATE_FILE = "https://updates.example/fw/updates/Renlato/beta/";
         private const string WS800_UPDATE_FILE = BASE_UPDATE_FILE + "scupdate.txt";
         private const string RENLATO_UPDATE_FILE = RENLATO_BASE_UPDATE_FILE + "dupdate.txt";
         private const string SOFTWARE_MSI_FILE = BASE_UPDATE_FILE + "C1/LorneDex WS800 Remote Installer.msi";
@@ -92,35 +92,35 @@ namespace LorneDex.WS800.GUI.ViewModel.Factory
         private Window _currentWindow;
 
         //=====================================================			WS800 RF			=====================================================
-        private const string RX_HUB_FILE = "http://updates.example/fw/updates/test/hub.dat";
-        private const string RX_MUX_FILE = "http://updates.example/fw/updates/test/drffpga.dat";
-        private const string RXC_FILE = "http://updates.example/fw/updates/test/rxC.dat";
-        private const string RXN_FILE = "http://updates.example/fw/updates/test/rxN.dat";
-        private const string RXO_FILE = "http://updates.example/fw/updates/test/rxO.dat";
-        private const string RXEE_FILE = "http://updates.example/fw/updates/test/rxee.dat";
-        private const string RXEE2_FILE = "http://updates.example/fw/updates/test/rxee2.dat";
-        private const string RXEE25_FILE = "http://updates.example/fw/updates/test/rxee25.dat";
-        private const string RXEE15_FILE = "http://updates.example/fw/updates/test/rxee15.dat";
+        private const string RX_HUB_FILE = "https://updates.example/fw/updates/test/hub.dat";
+        private const string RX_MUX_FILE = "https://updates.example/fw/updates/test/drffpga.dat";
+        private const string RXC_FILE = "https://updates.example/fw/updates/test/rxC.dat";
+        private const string RXN_FILE = "https://updates.example/fw/updates/test/rxN.dat";
+        private const string RXO_FILE = "https://updates.example/fw/updates/test/rxO.dat";
+        private const string RXEE_FILE = "https://updates.example/fw/updates/test/rxee.dat";
+        private const string RXEE2_FILE = "https://updates.example/fw/updates/test/rxee2.dat";
+        private const string RXEE25_FILE = "https://updates.example/fw/updates/test/rxee25.dat";
+        private const string RXEE15_FILE = "https://updates.example/fw/updates/test/rxee15.dat";
 
-        private const string TXC_FILE = "http://updates.example/fw/updates/test/txC.dat";
-        private const string TX_FILE = "http://updates.example/fw/updates/test/tx.dat";
-        private const string TXHUBOLDBL_FILE = "http://updates.example/fw/updates/test/txhubOLDBL.dat";
-        private const string TXHUBNEWBL_FILE = "http://updates.example/fw/updates/test/txhubNEWBL.dat";
-        private const string TXEEC_FILE = "http://updates.example/fw/updates/test/txeeC.dat";
-        private const string TXEEC2_FILE = "http://updates.example/fw/updates/test/txeeC2.dat";
-        private const string TXEE_FILE = "http://updates.example/fw/updates/test/txee.dat";
-        private const string TXEE2_FILE = "http://updates.example/fw/updates/test/txee2.dat";
-        private const string TXRN_FILE = "http://updates.example/fw/updates/test/TXRN.txt";
-        private const string DRFRN_FILE = "http://updates.example/fw/updates/test/DRFRN.txt";
-        private const string CARDRN_FILE = "http://updates.example/fw/updates/test/CARDRN.txt";
-        private const string GUIRN_FILE = "http://updates.example/fw/updates/test/GUIRN.txt";
+        private const string TXC_FILE = "https://updates.example/fw/updates/test/txC.dat";
+        private const string TX_FILE = "https://updates.example/fw/updates/test/tx.dat";
+        private const string TXHUBOLDBL_FILE = "https://updates.example/fw/updates/test/txhubOLDBL.dat";
+        private const string TXHUBNEWBL_FILE = "https://updates.example/fw/updates/test/txhubNEWBL.dat";
+        private const string TXEEC_FILE = "https://updates.example/fw/updates/test/txeeC.dat";
+        private const string TXEEC2_FILE = "https://updates.example/fw/updates/test/txeeC2.dat";
+        private const string TXEE_FILE = "https://updates.example/fw/updates/test/txee.dat";
+        private const string TXEE2_FILE = "https://updates.example/fw/updates/test/txee2.dat";
+        private const string TXRN_FILE = "https://updates.example/fw/updates/test/TXRN.txt";
+        private const string DRFRN_FILE = "https://updates.example/fw/updates/test/DRFRN.txt";
+        private const string CARDRN_FILE = "https://updates.example/fw/updates/test/CARDRN.txt";
+        private const string GUIRN_FILE = "https://updates.example/fw/updates/test/GUIRN.txt";
 
         //=====================================================			WS800 Renlato			=====================================================
-        private const string DAY_MASTER_FILE = "http://updates.example/fw/updates/Renlato/beta/" + "/DRXM.zip";
-        private const string DAY_SLAVE_FILE = "http://updates.example/fw/updates/Renlato/beta/" + "/DRXS.zip";
-        private const string DAY_TX_FILE = "http://updates.example/fw/updates/Renlato/beta/" + "/DTX.zip";
-        private const string DAY_FPGA_FILE = "http://updates.example/fw/updates/Renlato/beta/" + "/dayfpga.dat";
-        private const string DAYRN_FILE = "http://updates.example/fw/updates/Renlato/beta/" + "/D20RN.txt";
+        private const string DAY_MASTER_FILE = "https://updates.example/fw/updates/Renlato/beta/" + "/DRXM.zip";
+        private const string DAY_SLAVE_FILE = "https://updates.example/fw/updates/Renlato/beta/" + "/DRXS.zip";
+        private const string DAY_TX_FILE = "https://updates.example/fw/updates/Renlato/beta/" + "/DTX.zip";
+        private const string DAY_FPGA_FILE = "https://updates.example/fw/updates/Renlato/beta/" + "/dayfpga.dat";
+        private const string DAYRN_FILE = "https://updates.example/fw/updates/Renlato/beta/" + "/D20RN.txt";
 
         private const string UPDATE_RECORD = "UR.txt";
 
