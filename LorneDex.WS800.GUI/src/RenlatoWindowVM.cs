@@ -2132,7 +2132,8 @@ namespace LorneDex.WS800.GUI.ViewModel
         }
         /// <summary>
         /// Returns the dialog result, or false when the file could not be written. Only true means
-        /// a file was written; callers treat false or null as a cancelled save. SetNameSaveFile overrides the default file name set above.
+        /// a file was written; callers treat false or null as a cancelled save. SetNameSaveFile
+        /// overrides the default file name set above.
         /// </summary>
         public virtual bool? SavePresetToDisk()
         {
